@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Threading;
+using InstrumentManager.DataAccessLayer;
+using InstrumentManager.Enums;
+using InstrumentManager.Ext;
+using InstrumentManager.Models;
+using InstrumentManager.Properties;
+using Serilog;
+using XModemProtocol;
+
+namespace InstrumentManager.Helpers
+{
+	partial class FWUpdateHelper
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void UpdateViaFlashMagic_OutputDataReceived(object sender, DataReceivedEventArgs e)
+		{
+			// Data is null once the output stream closes.
+			bool flag = !string.IsNullOrEmpty(e.Data);
+			if (flag)
+			{
+				bool flag2 = e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0;
+				if (flag2)
+				{
+					bool flag3 = e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0;
+					if (flag3)
+					{
+						int currentPosition = Convert.ToInt32(e.Data.Substring(e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase), 10), 16);
+						// Remaining kilobytes turned into progress: ProgressMax 256 and address
+						// 65536 give (262144 - 65536) / 1024 = 192.
+						progress.FwProgressValue = (int)(progress.ProgressMax * 1024L - currentPosition) / 1024;
+						// A stopwatch not yet started gives no interval to measure a rate against.
+						bool flag4 = watch.Elapsed != TimeSpan.Zero;
+						if (flag4)
+						{
+							TimeSpan span = watch.Elapsed - partTimeSpan;
+							// Bytes per millisecond since the previous address line. It is
+							// positive only while the address decreases.
+							progress.ProgressBps = (FMPreviousAddress - currentPosition) / span.TotalMilliseconds;
+							progress.FwUpdateStep = FlashProgress.FlashProcessSteps.Flashing;
+							SaveRestoreProcedure();
+						}
+						FMPreviousAddress = currentPosition;
+						partTimeSpan = watch.Elapsed;
+					}
+					AddStatusText("Flash Magic : " + e.Data);
+				}
+				else
+				{
+					bool flag5 = e.Data.IndexOf("Error", StringComparison.OrdinalIgnoreCase) >= 0;
+					if (flag5)
+					{
+						AddStatusText("Flash Magic :" + e.Data);
+					}
+				}
+				// Every non-empty line overwrites this flag, so it ends false only when the last
+				// line seen contains "Successfully completed".
+				progress.ProgressError = e.Data.IndexOf("Successfully completed", StringComparison.OrdinalIgnoreCase) < 0;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void AddStatusText(string t)
+		{
+			if (!string.IsNullOrEmpty(t))
+			{
+				// The suffix is added only when missing, so it is never doubled.
+				progress.StatusText = t + (t.EndsWith("STATUS_SUFFIX") ? "" : "STATUS_SUFFIX") + Environment.NewLine;
+				Log.ForContext<FWUpdateHelper>().Information("Sending " + instrument.Serialport?.PortName + " >>>> " + t);
+			}
+		}
+
+		private void AddAlertMessage(string t)
+		{
+			while (!string.IsNullOrEmpty(t))
+			{
+				progress.UserAlertMessage = t;
+				EventHandler eventHandler = gdd;
+				if (eventHandler != null)
+				{
+					eventHandler(this, new FlashUpdateProgressEventArgs(progress));
+				}
+				// Cleared after notifying, so later progress events do not repeat the alert.
+				progress.UserAlertMessage = string.Empty;
+				break;
+			}
+		}
+
+		public void AbortProcess()
+		{
+			cts.Cancel();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void KillFlashTasks()
+		{
+			// Each stop has its own try, so one failure does not skip the others.
+			bool flag = this.atloaderProcess != null && this.atloaderProcess.IsRunning();
+			if (flag)
+			{
+				try
+				{
+					this.atloaderProcess.Kill();
+				}
+				catch (Exception ex)
+				{
+					Log.ForContext<FWUpdateHelper>().Error("Problem trying to kill AtLoader process, details... " + ex.Message);
+				}
+			}
+			bool flag2 = this.flashMagicProcess != null && this.flashMagicProcess.IsRunning();
+			if (flag2)
+			{
+				try
+				{
+					this.flashMagicProcess.Kill();
+				}
+				catch (Exception ex)
+				{
+					Log.ForContext<FWUpdateHelper>().Error("Problem trying to kill FlashMagic process, details... " + ex.Message);
+				}
+			}
+			bool flag3 = this.xmodem != null;
+			if (flag3)
+			{
+				try
+				{
+					this.xmodem.CancelOperation();
+				}
+				catch (Exception ex)
+				{
+					Log.ForContext<FWUpdateHelper>().Error("Problem trying to abort Xmodem upload, details... " + ex.Message);
+				}
+			}
+		}
+	}
+}

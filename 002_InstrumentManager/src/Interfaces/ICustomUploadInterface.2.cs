@@ -1,0 +1,20 @@
+using System.Threading.Tasks;
+
+namespace InstrumentManager.Interfaces
+{
+    public interface ICustomUploadInterface
+    {
+        Task<bool> Upload();
+        /// <summary>
+        /// isInit is false when omitted.
+        /// </summary>
+        Task<bool> Download(bool isInit = false);
+
+        void OnProgressChangedRequest(double value);
+
+        /// <summary>
+        /// Reports a second progress value, separate from the one above.
+        /// </summary>
+        void OnMinorProgressChangedRequest(double val);
+    }
+}

@@ -1,0 +1,13 @@
+namespace InstrumentManager.Interfaces
+{
+    /// <summary>
+    /// Preconditions are a separate call from Run, so they can be checked without running the
+    /// patch.
+    /// </summary>
+    internal interface IPatch
+    {
+        int Run();
+        bool CheckPreConditions();
+        string Descrizione();
+    }
+}

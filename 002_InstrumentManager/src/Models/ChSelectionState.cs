@@ -1,0 +1,9 @@
+using InstrumentManager.Helpers;
+
+namespace InstrumentManager.Models
+{
+    /// <summary>
+    /// Auto is 0, so an unset ChSelectionState reads as Auto.
+    /// </summary>
+    public enum ChSelectionState { Auto, ManualReadOnly, ManualEdit }
+}

@@ -1,0 +1,8 @@
+using InstrumentManager.Interfaces;
+
+namespace InstrumentManager.Services
+{
+    internal partial class FormulasUploadService : ICustomUploadInterface, ICustomTabParameters
+    {
+    }
+}
