@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
 using InstrumentManager.Services.Data;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Services;
 using System.IO.Compression;
 using InstrumentManager.Helpers;

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using InstrumentManager.Windows;
 using InstrumentManager.Windows.ChildForms;

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.Windows.Dialogs;
 using Serilog;

@@ -7,9 +7,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using InstrumentManager.Ext;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
-using InstrumentManager.Models.Constants.Collections;
-using InstrumentManager.Models.Constants.Pars;
+using static InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 
 namespace InstrumentManager.Helpers

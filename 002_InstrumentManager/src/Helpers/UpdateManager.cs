@@ -1,7 +1,7 @@
 using InstrumentManager.Context;
 using InstrumentManager.Ext;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.ViewModels;
 using InstrumentManager.Windows;

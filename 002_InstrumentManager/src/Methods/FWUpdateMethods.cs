@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using System.IO;
 using InstrumentManager.Properties;
 using System.Runtime.CompilerServices;

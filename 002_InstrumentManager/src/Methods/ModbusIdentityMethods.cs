@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using Serilog;
 
 namespace InstrumentManager.Methods

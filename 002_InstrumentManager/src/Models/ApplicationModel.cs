@@ -1,4 +1,3 @@
-using Iit.Fibertest.XModemProtocol;
 using InstrumentManager.Configurations;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;

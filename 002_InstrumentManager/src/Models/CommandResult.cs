@@ -1,4 +1,4 @@
-using InstrumentManager.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 
 namespace InstrumentManager.Models
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using System.Windows.Media;
-using InstrumentManager.Models.Configuration;
+using static InstrumentManager.Models.Configuration;
 
 namespace InstrumentManager.Models
 {

@@ -10,7 +10,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
-using static Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using static InstrumentManager.Ext.Extensions;
 using static InstrumentManager.Helpers.IMUtilities;
 using static InstrumentManager.Properties.Warnings;

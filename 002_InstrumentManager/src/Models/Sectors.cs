@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
-using InstrumentManager.Helpers.FlashProgress;
-using InstrumentManager.Settings.UserSettings.Types;
+using static InstrumentManager.Models.FlashProgress;
 
 namespace InstrumentManager.Models
 {

@@ -12,7 +12,6 @@ using InstrumentManager.Ext;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
-using InstrumentManager.Shared;
 using InstrumentManager.Windows;
 using Serilog;
 

@@ -1,4 +1,3 @@
-using InstrumentManager.Exceptions;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Methods;

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using Serilog;
 
 namespace InstrumentManager.Services;

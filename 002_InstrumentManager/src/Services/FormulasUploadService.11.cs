@@ -1,9 +1,9 @@
 using InstrumentManager.Exceptions;
-using InstrumentManager.Ext.ConnectionTimers;
+using static InstrumentManager.Ext.ConnectionTimers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Parameters;
 using Serilog;
 using System;

@@ -1,10 +1,10 @@
 namespace InstrumentManager.Services
 {
-    using InstrumentManager.Ext.ConnectionTimers;
+    using static InstrumentManager.Ext.ConnectionTimers;
     using InstrumentManager.Helpers;
     using InstrumentManager.Interfaces;
     using InstrumentManager.Models;
-    using InstrumentManager.Models.Constants.Collections;
+    using static InstrumentManager.Models.Constants.Collections;
     using System;
     using System.Collections.Generic;
     using System.Threading.Tasks;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using InstrumentManager.Ext;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Models.Constants.ModbusHelperEnums;
 using InstrumentManager.Models.JSONSavableData;
 using InstrumentManager.ViewModels;

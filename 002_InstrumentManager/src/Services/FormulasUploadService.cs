@@ -9,8 +9,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using XK.ModbusLib;
-using InstrumentManager.Pages;
 
 namespace InstrumentManager.Services
 {

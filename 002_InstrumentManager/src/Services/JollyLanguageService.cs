@@ -5,7 +5,7 @@ using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.Services.Data;
 using InstrumentManager.UControls;

@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
 using InstrumentManager.Context;
-using InstrumentManager.Events;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;

@@ -1,4 +1,3 @@
-using InstrumentManager.DataModels;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
@@ -10,7 +9,6 @@ using Microsoft.Win32;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows.Controls;
-using XModemProtocol;
 
 namespace InstrumentManager.ViewModels
 {

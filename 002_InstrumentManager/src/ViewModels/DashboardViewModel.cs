@@ -2,7 +2,7 @@ using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using InstrumentManager.Services;
 using InstrumentManager.Windows;

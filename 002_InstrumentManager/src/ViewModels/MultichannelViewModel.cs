@@ -1,7 +1,7 @@
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Windows;
 using LiveCharts;
 using LiveCharts.Configurations;

@@ -1,5 +1,5 @@
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.ProfileDb;
 using System;
 using System.Collections.ObjectModel;

@@ -7,7 +7,7 @@ using System.Windows;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using LiveCharts;
 using LiveCharts.Configurations;

@@ -15,7 +15,7 @@ using LiveCharts.Wpf;
 using LiveCharts;
 using LiveCharts.Defaults;
 using InstrumentManager.Ext;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using LiveCharts.Configurations;
 using MoreLinq;
 

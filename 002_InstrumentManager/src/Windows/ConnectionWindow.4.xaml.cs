@@ -1,6 +1,6 @@
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using Serilog;
 using System;

@@ -6,7 +6,7 @@ using System.Windows;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using InstrumentManager.Services;
 using MoreLinq;

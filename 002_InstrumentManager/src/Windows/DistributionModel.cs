@@ -1,6 +1,5 @@
 using System;
 using InstrumentManager.Models;
-using Page = InstrumentManager.Models.Page;
 
 namespace InstrumentManager.Windows
 {

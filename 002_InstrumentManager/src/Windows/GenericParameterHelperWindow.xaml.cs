@@ -1,14 +1,9 @@
 using InstrumentManager.Ext;
-using InstrumentManager.Ext.ConnectionTimers;
+using static InstrumentManager.Ext.ConnectionTimers;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
-using InstrumentManager.Managers;
-using InstrumentManager.Managers.SaveContext;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Database.InstrumentProfiles;
-using InstrumentManager.Models.SectorsManagement;
 using InstrumentManager.Properties;
-using InstrumentManager.Protocols.USB.Communication;
 using LiveCharts;
 using Microsoft.Win32;
 using Newtonsoft.Json;

@@ -1,8 +1,8 @@
 using InstrumentManager.CustomMessageBox;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using InstrumentManager.ViewModels;
 using MoreLinq;

@@ -1,7 +1,7 @@
 using InstrumentManager.CustomMessageBox;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using Microsoft.Win32;
 using System;
@@ -11,7 +11,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 
 namespace InstrumentManager.Windows
 {

@@ -16,7 +16,7 @@ using System.Reflection;
 using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Controls;
-using InstrumentManager.Models.Constants.Collections;
+using static InstrumentManager.Models.Constants.Collections;
 
 namespace InstrumentManager.Windows
 {

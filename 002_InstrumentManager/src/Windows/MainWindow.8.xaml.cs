@@ -1,9 +1,9 @@
 using InstrumentManager.Enums;
 using InstrumentManager.Extensions;
-using InstrumentManager.Ext.ConnectionTimers;
+using static InstrumentManager.Ext.ConnectionTimers;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Modules;
 using InstrumentManager.Properties;
 using InstrumentManager.ServiceMode;

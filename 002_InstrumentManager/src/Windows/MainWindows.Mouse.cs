@@ -1,13 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using InstrumentManager.DbProcessor;
 using InstrumentManager.Helpers;
 using InstrumentManager.Properties;
 using System.Data.Entity;
 using System.Windows;
-using InstrumentManager.Command;
 using InstrumentManager.ViewModels;
-using InstrumentManager.Pages;
 using LiveCharts;
 using LiveCharts.Wpf;
 using LiveCharts.Helpers;
@@ -16,12 +13,10 @@ using InstrumentManager.Models;
 using Serilog;
 using System.Windows.Controls;
 using Application = System.Windows.Application;
-using InstrumentManager.Communications;
 using InstrumentManager.Ext;
 using System.Net.Sockets;
 using TaskScheduler = System.Threading.Tasks.TaskScheduler;
 using System.Windows.Media.Animation;
-using XModemProtocol;
 using System.Windows.Threading;
 using System.Media;
 

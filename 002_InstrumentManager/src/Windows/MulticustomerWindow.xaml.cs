@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 
 namespace InstrumentManager.Windows
 {

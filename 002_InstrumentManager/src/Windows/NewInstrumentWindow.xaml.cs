@@ -9,7 +9,7 @@ using System.Windows.Input;
 using InstrumentManager.Configurations;
 using InstrumentManager.Ext;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using Xceed.Wpf.Toolkit;
 

@@ -6,12 +6,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
-using InstrumentManager.Ext.ConnectionTimers;
+using static InstrumentManager.Ext.ConnectionTimers;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
 using InstrumentManager.UControls;
 using InstrumentManager.ViewModels;
-using Enums = InstrumentManager.Helpers.Enums;
 using Window = System.Windows.Window;
 
 namespace InstrumentManager.Windows

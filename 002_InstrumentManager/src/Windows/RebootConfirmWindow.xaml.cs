@@ -4,8 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
-using InstrumentManager.Models.Utilities;
+using static InstrumentManager.Models.Constants;
 
 namespace InstrumentManager.Windows
 {

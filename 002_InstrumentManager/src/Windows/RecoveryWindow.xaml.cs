@@ -12,10 +12,9 @@ using InstrumentManager.Context;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using MoreLinq;
-using XModemProtocol;
 
 namespace InstrumentManager.Windows
 {

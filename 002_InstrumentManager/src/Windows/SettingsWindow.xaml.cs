@@ -1,5 +1,5 @@
 using InstrumentManager.Helpers;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.UControls;
 using System;

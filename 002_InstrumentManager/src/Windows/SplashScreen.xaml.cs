@@ -8,11 +8,11 @@ using System.Windows.Controls.Primitives;
 using InstrumentManager.Context;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Constants;
+using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.ViewModels;
 using Serilog;
-using Constants = InstrumentManager.Models.Constants.Constants;
+using Constants = InstrumentManager.Models.Constants;
 
 namespace InstrumentManager.Windows
 {

@@ -6,7 +6,7 @@ namespace InstrumentManager.Windows
     using System.Windows.Controls;
     using System.Windows.Media;
     using Helpers;
-    using Models.Constants;
+    using static Models.Constants;
 
     using Color = System.Drawing.Color;
     using KnownColor = System.Drawing.KnownColor;
