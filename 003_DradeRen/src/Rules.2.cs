@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace DradeRen
 {
-    public class Rules
+    public partial class Rules
     {
         private static readonly int PARAMETER_OK = 0;
         private static readonly int PARAMETER_ERROR = 1;

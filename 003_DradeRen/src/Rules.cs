@@ -6,8 +6,9 @@ using System.Runtime.CompilerServices;
 
 namespace DradeRen
 {
-    public class Rules
+    public partial class Rules
     {
+#if false // Rules.2.cs defines these members for the build (Module keys); this copy keeps plain-text and "" keys.
         private const int PARAMETER_OK = 0;
         private const int PARAMETER_ERROR = 1;
         /// <summary>
@@ -39,6 +40,7 @@ namespace DradeRen
 
         private Dictionary<string, double> tmpList;
         private Dictionary<string, double> currentList = new Dictionary<string, double>();
+#endif
 
         public Rules()
         {
@@ -91,6 +93,7 @@ namespace DradeRen
             }
         }
 
+#if false // Rules.2.cs defines these members for the build (Module keys); this copy keeps plain-text and "" keys.
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitPrinter(int uartNumber, double parValue)
         {
@@ -390,5 +393,6 @@ namespace DradeRen
 
             return result;
         }
+#endif
     }
 }
