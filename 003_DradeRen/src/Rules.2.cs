@@ -212,7 +212,7 @@ namespace DradeRen
                         floatBytes[0] &= 247;
                         if (!BitConverter.IsLittleEndian)
                             Array.Reverse(floatBytes);
-                        Extensions.SecureAdd(tmpList, Module.v<string>(151637512), BitConverter.ToDouble(floatBytes, 0));
+                        Extensions.SecureAdd(tmpList, Module.v<string>(151637512), BitConverter.ToInt16(floatBytes, 0));
                     }
                 }
             }
@@ -256,7 +256,7 @@ namespace DradeRen
                         enableBytes[0] &= 247;
                         if (!BitConverter.IsLittleEndian)
                             Array.Reverse(enableBytes);
-                        Extensions.SecureAdd(tmpList, Module.u<string>(1359276241), BitConverter.ToDouble(enableBytes, 0));
+                        Extensions.SecureAdd(tmpList, Module.u<string>(1359276241), BitConverter.ToInt16(enableBytes, 0));
                     }
 
                     Extensions.SecureAdd(tmpList, Module.w<string>(1655106672), val > 999999 ? 999999 : val);
@@ -273,7 +273,7 @@ namespace DradeRen
                         disableBytes[0] &= 251;
                         if (!BitConverter.IsLittleEndian)
                             Array.Reverse(disableBytes);
-                        Extensions.SecureAdd(tmpList, Module.u<string>(1359276241), BitConverter.ToDouble(disableBytes, 0));
+                        Extensions.SecureAdd(tmpList, Module.u<string>(1359276241), BitConverter.ToInt16(disableBytes, 0));
                     }
                 }
             }
