@@ -175,6 +175,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string BuildTime {
+            get {
+                return ResourceManager.GetString("BuildTime", resourceCulture);
+            }
+        }
+        
         public static string BusyRead {
             get {
                 return ResourceManager.GetString("BusyRead", resourceCulture);
@@ -364,6 +370,12 @@ namespace InstrumentManager.Properties {
         public static string CopyAll {
             get {
                 return ResourceManager.GetString("CopyAll", resourceCulture);
+            }
+        }
+        
+        public static string CopyrightLabel {
+            get {
+                return ResourceManager.GetString("CopyrightLabel", resourceCulture);
             }
         }
         
@@ -673,6 +685,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string FiltersParamsNotFoundToAssemblyCustomTab {
+            get {
+                return ResourceManager.GetString("FiltersParamsNotFoundToAssemblyCustomTab", resourceCulture);
+            }
+        }
+        
         public static string ForceFWUpdateMess {
             get {
                 return ResourceManager.GetString("ForceFWUpdateMess", resourceCulture);
@@ -979,9 +997,33 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string LoadingDatabase {
+            get {
+                return ResourceManager.GetString("LoadingDatabase", resourceCulture);
+            }
+        }
+        
+        public static string LoadingDatabaseFailed {
+            get {
+                return ResourceManager.GetString("LoadingDatabaseFailed", resourceCulture);
+            }
+        }
+        
         public static string LoadPerc {
             get {
                 return ResourceManager.GetString("LoadPerc", resourceCulture);
+            }
+        }
+        
+        public static string log_ErrorReadingRegisters {
+            get {
+                return ResourceManager.GetString("log_ErrorReadingRegisters", resourceCulture);
+            }
+        }
+        
+        public static string log_ErrorWritingRegisters {
+            get {
+                return ResourceManager.GetString("log_ErrorWritingRegisters", resourceCulture);
             }
         }
         
@@ -1114,6 +1156,12 @@ namespace InstrumentManager.Properties {
         public static string Model {
             get {
                 return ResourceManager.GetString("Model", resourceCulture);
+            }
+        }
+        
+        public static string Msg0083_OutTimeoutTo_d_SecondsMenu {
+            get {
+                return ResourceManager.GetString("Msg0083_OutTimeoutTo_d_SecondsMenu", resourceCulture);
             }
         }
         
@@ -1315,6 +1363,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string Print_Different {
+            get {
+                return ResourceManager.GetString("Print_Different", resourceCulture);
+            }
+        }
+        
         public static string Print_Empty {
             get {
                 return ResourceManager.GetString("Print_Empty", resourceCulture);
@@ -1447,6 +1501,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string RallyFWFiles {
+            get {
+                return ResourceManager.GetString("RallyFWFiles", resourceCulture);
+            }
+        }
+        
         public static string Read {
             get {
                 return ResourceManager.GetString("Read", resourceCulture);
@@ -1456,6 +1516,12 @@ namespace InstrumentManager.Properties {
         public static string ReadWeight {
             get {
                 return ResourceManager.GetString("ReadWeight", resourceCulture);
+            }
+        }
+        
+        public static string Ready {
+            get {
+                return ResourceManager.GetString("Ready", resourceCulture);
             }
         }
         
@@ -1570,6 +1636,12 @@ namespace InstrumentManager.Properties {
         public static string ScaricoDisattivo {
             get {
                 return ResourceManager.GetString("ScaricoDisattivo", resourceCulture);
+            }
+        }
+        
+        public static string SearchingForUpdates {
+            get {
+                return ResourceManager.GetString("SearchingForUpdates", resourceCulture);
             }
         }
         
@@ -1993,6 +2065,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string UpdateCancellationWarning {
+            get {
+                return ResourceManager.GetString("UpdateCancellationWarning", resourceCulture);
+            }
+        }
+        
         public static string UpdateFailedMessage {
             get {
                 return ResourceManager.GetString("UpdateFailedMessage", resourceCulture);
@@ -2050,6 +2128,12 @@ namespace InstrumentManager.Properties {
         public static string WaitingForReboot {
             get {
                 return ResourceManager.GetString("WaitingForReboot", resourceCulture);
+            }
+        }
+        
+        public static string Warning {
+            get {
+                return ResourceManager.GetString("Warning", resourceCulture);
             }
         }
         

@@ -47,6 +47,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string Because_E057 {
+            get {
+                return ResourceManager.GetString("Because_E057", resourceCulture);
+            }
+        }
+        
         public static string CharsetNotFound {
             get {
                 return ResourceManager.GetString("CharsetNotFound", resourceCulture);
@@ -92,6 +98,12 @@ namespace InstrumentManager.Properties {
         public static string DL005 {
             get {
                 return ResourceManager.GetString("DL005", resourceCulture);
+            }
+        }
+        
+        public static string DL007 {
+            get {
+                return ResourceManager.GetString("DL007", resourceCulture);
             }
         }
         
@@ -551,6 +563,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string E104 {
+            get {
+                return ResourceManager.GetString("E104", resourceCulture);
+            }
+        }
+        
         public static string EBus {
             get {
                 return ResourceManager.GetString("EBus", resourceCulture);
@@ -695,9 +713,27 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string EX001 {
+            get {
+                return ResourceManager.GetString("EX001", resourceCulture);
+            }
+        }
+        
         public static string FW {
             get {
                 return ResourceManager.GetString("FW", resourceCulture);
+            }
+        }
+        
+        public static string FW004 {
+            get {
+                return ResourceManager.GetString("FW004", resourceCulture);
+            }
+        }
+        
+        public static string FW007 {
+            get {
+                return ResourceManager.GetString("FW007", resourceCulture);
             }
         }
         
@@ -890,6 +926,12 @@ namespace InstrumentManager.Properties {
         public static string I017 {
             get {
                 return ResourceManager.GetString("I017", resourceCulture);
+            }
+        }
+        
+        public static string I018 {
+            get {
+                return ResourceManager.GetString("I018", resourceCulture);
             }
         }
         
@@ -1274,6 +1316,30 @@ namespace InstrumentManager.Properties {
         public static string I083 {
             get {
                 return ResourceManager.GetString("I083", resourceCulture);
+            }
+        }
+        
+        public static string inexistentEntry_E021 {
+            get {
+                return ResourceManager.GetString("inexistentEntry_E021", resourceCulture);
+            }
+        }
+        
+        public static string InternetConnection_E056 {
+            get {
+                return ResourceManager.GetString("InternetConnection_E056", resourceCulture);
+            }
+        }
+        
+        public static string OnlineVersion_E022 {
+            get {
+                return ResourceManager.GetString("OnlineVersion_E022", resourceCulture);
+            }
+        }
+        
+        public static string onlineVersionFile_E023 {
+            get {
+                return ResourceManager.GetString("onlineVersionFile_E023", resourceCulture);
             }
         }
         
