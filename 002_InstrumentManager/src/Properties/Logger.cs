@@ -1,0 +1,7 @@
+namespace InstrumentManager.Properties
+{
+    public static class Logger
+    {
+        public const string ExceptionMessage = "ExceptionMessage";
+    }
+}
