@@ -1,4 +1,3 @@
-using InstrumentManager.Model;
 using System.Data.Entity;
 
 namespace InstrumentManager.Context
