@@ -411,7 +411,7 @@ set
 
             // Subscribe to events
             help.BootRequestEventHandler += (object o, EventArgs ea) => ShowBootDialog((BootRequestEventArgs)ea);
-            help.RebootRequestEventHandler += (object o, EventArgs ea) => ShowRebootDialog((RebootRequestEventArgs)ea);
+            help.RebootRequestEventHandler += (object o, EventArgs ea) => ShowRebootDialog((BootRequestEventArgs)ea);
             help.ProgressChangedRequest += (object o, EventArgs ea) =>
             {
                 // Args that are not FlashUpdateProgressEventArgs give null and are ignored.
@@ -494,7 +494,7 @@ set
         }
 
         [SuppressMessage("Style", "IDE0060:Remove unused parameter", Justification = "<Pending>")]
-        private void ShowRebootDialog(RebootRequestEventArgs args)
+        private void ShowRebootDialog(BootRequestEventArgs args)
         {
             bool? ret = false;
             RebootConfirmWindow rebootDialog = null;
@@ -509,11 +509,11 @@ set
 
             if (ret == true)
             {
-                args.status = RebootRequestEventArgs.RequestStatus.ACCEPTED;
+                args.status = BootRequestEventArgs.RequestStatus.ACCEPTED;
             }
             else
             {
-                args.status = RebootRequestEventArgs.RequestStatus.REFUSED;
+                args.status = BootRequestEventArgs.RequestStatus.REFUSED;
             }
 
             mre.Set();

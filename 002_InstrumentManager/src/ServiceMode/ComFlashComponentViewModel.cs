@@ -375,7 +375,7 @@ namespace InstrumentManager.ServiceMode
         }
         private BootRequestEventArgs bootEventArgs;
 
-        private RebootRequestEventArgs rebootEventArgs;
+        private BootRequestEventArgs rebootEventArgs;
 
         private AutoResetEvent mre;
         public Dictionary<string, string> FirmwareUpdateVersionSettings
@@ -545,7 +545,7 @@ namespace InstrumentManager.ServiceMode
 
                 help.RebootRequestEventHandler += (object o, EventArgs ea) =>
                 {
-                    rebootEventArgs = (RebootRequestEventArgs)ea;
+                    rebootEventArgs = (BootRequestEventArgs)ea;
 
                     ShowRebootConfirm = true;
                 };
@@ -645,7 +645,7 @@ namespace InstrumentManager.ServiceMode
             ShowRebootConfirm = false;
 
             // Reboot has only an accept path.
-            rebootEventArgs.status = RebootRequestEventArgs.RequestStatus.ACCEPTED;
+            rebootEventArgs.status = BootRequestEventArgs.RequestStatus.ACCEPTED;
 
             mre.Set();
         }

@@ -7,7 +7,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
-using InstrumentManager.Helpers.CommandsAndTasks;
 using InstrumentManager.Models;
 using InstrumentManager.ViewModels;
 using InstrumentManager.Properties;

@@ -7,7 +7,6 @@ using System.Windows;
 using InstrumentManager.ViewModels;
 using LiveCharts;
 using LiveCharts.Wpf;
-using LiveCharts.Helpers;
 using Message = InstrumentManager.Properties.Messages;
 using InstrumentManager.Models;
 using Serilog;

@@ -1,0 +1,61 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace InstrumentManager.Ext
+{
+    /// <summary>
+    /// Runs TickTask every interval, each tick after the previous one has finished.
+    /// </summary>
+    public class AsyncTimer
+    {
+        private readonly TimeSpan interval;
+        private CancellationTokenSource cts;
+        private Task loop;
+
+        public AsyncTimer(TimeSpan interval, bool start)
+        {
+            this.interval = interval;
+            if (start)
+                Start();
+        }
+
+        public Func<Task> TickTask { get; set; }
+
+        public bool IsEnabled => loop != null && !loop.IsCompleted;
+
+        public void Start()
+        {
+            if (IsEnabled)
+                return;
+            cts = new CancellationTokenSource();
+            loop = Run(cts.Token);
+        }
+
+        public async Task StopAsync()
+        {
+            if (loop == null)
+                return;
+            cts.Cancel();
+            await loop;
+        }
+
+        private async Task Run(CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    await Task.Delay(interval, token);
+                }
+                catch (TaskCanceledException)
+                {
+                    return;
+                }
+
+                if (TickTask != null)
+                    await TickTask();
+            }
+        }
+    }
+}
