@@ -12,6 +12,7 @@ using System.Windows.Threading;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
+using Constants = InstrumentManager.Models.Constants;
 using InstrumentManager.ServiceMode;
 using InstrumentManager.Services;
 using InstrumentManager.Windows;
@@ -44,7 +45,7 @@ namespace InstrumentManager
 
                 // The switch caps every sink, so the Verbose level given to the console only
                 // applies when verbose logging is enabled in settings.
-                logLevelSwitch.MinimumLevel = Properties.Settings.Default.UseVerboseLogging ? LogEventLevel.Verbose : LogEventLevel.Information;
+                logLevelSwitch.MinimumLevel = InstrumentManager.Properties.Settings.Default.UseVerboseLogging ? LogEventLevel.Verbose : LogEventLevel.Information;
 
                 // With daily rolling, Serilog adds the date to the file name and starts a new file
                 // each day.
@@ -61,7 +62,7 @@ namespace InstrumentManager
                 if (!this.CheckStartupFileFolders())
                 {
                     Log.ForContext<App>().Fatal("Startup files or folders not found");
-                    MessageBox.Show(Properties.Warnings.E062);
+                    MessageBox.Show(InstrumentManager.Properties.Warnings.E062);
                     Shutdown(-1);
                     return;
                 }
@@ -71,21 +72,21 @@ namespace InstrumentManager
                     new PatchService();
                 }
 
-                if (Properties.Settings.Default.UpgradeRequired)
+                if (InstrumentManager.Properties.Settings.Default.UpgradeRequired)
                 {
                     // Upgrade brings user settings over from the previous version; clearing and
                     // saving the flag keeps it from running on every start.
-                    Properties.Settings.Default.Upgrade();
-                    Properties.Settings.Default.UpgradeRequired = false;
-                    Properties.Settings.Default.Save();
+                    InstrumentManager.Properties.Settings.Default.Upgrade();
+                    InstrumentManager.Properties.Settings.Default.UpgradeRequired = false;
+                    InstrumentManager.Properties.Settings.Default.Save();
                 }
 
                 // MinValue means no check has been recorded yet, so the first run becomes the
                 // reference point.
-                if(Properties.Settings.Default.LastUpdateCheck == DateTime.MinValue)
+                if(InstrumentManager.Properties.Settings.Default.LastUpdateCheck == DateTime.MinValue)
                 {
-                    Properties.Settings.Default.LastUpdateCheck = DateTime.Now;
-                    Properties.Settings.Default.Save();
+                    InstrumentManager.Properties.Settings.Default.LastUpdateCheck = DateTime.Now;
+                    InstrumentManager.Properties.Settings.Default.Save();
                 }
 
                 // Entity Framework connection strings resolve |DataDirectory| from this value, so
@@ -101,12 +102,12 @@ namespace InstrumentManager
                     // Themes are matched by file name without extension. If there is no match, the
                     // first file is used and its name is saved. An empty folder makes new
                     // Uri(null) throw, which ends in the catch below.
-                    var theme = Directory.GetFiles(Constants.Paths.Themes).FirstOrDefault(p => Path.GetFileNameWithoutExtension(p) == Properties.Settings.Default.Theme);
+                    var theme = Directory.GetFiles(Constants.Paths.Themes).FirstOrDefault(p => Path.GetFileNameWithoutExtension(p) == InstrumentManager.Properties.Settings.Default.Theme);
                     if (theme is null)
                     {
                         theme = Directory.GetFiles(Constants.Paths.Themes).FirstOrDefault();
-                        Properties.Settings.Default.Theme = Path.GetFileNameWithoutExtension(theme);
-                        Properties.Settings.Default.Save();
+                        InstrumentManager.Properties.Settings.Default.Theme = Path.GetFileNameWithoutExtension(theme);
+                        InstrumentManager.Properties.Settings.Default.Save();
                     }
 
                     var uri         = new Uri(theme);
@@ -118,13 +119,13 @@ namespace InstrumentManager
                 }
                 catch
                 {
-                    MessageBox.Show(Properties.Warnings.E062);
+                    MessageBox.Show(InstrumentManager.Properties.Warnings.E062);
                     Shutdown(-1);
                     return;
                 }
 
                 // The culture is set before any window is created, so all windows pick it up.
-                InstrumentManager.Helpers.IMUtilities.SetGlobalCulture(CultureInfo.GetCultureInfo(Properties.Settings.Default.Language));
+                InstrumentManager.Helpers.IMUtilities.SetGlobalCulture(CultureInfo.GetCultureInfo(InstrumentManager.Properties.Settings.Default.Language));
 
                 for(int i=0;i< e.Args.Length;i++)
                 {
@@ -148,8 +149,8 @@ namespace InstrumentManager
 
                         if (allCultures.Any(p => p.TwoLetterISOLanguageName.Equals(language,StringComparison.CurrentCultureIgnoreCase)))
                         {
-                            Properties.Settings.Default.Language = language;
-                            Properties.Settings.Default.Save();
+                            InstrumentManager.Properties.Settings.Default.Language = language;
+                            InstrumentManager.Properties.Settings.Default.Save();
                             Log.ForContext<App>().Information("Language: " + language.ToUpper());
                             Log.ForContext<App>().Information("Finalizacion lectura parametros inicio");
                             Shutdown(0);

@@ -1,7 +1,6 @@
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
 using System.Collections.Generic;
-using System.IO.Ports;
 using System.Linq;
 
 namespace InstrumentManager.Ext
@@ -58,19 +57,23 @@ namespace InstrumentManager.Ext
             return ParameterHelper.GetParameter(parameters, name);
         }
 
+        public static bool DoubleEquals(this double first, double second) => IMUtilities.DoubleEquals(first, second);
+
+        public static bool DoubleEquals(this double first, double second, int decimals) => IMUtilities.DoubleEquals(first, second, decimals);
+
+        public static string ResxOrDefault(this string key, System.Type resources) => IMUtilities.ResxOrDefault(key, resources);
+
+        public static HwType TypeFromCode(this int hwCode) => IMUtilities.TypeFromCode(hwCode);
+
+        public static int ChannelsNumberFromCode(this int hwCode, Instrument instrument) => IMUtilities.ChannelsNumberFromCode(hwCode, instrument);
+
+        public static string VersionToString(this System.Version version) => IMUtilities.VersionToString(version);
+
+        public static string ModbusErrorVerbose(this Constants.Collections.ModbusError error) => ConstantsGetters.ModbusErrorVerbose(error);
+
         public static string Parenthesed(this string text)
         {
             return $"({text})";
-        }
-
-        /// <summary>
-        /// Reads every byte waiting in the port's input buffer.
-        /// </summary>
-        public static byte[] ReadAll(this SerialPort port)
-        {
-            var buffer = new byte[port.BytesToRead];
-            int read = port.Read(buffer, 0, buffer.Length);
-            return buffer.Take(read).ToArray();
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using InstrumentManager.Ext;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
+using Constants = InstrumentManager.Models.Constants;
 using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using Serilog;
@@ -78,7 +79,7 @@ namespace InstrumentManager.Helpers
         }
 
         public static async Task<CommandResult> ManageCommandSimple(Instrument instrument, ushort command,
-                                                                    bool usesEcho,
+                                                                    bool usesEcho = true,
                                                                     bool silent = false,
                                                                     int timeoutMilliseconds = 60000,
                                                                     int innerDelay = 50)

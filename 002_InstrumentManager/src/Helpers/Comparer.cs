@@ -1,3 +1,4 @@
+using InstrumentManager.Ext;
 using InstrumentManager.Configurations;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;

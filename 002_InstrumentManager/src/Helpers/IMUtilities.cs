@@ -138,7 +138,7 @@ namespace InstrumentManager.Helpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string VersionToString(this Version v)
+        public static string VersionToString(Version v)
         {
             // Revision is dropped. A Version built from two parts has Build -1 and prints
             // "1.2.-1".
@@ -187,7 +187,7 @@ namespace InstrumentManager.Helpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string ResxOrDefault(this string key, Type resources)
+        public static string ResxOrDefault(string key, Type resources)
         {
             if (key == null)
                 return string.Empty;
@@ -346,7 +346,7 @@ namespace InstrumentManager.Helpers
         #region Hwcode
 
         // From HwCode to Type
-        public static HwType TypeFromCode(this int hwCode)
+        public static HwType TypeFromCode(int hwCode)
         {
             // Ranges are inclusive. Any code outside them, including 0 and negatives, is Tlb.
             switch (hwCode)
@@ -377,7 +377,7 @@ namespace InstrumentManager.Helpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int ChannelsNumberFromCode(this int hwCode, Instrument instrument = null)
+        public static int ChannelsNumberFromCode(int hwCode, Instrument instrument = null)
         {
             if (TypeFromCode(hwCode) == HwType.Multichannel)
             {
@@ -517,14 +517,14 @@ namespace InstrumentManager.Helpers
             }
         }
 
-        public static bool DoubleEquals(this double first, double second)
+        public static bool DoubleEquals(double first, double second)
         {
             // Math.Round sends halves to the even integer: 2.5 becomes 2, so it matches 2.4 but
             // not 3. CompareTo treats two NaNs as equal.
             return Math.Round(first).CompareTo(Math.Round(second)) == 0;
         }
 
-        public static bool DoubleEquals(this double first, double second, int decimals)
+        public static bool DoubleEquals(double first, double second, int decimals)
         {
             // Same rule at the given digits: 0.125 rounds to 0.12 and matches 0.12.
             return Math.Round(first, decimals).CompareTo(Math.Round(second, decimals)) == 0;

@@ -9,6 +9,7 @@ using InstrumentManager.Properties;
 using InstrumentManager.Ext;
 using Serilog;
 using InstrumentManager.Models;
+using Constants = InstrumentManager.Models.Constants;
 using static InstrumentManager.Models.Constants;
 using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Methods;
@@ -440,7 +441,7 @@ namespace InstrumentManager.Helpers
         /// <param name="command">Command to send</param>
         /// <param name="Sp">Serialport to send the command</param>
         /// <param name="timeoutMilliseconds">Time in ms idle to stop trying to</param>
-        /// <param name="delay">Time in ms to wait before verifying the operation status</param>
+        /// <param name="innerDelay">Time in ms to wait before verifying the operation status</param>
         /// <returns></returns>
         private async Task<CommandResult> SendCommandProcedureAsync(SerialPort Sp, ushort command, bool usesEcho, ushort echoRegister, int timeoutMilliseconds, int delay = 50)
         {
@@ -508,17 +509,17 @@ namespace InstrumentManager.Helpers
         /// <param name="command">Command to send</param>
         /// <param name="Sp">Serialport to send the command</param>
         /// <param name="timeoutMilliseconds">Time in ms idle to stop trying to</param>
-        /// <param name="delay">Time in ms to wait before verifying the operation status</param>
+        /// <param name="innerDelay">Time in ms to wait before verifying the operation status</param>
         /// <returns></returns>
-        public async Task<CommandResult> SendCommandAsync(SerialPort Sp, ushort command, bool usesEcho, ushort echoRegister, int timeoutMilliseconds = 60000, int delay = 50)
+        public async Task<CommandResult> SendCommandAsync(SerialPort Sp, ushort command, bool usesEcho, ushort echoRegister = 0, int timeoutMilliseconds = 60000, int innerDelay = 50)
         {
-            return await SendCommandProcedureAsync(Sp, command, usesEcho, echoRegister, timeoutMilliseconds, delay);
+            return await SendCommandProcedureAsync(Sp, command, usesEcho, echoRegister, timeoutMilliseconds, innerDelay);
         }
 
         #endregion
 
         #region Higher level functions
-        public async Task<Weight> ReadWeightAsync(Instrument selectedInstrument, bool readMvv, bool reade10)
+        public async Task<Weight> ReadWeightAsync(Instrument selectedInstrument, bool readMvv = true, bool reade10 = false)
         {
             ushort[] msg = new ushort[8];
             ushort[] msgE10 = new ushort[4];

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using InstrumentManager.Ext;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;

@@ -2,6 +2,8 @@ using InstrumentManager.Context;
 using InstrumentManager.Ext;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
+using Constants = InstrumentManager.Models.Constants;
+using Parameters = InstrumentManager.Context.Parameters;
 using InstrumentManager.Properties;
 using Serilog;
 using System;

@@ -325,13 +325,13 @@ namespace InstrumentManager.Helpers
             const int retryTimeout = 100; // ms
             const ushort regStart = 0x1000;
 
-            byte[] data = null;
+            byte[] data = new byte[0x100];
 
             // wait for instrument response
             ModbusError err;
             // Polls every 100 ms until the instrument answers Ok. Unauthorized, NoData and Com end
             // the read with null, and any other error is retried with no limit.
-            while ((err = await modbusHelper.ReadStreamingAsync(instrument.Serialport, (ushort)(regStart + pageIndex), 0x100)) != ModbusError.Ok)
+            while ((err = await modbusHelper.ReadStreamingAsync(instrument.Serialport, (ushort)(regStart + pageIndex), data)) != ModbusError.Ok)
             {
                 if (err == ModbusError.Unauthorized)
                 {
@@ -359,16 +359,13 @@ namespace InstrumentManager.Helpers
 
             // The request is sent again after the wait, and only this second reply is read from
             // the port.
-            err = await modbusHelper.ReadStreamingAsync(instrument.Serialport, (ushort)(regStart + pageIndex), 0x100);
+            err = await modbusHelper.ReadStreamingAsync(instrument.Serialport, (ushort)(regStart + pageIndex), data);
 
             if (err != ModbusError.Ok)
             {
                 ShowError(err);
                 return null;
             }
-
-            // The first three bytes of the reply are dropped and at most 256 data bytes are kept.
-            data = instrument.Serialport.ReadAll().Skip(3).Take(0x100).ToArray();
 
             const byte secretGood1 = 0x87;
             const byte secretGood2 = 0;

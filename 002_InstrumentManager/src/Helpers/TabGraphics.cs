@@ -47,7 +47,7 @@ namespace InstrumentManager.Helpers
             {
                 bindingBackground.Source = parameter;
                 bindingBackground.Path = new PropertyPath(
-                    nameof(Parameter.Bg_Color_Parameter));
+                    nameof(Parameter.EffectiveCorrectValue));
                 bindingBackground.Mode = BindingMode.OneWay;
                 bindingBackground.Converter = new CorrectValueColorConverter();
                 bindingBackground.ConverterParameter = "Background";
@@ -57,7 +57,7 @@ namespace InstrumentManager.Helpers
             {
                 bindingBorderBrush.Source = parameter;
                 bindingBorderBrush.Path = new PropertyPath(
-                    nameof(Parameter.Bg_Color_Parameter));
+                    nameof(Parameter.EffectiveCorrectValue));
                 bindingBorderBrush.Mode = BindingMode.OneWay;
                 bindingBorderBrush.Converter = new CorrectValueColorConverter();
                 bindingBorderBrush.ConverterParameter = "Foreground";
@@ -111,7 +111,7 @@ namespace InstrumentManager.Helpers
             Binding bindingTotalText = new Binding();
             {
                 bindingTotalText.Source = parameter;
-                bindingTotalText.Path = new PropertyPath(nameof(Parameter.TotalText));
+                bindingTotalText.Path = new PropertyPath(nameof(Parameter.LabelValue));
                 bindingTotalText.Mode = BindingMode.OneWay;
                 bindingTotalText.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
             }
@@ -280,11 +280,11 @@ namespace InstrumentManager.Helpers
                     VerticalContentAlignment = VerticalAlignment.Center,
                     Name = "parameter" + parameter.Name + "Value",
                 };
-                // The Value binding replaces the LabelValue content set just above.
+                // The CurrentValue binding replaces the LabelValue content set just above.
                 valueLabel.SetBinding(ContentControl.ContentProperty, new Binding()
                 {
                     Source = parameter,
-                    Path = new PropertyPath(nameof(Parameter.Value)),
+                    Path = new PropertyPath(nameof(Parameter.CurrentValue)),
                     Mode = BindingMode.OneWay,
                     UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                 });
@@ -306,7 +306,7 @@ namespace InstrumentManager.Helpers
                     };
                     // Every editor binding here is OneWay, so typing or selecting in the control
                     // never writes back to the parameter through the binding.
-                    ipTextBox.SetBinding(TextBox.TextProperty, new Binding(nameof(Parameter.Value))
+                    ipTextBox.SetBinding(TextBox.TextProperty, new Binding(nameof(Parameter.CurrentValue))
                     {
                         Source = parameter,
                         Mode = BindingMode.OneWay,
@@ -342,7 +342,7 @@ namespace InstrumentManager.Helpers
                         };
                         // SelectedValuePath makes Value match against each item's CommandValue. If
                         // no item has that value, the combo shows no selection.
-                        combo.SetBinding(ComboBox.SelectedValueProperty, new Binding(nameof(Parameter.Value))
+                        combo.SetBinding(ComboBox.SelectedValueProperty, new Binding(nameof(Parameter.CurrentValue))
                         {
                             Source = parameter,
                             Mode = BindingMode.OneWay,
@@ -356,8 +356,8 @@ namespace InstrumentManager.Helpers
                             Name = "parameter" + parameter.Name + "TextNumericBox",
                             TabIndex = tabIndex + 1,
                         };
-                        // Only the item list is bound here. Value has no binding on this control.
-                        list.SetBinding(MultiSelectionComboBox.ItemsSourceProperty, new Binding(nameof(Parameter.AllowedValues))
+                        // Only the item list is bound here. CurrentValue has no binding on this control.
+                        list.SetBinding(MultiSelectionComboBox.ItemsSourceProperty, new Binding(nameof(Parameter.ComboValues))
                         {
                             Source = parameter,
                             Mode = BindingMode.OneWay,
@@ -374,7 +374,7 @@ namespace InstrumentManager.Helpers
                             Name = "parameter" + parameter.Name + "Check",
                             TabIndex = tabIndex + 1,
                         };
-                        check.SetBinding(CheckBox.IsCheckedProperty, new Binding(nameof(Parameter.Value))
+                        check.SetBinding(CheckBox.IsCheckedProperty, new Binding(nameof(Parameter.CurrentValue))
                         {
                             Source = parameter,
                             Mode = BindingMode.OneWay,
@@ -395,7 +395,7 @@ namespace InstrumentManager.Helpers
                                 "TextNumericBox",
                                 TabIndex = tabIndex + 1,
                             };
-                            numericBox.SetBinding(TextBox.TextProperty, new Binding(nameof(Parameter.Value))
+                            numericBox.SetBinding(TextBox.TextProperty, new Binding(nameof(Parameter.CurrentValue))
                             {
                                 Source = parameter,
                                 Mode = BindingMode.OneWay,

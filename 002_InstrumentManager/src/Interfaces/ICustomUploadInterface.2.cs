@@ -1,9 +1,16 @@
+using InstrumentManager.Models;
 using System.Threading.Tasks;
 
 namespace InstrumentManager.Interfaces
 {
     public interface ICustomUploadInterface
     {
+        Instrument Instrument { get; set; }
+
+        bool AutoUpload { get; }
+
+        bool AutoDownload { get; }
+
         Task<bool> Upload();
         /// <summary>
         /// isInit is false when omitted.

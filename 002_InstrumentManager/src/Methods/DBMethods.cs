@@ -46,7 +46,7 @@ namespace InstrumentManager.Methods
 							FirmwareFrom = loopFW,
 							FirmwareTo = minFW,
 							Programs = instr.InstrumentPrograms.Select(p => p.Programs.Code).ToList(),
-							Approvals = Constants.Collections.ExistingApprovalStates.Where(p => instr.InstrumentLegals.Select(x => x.Legals.Legal).Contains(p.Code)).ToList(),
+							Approvals = Models.Constants.Collections.ExistingApprovalStates.Where(p => instr.InstrumentLegals.Select(x => x.Legals.Legal).Contains(p.Code)).ToList(),
 							UC = instr.uC,
 							IsLegacy = instr.IsLegacy == 1,
 							IsHidden = instr.IsHidden,
@@ -133,7 +133,7 @@ namespace InstrumentManager.Methods
 						// When an instrument has no approvals, it gets all existing approval
 						// states. This assigns the shared collection itself, so changing this list
 						// also changes it for every such instrument.
-						if (instrument.Approvals.Count == 0) { instrument.Approvals = Constants.Collections.ExistingApprovalStates; }
+						if (instrument.Approvals.Count == 0) { instrument.Approvals = Models.Constants.Collections.ExistingApprovalStates; }
 
 						instrList.Add(instrument);
 					}

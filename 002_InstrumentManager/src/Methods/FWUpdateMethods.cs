@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants;

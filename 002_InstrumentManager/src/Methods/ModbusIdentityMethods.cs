@@ -111,14 +111,14 @@ namespace InstrumentManager.Methods
             int hwCode = identity.HwCode;
 
             var type = (IMUtilities.TypeFromCode(hwCode));
-            if (!Constants.SwCodeRegisters.ContainsKey(type))
+            if (!Models.Constants.SwCodeRegisters.ContainsKey(type))
             {
                 // -1 marks a hardware type with no software-code register; the caller then flags
                 // an update and gives up on the identity.
                 return -1;
             }
 
-            ushort swCodeReg = Constants.SwCodeRegisters[type];
+            ushort swCodeReg = Models.Constants.SwCodeRegisters[type];
 
             var swCode = await modbusHelper.ReadSoftwareCode(port, swCodeReg);
 
@@ -127,7 +127,7 @@ namespace InstrumentManager.Methods
             /*
              * Manage virtual hardware codes
              */
-            foreach ((int, int, int) t in Constants.VirtualHwCodes)
+            foreach ((int, int, int) t in Models.Constants.VirtualHwCodes)
             {
                 // The first matching entry wins, so table order sets precedence; a second value of
                 // -1 matches any software code, and with no match the physical code is returned

@@ -14,7 +14,8 @@ namespace InstrumentManager.Models
         public bool IsActive { get => isActive; set { isActive = value; OnPropertyChanged(); } }
         public bool IsDetected { get => isDetected; set { isDetected = value; OnPropertyChanged(); } }
         public bool IsEqualized { get => isEqualized; set { isEqualized = value; OnPropertyChanged(); } }
+        public bool IsError { get; set; }
 
-        public object Clone() => new ChannelListItem { Id = Id, Name = Name, IsActive = IsActive, IsDetected = IsDetected, IsEqualized = IsEqualized };
+        public object Clone() => new ChannelListItem { Id = Id, Name = Name, IsActive = IsActive, IsDetected = IsDetected, IsEqualized = IsEqualized, IsError = IsError };
     }
 }

@@ -59,6 +59,42 @@ namespace InstrumentManager.Models
 		public const string ConfigurationFileFilter = "Lac files (*.lac)|*.lac";
 
 		/// <summary>
+		/// The rules library in BaseAppData, and the downloaded copy that replaces it at the next start.
+		/// </summary>
+		public const string DLL_FILE = "DradeRen.dll";
+
+		public const string DLL_TEST_FILE = DLL_FILE + Update.NewFileSuffix;
+
+		/// <summary>
+		/// A database file left in BaseAppData by an earlier download; the splash screen deletes it.
+		/// </summary>
+		public const string DbFileName = "VAAdb.fdb";
+
+		public const string PELRENIA_CUSTOM_CLIENT = "Pelrenia";
+
+		/// <summary>
+		/// Column of the found-instruments grid hidden while scanning.
+		/// </summary>
+		public const string DeviceIndex = "DeviceIndex";
+
+		/// <summary>
+		/// Parameter names the dashboard reads.
+		/// </summary>
+		public const string RMV_FullScale_Parameter = "RMV_FullScale";
+		public const string Setpoint_FS_Weight_CParameter = "Setpoint_FS_Weight";
+		public const string Setpoint_S_Enable_CParameterId = "Setpoint_S_Enable_";
+		public const string Setpoint_S_Type_CParameterId = "Setpoint_S_Type_";
+
+		/// <summary>
+		/// Name suffixes of the controls built for a parameter.
+		/// </summary>
+		public static class XamlNames
+		{
+			public const string LockIconString = "Lock";
+			public const string ComboBoxNameSuffix = "ComboBox";
+		}
+
+		/// <summary>
 		/// Hidden tabs.
 		/// </summary>
 		public const string HiddenTabName = "tab_Hidden";
@@ -279,6 +315,17 @@ namespace InstrumentManager.Models
 			public static string RestoreDataFiles;
 
 			/// <summary>
+			/// The application component in BaseAppData whose version the update check compares.
+			/// </summary>
+			public const string AppFileName = DLL_FILE;
+
+			/// <summary>
+			/// A stored configuration's extension, and the extension of the custom data saved beside it.
+			/// </summary>
+			public const string McConfs = ConfigurationFileExtension;
+			public const string McConfDatasExt = CustomTabConfigurationFileExtension;
+
+			/// <summary>
 			/// Assigned only when UpdatePaths is called without a sub-customer.
 			/// </summary>
 			public static string SubCustomersFolder;
@@ -299,6 +346,11 @@ namespace InstrumentManager.Models
 			/// Bytes representing the string "MENU".
 			/// </summary>
 			public static readonly byte[] MenuBytes;
+
+			/// <summary>
+			/// The first four bytes of MenuBytes read as a tag name.
+			/// </summary>
+			public static readonly string MenuBytesString;
 			
 			/// <summary>
 			/// Identifier of the "Alibi" option.
@@ -455,6 +507,8 @@ namespace InstrumentManager.Models
 				{
 					0x00, 0x4D, 0x00, 0x45, 0x00, 0x4E, 0x00, 0x55
 				};
+
+				MenuBytesString = System.Text.Encoding.Default.GetString(MenuBytes, 0, 4);
 			}
 		}
 		
@@ -493,6 +547,28 @@ namespace InstrumentManager.Models
 			public const string ENTRY_CHS_PREFIX = "CHS-";
 
 			public const string InternalUpdateChannel = "jalvotorInternal";
+
+			/// <summary>
+			/// Keys of the versions file, and the files named by them.
+			/// </summary>
+			public const string ServerFtpDb = "db.fdb";
+			public const string ServerFtpRelease = "release";
+			public const string ServerFtpReleaseInstaller = ENTRY_SETUP;
+			public const string ServerFtpCharset = ENTRY_CHS_PREFIX;
+			public const string ServerFtpUsr = "anonymous";
+			public const string ServerFtpPwd = "";
+			public const string ServerGeneralUpdateInfoFile = "/versions.json";
+			public const string ServerChangelogFileCust = "/changelog_";
+			public const string ServerChangelogFileExt = ".json";
+			public const string ServerChangelogFileEn = "/changelog_en.json";
+			public const string NewFileSuffix = ".new";
+			public const string SilentInstallArgs = "/S";
+
+			/// <summary>
+			/// The client whose updates install without asking.
+			/// </summary>
+			public const string ClienteObrirexCustom = "Obrirex";
+			public const string DownloadInProgressMessage = "Download in progress...";
 		}
 
 		/// <summary>
@@ -500,6 +576,11 @@ namespace InstrumentManager.Models
 		/// </summary>
 		public static class Collections
 		{
+			/// <summary>
+			/// Name of the tab that shows the real calibration plot.
+			/// </summary>
+			public const string PlotString = "tab_Cal";
+
 			/// <summary>
 			/// Names of the programs.
 			/// </summary>
@@ -655,6 +736,9 @@ namespace InstrumentManager.Models
 				/// Ok is 0, so an unassigned ModbusError (default value) reads as success.
 				/// </summary>
 				Ok = 0,
+				NoError = Ok,
+				Success = Ok,
+				None = Ok,
 				Com = 1,
 				CRC = 2,
 				PortClosed = 3,
@@ -667,10 +751,10 @@ namespace InstrumentManager.Models
 				Metric = 10,
 				CmdTimeout = 11,
 				EEPROMError = 12,
-				/// <summary>
-				/// Last defined value. Numbers above 13 have no name.
-				/// </summary>
-				Unknown = 13
+				Unknown = 13,
+				Unauthorized = 14,
+				NoData = 15,
+				BadResponse = 16
 			}
 
 			/// <summary>

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
+using InstrumentManager.Helpers;
 using InstrumentManager.Properties;
 
 namespace InstrumentManager.Models

@@ -247,7 +247,7 @@ namespace InstrumentManager.Models
         public bool AvoidRounding { get; internal set; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetCurrentValue(double newValue, bool isInit)
+        public void SetCurrentValue(double newValue, bool isInit = true)
         {
             // The property is set first so notifications and bit selections are updated before the
             // address parts are synced.

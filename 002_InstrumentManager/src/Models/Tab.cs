@@ -1,3 +1,4 @@
+using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Properties;

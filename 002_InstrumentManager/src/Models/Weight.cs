@@ -32,8 +32,8 @@ namespace InstrumentManager.Models
         /// <summary>
         /// An unknown Udm code yields empty strings rather than throwing.
         /// </summary>
-        public string UdmLong => Constants.Collections.UnitOfMeasurementString.ValueOrDefault(this.Udm, (string.Empty, string.Empty)).verbose;
-        public string UdmShort => Constants.Collections.UnitOfMeasurementString.ValueOrDefault(this.Udm, (string.Empty, string.Empty)).abbr;
+        public string UdmLong => Constants.Collections.UnitOfMeasurementString.ValueOrDefault(this.Udm, (string.Empty, string.Empty)).Item2;
+        public string UdmShort => Constants.Collections.UnitOfMeasurementString.ValueOrDefault(this.Udm, (string.Empty, string.Empty)).Item1;
 
         public int Coeff { get; set; }
 

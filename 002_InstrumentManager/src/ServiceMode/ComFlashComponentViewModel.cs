@@ -11,6 +11,7 @@ using InstrumentManager.Helpers;
 using InstrumentManager.Ext;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
+using Constants = InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.Windows;
 using Serilog;

@@ -2,6 +2,7 @@ using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
+using Constants = InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
 using InstrumentManager.Windows;
 using System;

@@ -1,13 +1,7 @@
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Protocols;
-using InstrumentManager.Protocols;
 using InstrumentManager.Services.Data;
-using InstrumentManager.Services.Protocol.Formulas;
 using InstrumentManager.UControls;
-using InstrumentManager.Utils;
-using InstrumentManager.Utils.Elements;
-using InstrumentManager.Windows.PopupWindows;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -15,7 +9,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using XModemProtocol;
 
 namespace InstrumentManager.Services
 {

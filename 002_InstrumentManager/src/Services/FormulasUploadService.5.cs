@@ -1,4 +1,3 @@
-using InstrumentManager.Controls;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;

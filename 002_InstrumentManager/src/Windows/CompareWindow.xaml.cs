@@ -93,7 +93,7 @@ namespace InstrumentManager.Windows
         private void FilterRadio_Click(object sender, RoutedEventArgs e)
         {
             // The group holds only these two radios, so All unchecked means Different.
-            vm.SelectedFilter = FilterAllRadio.IsChecked.Value ? CompareFilter.All : CompareFilter.Different;
+            vm.SelectedFilter = FilterAllRadio.IsChecked.Value ? CompareFilter.ShowAll : CompareFilter.ShowDifferences;
             vm.FilterRows();
         }
     }

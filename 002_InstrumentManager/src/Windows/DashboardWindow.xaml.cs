@@ -10,6 +10,7 @@ using InstrumentManager.Helpers;
 using InstrumentManager.Models;
 using InstrumentManager.ViewModels;
 using InstrumentManager.Properties;
+using CommandErrors = InstrumentManager.Models.Constants.Collections.ModbusError;
 using Serilog;
 
 namespace InstrumentManager.Windows

@@ -115,7 +115,7 @@ namespace InstrumentManager.Windows
 
             try
             {
-                List<Configurations> configurations = null;
+                List<ProfileDb.Configurations> configurations = null;
                 using (ProfileContext ctx = new ProfileContext())
                 {
                     configurations = ctx.Configurations.Where(e => e.ProfileId == profile.ProfileId).ToList();

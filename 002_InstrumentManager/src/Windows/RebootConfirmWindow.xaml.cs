@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants;
+using InstrumentManager.Properties;
 
 namespace InstrumentManager.Windows
 {

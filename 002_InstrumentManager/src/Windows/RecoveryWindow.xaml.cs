@@ -214,7 +214,7 @@ namespace InstrumentManager.Windows
 			};
 			// The port is opened before the update dialog and closed after it returns.
 			// DialogResult is set only once the port is closed.
-			Task task = this.modbusHelper.Open(loadedInstrument.Serialport, autoMode: false);
+			Task task = this.modbusHelper.Open(loadedInstrument.Serialport, savePortInSettings: false);
 			await task;
 
 			FWUpdateWindow flashFW = new FWUpdateWindow(loadedInstrument, autoLoadedFPath)

@@ -6,6 +6,7 @@ namespace InstrumentManager.Windows
     using System.Windows.Controls;
     using System.Windows.Media;
     using Helpers;
+    using Models;
     using static Models.Constants;
 
     using Color = System.Drawing.Color;
