@@ -59,10 +59,10 @@ namespace InstrumentManager.Helpers
             //Dynamically checking the range via DLL
             if (model.DLLRuleClass != null)
             {
-                double maxPlus = (double)model.DLLRuleClass.GetVisibilityParameterPlus(par.Name, pHelper.GetParameterDictionary());
+                double maxPlus = (double)model.DLLRuleClass.GetConditionalMaxValue(par.Name, pHelper.GetParameterDictionary());
                 // -1 from the plugin means no limit on that side.
                 if (maxPlus != -1) ValueMax = maxPlus;
-                double minPlus = (double)model.DLLRuleClass.GetVisibilityParameterMinus(par.Name, pHelper.GetParameterDictionary());
+                double minPlus = (double)model.DLLRuleClass.GetConditionalMinValue(par.Name, pHelper.GetParameterDictionary());
                 if (minPlus != -1) ValueMin = minPlus;
             }
 
@@ -196,7 +196,7 @@ namespace InstrumentManager.Helpers
             {
                 Parameter relatedPar;
                 Dictionary<string, double> parReactivetyDictionary;
-                model.DLLRuleClass.OnDataChanges(editedParName, editedValue, pHelper.GetParameterDictionary(), out parReactivetyDictionary);
+                model.DLLRuleClass.ExecRule(editedParName, editedValue, pHelper.GetParameterDictionary(), out parReactivetyDictionary);
                 bool somethingChanged = false;
                 foreach (var rP in parReactivetyDictionary)
                 {

@@ -93,7 +93,7 @@ namespace InstrumentManager.Models
 
         /// <summary>
         /// Swaps in a pending rules DLL, then loads the rules DLL and keeps an instance of its
-        /// RuleInstrumentsData1 type in DLLRuleClass. The swap has to come before the load, because
+        /// Rules type in DLLRuleClass. The swap has to come before the load, because
         /// a loaded assembly keeps its file locked for the rest of the process.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]public void LoadRulesDll()
@@ -153,7 +153,7 @@ namespace InstrumentManager.Models
                     // Types are matched by simple name only. If no type matches, DLLRuleClass
                     // stays unset and no error is raised. If several exported types share the
                     // name, the last one wins.
-                    if (type.Name == "RuleInstrumentsData1") // type is class
+                    if (type.Name == "Rules") // type is class
                     {
                         dynamic rule_class = Activator.CreateInstance(type);
                         DLLRuleClass = rule_class;
