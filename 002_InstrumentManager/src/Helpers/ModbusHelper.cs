@@ -795,5 +795,30 @@ namespace InstrumentManager.Helpers
 
         #endregion
 
+        /// <summary>
+        /// Writes data into the area a command opens: registers 50-52 give its address and size,
+        /// and each 256-byte page it touches is read, overlaid and written back.
+        /// </summary>
+        public async Task<ModbusError> SendFunction(SerialPort Sp, ushort command, byte[] data, ushort echoRegister)
+        {
+            var error = (await SendCommandAsync(Sp, command, true, echoRegister, 5000)).Error;
+            var area = new ushort[3];
+            if (error == ModbusError.Ok)
+                error = await ReadMultipleRegistersAsync(Sp, 50, 3, area);
+
+            int address = (area[0] << 16) + area[1];
+            var page = new byte[256];
+            for (int pos = 0, count; error == ModbusError.Ok && pos < Math.Min(data.Length, area[2]); pos += count)
+            {
+                count = Math.Min(256 - (address + pos) % 256, Math.Min(data.Length, area[2]) - pos);
+                error = await ReadStreamingAsync(Sp, (ushort)((address + pos) / 256), page);
+                Array.Copy(data, pos, page, (address + pos) % 256, count);
+                if (error == ModbusError.Ok)
+                    error = await WriteStreamingAsync(Sp, (ushort)((address + pos) / 256), page);
+            }
+
+            return error;
+        }
+
     }
 }

@@ -18,7 +18,7 @@ internal partial class FormulasUploadService : ICustomUploadInterface, ICustomTa
     {
         var mk = await modbus.SendCommandAsync(Instrument.Serialport, command, true, Instrument.Regs.Echo, 5000, 50);
 
-        if (mk.Error != ModbusError.OK)
+        if (mk.Error != ModbusError.Ok)
             return null;
 
         ushort[] ureg = new ushort[3];
@@ -26,7 +26,7 @@ internal partial class FormulasUploadService : ICustomUploadInterface, ICustomTa
         var aWaiterModbusError =
             await modbus.ReadMultipleRegistersAsync(Instrument.Serialport, 50, 3, ureg, 0);
 
-        if (aWaiterModbusError != ModbusError.OK)
+        if (aWaiterModbusError != ModbusError.Ok)
             return null;
 
         uint startMemAdr = (uint)((ureg[0] << 16) | ureg[1]);
@@ -49,7 +49,7 @@ internal partial class FormulasUploadService : ICustomUploadInterface, ICustomTa
             var waiter = await modbus.ReadStreamingAsync(Instrument.Serialport,
                 (ushort)((startMemAdr + num * 256L) / 256L), segment);
 
-            if (waiter != ModbusError.OK)
+            if (waiter != ModbusError.Ok)
             {
                 Log.ForContext<FormulasUploadService>().Error(
                     Module.rh<string>(1542267429));

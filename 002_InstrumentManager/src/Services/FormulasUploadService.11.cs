@@ -1,10 +1,8 @@
-using InstrumentManager.Exceptions;
 using static InstrumentManager.Ext.ConnectionTimers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants;
 using static InstrumentManager.Models.Constants.Collections;
-using InstrumentManager.Parameters;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -27,11 +25,11 @@ namespace InstrumentManager.Services
             // exit path hands the same timers back, to Exit or to StartTimer.
             Timers timer = await InstrumentManager.Ext.ConnectionTimers.Instance.StopTimers();
 
-            if ((await modbus.SendCommandAsync(Instrument.Serialport, (ushort)ModbusRegistro.ScritturaTavola8bit, true, Instrument.Regs.Echo, 5000)).Error
-                != ModbusError.OK) return await Exit(timer);
+            if ((await modbus.SendCommandAsync(Instrument.Serialport, Helpers.CommandsHelper.GetEE_Formule, true, Instrument.Regs.Echo, 5000)).Error
+                != ModbusError.Ok) return await Exit(timer);
 
             if (await modbus.ReadMultipleRegistersAsync(Instrument.Serialport, 50, 3, values)
-                != ModbusError.OK) return await Exit(timer);
+                != ModbusError.Ok) return await Exit(timer);
 
             // The base address comes from two registers. For example, 1 and 512 give 65535 + 512 =
             // 66047.
@@ -46,7 +44,7 @@ namespace InstrumentManager.Services
                 // Block numbers are byte addresses divided by 256 with integer division, so each
                 // formula maps to one 256-byte block.
                 if (await modbus.ReadStreamingAsync(Instrument.Serialport, (ushort)((address + 256 * j) / 256), received)
-                    != ModbusError.OK)
+                    != ModbusError.Ok)
                 {
                     Log.ForContext<FormulasUploadService>().Error(Module.ri<String>(1793873162));
                     return await Exit(timer);
@@ -86,7 +84,7 @@ namespace InstrumentManager.Services
                 byte[] toSend = buffer.Skip(offset).Take(256).ToArray();
                 ModbusError result = await modbus.WriteStreamingAsync(Instrument.Serialport, (ushort)((address + 256 * j) / 256), toSend);
                 offset += 256;
-                if (result != ModbusError.OK)
+                if (result != ModbusError.Ok)
                 {
                     Log.ForContext<FormulasUploadService>().Error(Module.ri<String>(-586654871));
                     return await Exit(timer);

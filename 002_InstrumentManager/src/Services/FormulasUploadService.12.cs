@@ -2,13 +2,9 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using InstrumentManager.Enums;
 using Serilog;
-using InstrumentManager.Exceptions;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.Communication;
-using InstrumentManager.Resources;
 using System.Windows;
 
 namespace InstrumentManager.Services

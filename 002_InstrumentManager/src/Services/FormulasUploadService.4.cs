@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using Parameters = InstrumentManager.Properties.Parameters;
 
 namespace InstrumentManager.Services
 {
@@ -80,7 +79,7 @@ namespace InstrumentManager.Services
                     // throws past the end.
                     if (Tolleranza != null)
                     {
-                        TableParam.RowGroups.Add(GetTableGroupRow(fontSize, Parameters.Tolerance, isLinearPrint));
+                        TableParam.RowGroups.Add(GetTableGroupRow(fontSize, Properties.Parameters.Tolerance, isLinearPrint));
 
                         var toleranceHeader = new TableRow() { FontSize = fontSize, };
 
@@ -141,7 +140,7 @@ namespace InstrumentManager.Services
                     // row.
                     if (Lento != null)
                     {
-                        TableParam.RowGroups.Add(GetTableGroupRow(fontSize, Parameters.lent, isLinearPrint));
+                        TableParam.RowGroups.Add(GetTableGroupRow(fontSize, Properties.Parameters.lent, isLinearPrint));
 
                         var lentoHeader = new TableRow() { FontSize = fontSize, };
 
@@ -195,7 +194,7 @@ namespace InstrumentManager.Services
 
                     if (Volo != null)
                     {
-                        TableParam.RowGroups.Add(GetTableGroupRow(fontSize, Parameters.alvo, isLinearPrint));
+                        TableParam.RowGroups.Add(GetTableGroupRow(fontSize, Properties.Parameters.alvo, isLinearPrint));
 
                         var alvoHeader = new TableRow() { FontSize = fontSize, };
 
@@ -331,7 +330,7 @@ namespace InstrumentManager.Services
                         {
                             var toleranceRow = new TableRow() { FontSize = fontSize, };
 
-                            toleranceRow.Cells.Add(new TableCell(new Paragraph(new Run(Parameters.Tolerance)))
+                            toleranceRow.Cells.Add(new TableCell(new Paragraph(new Run(Properties.Parameters.Tolerance)))
                             {
                                 Padding = new Thickness(25, 2, 5, 2),
                                 BorderThickness = new Thickness(0, 0, 0, 0.5),
@@ -355,7 +354,7 @@ namespace InstrumentManager.Services
                         {
                             var AlvoRowHeader = new TableRow() { FontSize = fontSize, };
 
-                            AlvoRowHeader.Cells.Add(new TableCell(new Paragraph(new Run(Parameters.alvo)))
+                            AlvoRowHeader.Cells.Add(new TableCell(new Paragraph(new Run(Properties.Parameters.alvo)))
                             {
                                 Padding = new Thickness(25, 2, 5, 2),
                                 BorderThickness = new Thickness(0, 0, 0, 0.5),
@@ -409,7 +408,7 @@ namespace InstrumentManager.Services
                     {
                         var firstRowInSchemaItem2 = new TableRow() { FontSize = fontSize, };
 
-                        firstRowInSchemaItem2.Cells.Add(new TableCell(new Paragraph(new Run(Parameters.setunl)))
+                        firstRowInSchemaItem2.Cells.Add(new TableCell(new Paragraph(new Run(Properties.Parameters.setunl)))
                         {
                             Padding = new Thickness(25, 2, 5, 2),
                             BorderThickness = new Thickness(0, 0, 0, 0.5),

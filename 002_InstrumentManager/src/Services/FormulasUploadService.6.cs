@@ -168,12 +168,12 @@ namespace InstrumentManager.Services
 
         private async Task<byte[]> ReadRawDataFromInstrument(ushort command)
         {
-            return await modbus.ReceiveFunction(command);
+            return await EditMem(command);
         }
 
         private async Task WriteRawDataToInstrument(ushort command, byte[] data)
         {
-            await modbus.SendFunction(command, data);
+            await modbus.SendFunction(Instrument.Serialport, command, data, Instrument.Regs.Echo);
         }
 
         public void PopulateServicePanel(StackPanel servicePanel)

@@ -6,12 +6,8 @@ using InstrumentManager.Ext;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants.Collections;
-using InstrumentManager.Models.Constants.ModbusHelperEnums;
-using InstrumentManager.Models.JSONSavableData;
 using InstrumentManager.ViewModels;
 using Serilog;
-using XModemProtocol;
-using InstrumentManager.Managers;
 using InstrumentManager.Helpers;
 
 namespace InstrumentManager.Services

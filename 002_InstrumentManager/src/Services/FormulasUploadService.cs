@@ -31,7 +31,7 @@ namespace InstrumentManager.Services
 
         public Task<bool> Download(bool isInit = false)
         {
-            return null;
+            return UploadAsync(isInit);
         }
 
         int formulaProductStep = 0;
@@ -55,16 +55,13 @@ namespace InstrumentManager.Services
 
         async Task<bool> Exit(ConnectionTimers.Timers activeTimer)
         {
-            return false;
+            return await RestartActiveTimer(activeTimer);
         }
 
         private async Task Download_Volo()
         {
             // Download NEW Values
-            await Instrument.ReadInstrumentModule("OPZFORMVOLO");
-            // The module must finish reading before its output is split, or the values parsed
-            // would not be the ones just read.
-            SetVolo(Instrument.InstrumentModules("OPZFORMVOLO").Output.Value.Split("\n"));
+            await MeltySilColdStartTankVolo();
         }
 
 
@@ -88,14 +85,6 @@ namespace InstrumentManager.Services
                 }
         }
 
-        private async Task Download_Lento()
-        {
-            // Download NEW Values
-            await Instrument.ReadInstrumentModule("OPZFORMLENTO");
-            SetLento(Instrument.InstrumentModules("OPZFORMLENTO").Output.Value.Split("\n"));
-        }
-
-
         void SetLento(List<double> readValues)
         {
             int i = 0;
@@ -113,8 +102,7 @@ namespace InstrumentManager.Services
         private async Task Download_OPZWQMC()
         {
             // Download NEW Values
-            await Instrument.ReadInstrumentModule("OPZWQMC");
-            SetOPZWQMC(Instrument.InstrumentModules("OPZWQMC").Output.Value.Split("\n"));
+            await meltysetconfiguration();
         }
 
         void SetOPZWQMC(List<double> readValues)
@@ -134,8 +122,7 @@ namespace InstrumentManager.Services
         private async Task Download_OPZWSCARP()
         {
             // Download NEW Values
-            await Instrument.ReadInstrumentModule("OPZWSCARP");
-            SetOPZWSCARP(Instrument.InstrumentModules("OPZWSCARP").Output.Value.Split("\n"));
+            await meltyRead();
         }
 
         void SetOPZWSCARP(List<double> readValues)
@@ -153,8 +140,7 @@ namespace InstrumentManager.Services
         private async Task Download_Tolleranza()
         {
             // Download NEW Values
-            await Instrument.ReadInstrumentModule("OPZWTOL");
-            SetTolleranza(Instrument.InstrumentModules("OPZWTOL").Output.Value.Split("\n"));
+            await MelyScaricoComp();
         }
 
         void SetTolleranza(List<double> readValues)
@@ -171,7 +157,7 @@ namespace InstrumentManager.Services
 
         public async Task<bool> Upload()
         {
-            return false;
+            return await Execute();
         }
 
         /// <summary>
@@ -181,31 +167,33 @@ namespace InstrumentManager.Services
         private async Task Upload_OPZWQMC()
         {
             // Upload new values to the instrument
-            await Instrument.UploadInstrumentModule("OPZWQMC", OPZWQMC_qtaTotaleCarico);
+            await UploadFormulasQtaTotaleCarico();
         }
 
         private async Task Upload_OPZWSCARP()
         {
             // Upload new values to the instrument
-            await Instrument.UploadInstrumentModule("OPZWSCARP", OPZWSCARP_scaricoParzialeFC);
+            await UploadFormulasScaricoParziale();
         }
 
         private async Task Upload_Tolleranza()
         {
             // Upload new values to the instrument
-            await Instrument.UploadInstrumentModule("OPZWTOL", Tolleranza);
+            await UploadFormulasTolleranza();
         }
 
         private async Task Upload_Volo()
         {
             // Upload new values to the instrument
-            await Instrument.UploadInstrumentModule("OPZFORMVOLO", Volo);
+            currentProgress += stepProgress;
+            await WriteRawDataToInstrument(1142, Volo.SelectMany(p => BitConverter.GetBytes((short)p.CurrentIntValue)).ToArray());
+            OnProgressChangedRequest(currentProgress);
         }
 
         private async Task Upload_Lento()
         {
             // Upload new values to the instrument
-            await Instrument.UploadInstrumentModule("OPZFORMLENTO", Lento);
+            await UploadFormulasLento();
         }
     }
 }
