@@ -29,6 +29,7 @@ namespace InstrumentManager.Helpers
         public bool IsManager { get; private set; }
         public bool CanSeeEverything => IsManager;
         public bool CanEditEverything => IsManager;
+        public bool CanOverwriteIdentity => IsManager;
 
         public void AddPossiblePassword(string password)
         {
@@ -42,6 +43,22 @@ namespace InstrumentManager.Helpers
         public async Task<bool> IsAuthenticated(Instrument instrument)
         {
             return await new ModbusHelper().AuthenticateAsync(instrument) == ModbusError.Ok;
+        }
+
+        /// <summary>
+        /// Sets the software session's authentication; only the flag is kept.
+        /// </summary>
+        public void QualifyOnSw(int level, int seed, int password, bool authenticated)
+        {
+            IsSwAuthenticated = authenticated;
+        }
+
+        /// <summary>
+        /// Unlocks the instrument for the session; true when it accepted the password.
+        /// </summary>
+        public async Task<bool> QualifyOnDevice(Instrument instrument)
+        {
+            return await IsAuthenticated(instrument);
         }
 
         public int GetMetricPassword(int level, ushort seed)

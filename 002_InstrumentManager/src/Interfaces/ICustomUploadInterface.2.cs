@@ -1,4 +1,5 @@
 using InstrumentManager.Models;
+using System;
 using System.Threading.Tasks;
 
 namespace InstrumentManager.Interfaces
@@ -16,6 +17,8 @@ namespace InstrumentManager.Interfaces
         /// isInit is false when omitted.
         /// </summary>
         Task<bool> Download(bool isInit = false);
+
+        event EventHandler ProgressChangedRequest;
 
         void OnProgressChangedRequest(double value);
 

@@ -1045,6 +1045,12 @@ namespace InstrumentManager.Properties {
             }
         }
         
+        public static string M117 {
+            get {
+                return ResourceManager.GetString("M117", resourceCulture);
+            }
+        }
+        
         public static string Manual {
             get {
                 return ResourceManager.GetString("Manual", resourceCulture);
@@ -1546,6 +1552,12 @@ namespace InstrumentManager.Properties {
         public static string RefreshPorts {
             get {
                 return ResourceManager.GetString("RefreshPorts", resourceCulture);
+            }
+        }
+        
+        public static string Reset {
+            get {
+                return ResourceManager.GetString("Reset", resourceCulture);
             }
         }
         

@@ -13,7 +13,6 @@ using System.Windows.Input;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
-using InstrumentManager.ProtocolImplementation;
 using InstrumentManager.Properties;
 using InstrumentManager.ViewModels;
 using Newtonsoft.Json;
@@ -30,7 +29,7 @@ namespace InstrumentManager.Windows
     /// <summary>
     /// Logica di interazione per ConnectionWindow.xaml
     /// </summary>
-    public partial class ConnectionWindow : Window, System.Windows.Markup.IStyleConnector
+    public partial class ConnectionWindow : Window
     {
         public async Task<bool> PopulateInstrument(Instrument selectedInstrument)
         {
@@ -77,7 +76,7 @@ namespace InstrumentManager.Windows
                 }
 
                 selectedInstrument.CustomParametersValue.Add(t.CustomUploadInterface.GetType().ToString(),
-                    t.CustomUploadInterface.GetParametersValue());
+                    ((ICustomTabParameters)t.CustomUploadInterface).GetParametersValue());
             }
 
             UpdateUI(false);
@@ -90,6 +89,7 @@ namespace InstrumentManager.Windows
             return true;
         }
 
+#if false // generated code for another XAML (style event setters)
         [System.Diagnostics.DebuggerNonUserCode()]
         [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
@@ -123,5 +123,6 @@ namespace InstrumentManager.Windows
             return;
 
         }
+#endif
     }
 }

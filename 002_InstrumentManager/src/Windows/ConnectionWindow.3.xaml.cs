@@ -11,7 +11,7 @@ namespace InstrumentManager.Windows
     /// </summary>
     public partial class ConnectionWindow : Window
     {
-        private async void Connect(object sender, RoutedEventArgs e)
+        private async void ConnectButton_Click(object sender, RoutedEventArgs e)
         {
             if (viewModel.SelectedIdentity == null)
             {
@@ -69,7 +69,7 @@ namespace InstrumentManager.Windows
                 return;
             }
 
-            if (!await ConnectAndOpenConfiguration(instrument))
+            if (!await PopulateInstrument(instrument))
             {
                 // Release the port opened above when the connection fails.
                 await ModbusHelper.ClosePort(instrument.Serialport);

@@ -21,7 +21,7 @@ namespace InstrumentManager.Windows
         /// Reads the selected device's whole memory, then runs the auto-download step of each shown
         /// tab that has a custom upload interface.
         /// </summary>
-        private async void ButtonDownload_Click(object sender, RoutedEventArgs e)
+        private async void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
             var identity = viewModel.SelectedIdentity;
             if (identity == null)

@@ -17,10 +17,12 @@ namespace InstrumentManager.Windows
     {
         #region Public interface
 
+#if false // another ExitCodeType; ConnectionWindow.cs has the one in use
         /// <summary>
         /// Determines how the window has been closed.
         /// </summary>
         public enum ExitCodeType { Back, New, Evdarix, Ip }
+#endif
 
         #endregion
         #region Private Methods
@@ -28,7 +30,7 @@ namespace InstrumentManager.Windows
         /// <summary>
         /// Connects with the instrument of the selected identity.
         /// </summary>
-        private async void ConnectInstrumentAsync()
+        private async void NewButton_Click(object sender, RoutedEventArgs e)
         {
             ModbusIdentity selIdentity = viewModel.SelectedIdentity;
             // With no identity selected, nothing is shown or logged.

@@ -11,9 +11,7 @@ using InstrumentManager.Properties;
 using InstrumentManager.Services;
 using MoreLinq;
 using Serilog;
-using modbus = InstrumentManager.Models.Constants.Collections.Modbus;
 using static InstrumentManager.Helpers.PasswordHelper;
-using MeasurementCategory = InstrumentManager.Models.Constants.Collections.MeasurementSpecificCollection.MeasurementCategory;
 
 
 namespace InstrumentManager.Windows
@@ -172,7 +170,7 @@ namespace InstrumentManager.Windows
                     MessageBoxResult.Yes)
                 {
                     var cmd = await modbusHelper
-                        .SendCommandAsync(instrument.Serialport, 9999, false, timeout: 60000, timeoutErrorGap: 50);
+                        .SendCommandAsync(instrument.Serialport, 9999, false, timeoutMilliseconds: 60000, innerDelay: 50);
                 }
             }
             

@@ -1,8 +1,6 @@
-using DynamixSDK;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Views;
 using LiveCharts;
 using Serilog;
 using System;
@@ -18,6 +16,7 @@ namespace InstrumentManager.Windows
     /// </summary>
     public partial class ConnectionWindow : Window
     {
+#if false // repeats ConnectionWindow.cs's UploadResult
         private enum UploadResult
         {
             UPLOAD_FAIL = 0,
@@ -25,6 +24,7 @@ namespace InstrumentManager.Windows
             MIGRATED = 2,
             UPLOAD_SUCCESS = 3
         }
+#endif
 
         /// <summary>
         /// Checks run in order and stop at the first one that fails, before the confirmation
@@ -58,7 +58,7 @@ namespace InstrumentManager.Windows
         /// Uploads the opened configuration to the given device, waits for the reboot, and restores
         /// or closes the connection on failure.
         /// </summary>
-        private async Task UploadInstrument(Instrument selectedInstrument)
+        private async Task UploadConfiguration(Instrument selectedInstrument)
         {
             bool overwriteGroupConf = false;
             bool uploadIfNewer = false;
@@ -105,12 +105,12 @@ namespace InstrumentManager.Windows
                 Properties.Warnings.I076), "");
                 uploadIfNewer = true;
             }
-            UploadResult uploadResult = await UpgradeAndUploadOpenedConfiguration(selectedInstrument, sectorsManager, uploadIfNewer, overwriteGroupConf);
+            UploadResult uploadResult = await Upload(selectedInstrument, sectorsManager, overwriteGroupConf, uploadIfNewer);
             UpdateUI(false);
             bool restoreConnection = false;
             // Only UPLOAD_FAIL skips the reboot wait; GROUPFILE_FAIL still counts as uploaded and
             // goes on to the wait.
-            if (uploadResult != UploadResult.UPLOAD_FAIL)
+            if (uploadResult != UploadResult.ERROR)
             {
                 viewModel.SearchingForIdentities = true;
                 viewModel.ConnectionWindowBusyMessage = Properties.Messages.ConnAndLoadConf;

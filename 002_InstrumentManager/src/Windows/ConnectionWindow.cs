@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Windows;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
@@ -33,11 +34,11 @@ namespace InstrumentManager.Windows
 
         #region Async methods
 
-        private async void SelfWindow_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // DataContext must already be a ConfViewModel when the window loads, or this cast
             // throws.
-            viewModel = (ConfViewModel)DataContext;
+            viewModel = (ConnectionWindowViewModel)DataContext;
             viewModel.CurrentProgress = 0;
             viewModel.CurrentMinorProgress = 0;
 
@@ -52,6 +53,11 @@ namespace InstrumentManager.Windows
                 await SearchInstrumentOnSerial();
             else if (directUpload)
                 await UploadConfiguration(model.OpenedInstrument);
+        }
+
+        private async Task SearchInstrumentOnSerial()
+        {
+            await viewModel.SearchForSerialIdentities();
         }
 
         #endregion

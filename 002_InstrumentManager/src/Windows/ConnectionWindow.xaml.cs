@@ -53,7 +53,7 @@ namespace InstrumentManager.Windows
             // Ctrl+R runs the same handler as the reload button.
             var reloadCommand = new RoutedCommand();
             reloadCommand.InputGestures.Add(new KeyGesture(Key.R, ModifierKeys.Control));
-            CommandBindings.Add(new CommandBinding(reloadCommand, ReloadButton_Click));
+            CommandBindings.Add(new CommandBinding(reloadCommand, (o, a) => StartSearchOnSerial()));
 
             // Admin controls are shown only for a manager, and only as decided at construction
             // time.
@@ -61,6 +61,7 @@ namespace InstrumentManager.Windows
             this.directUpload = directUpload;
         }
 
+#if false // other version (Config, StatusCode, PhysicalInstrument)
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try
@@ -176,6 +177,7 @@ namespace InstrumentManager.Windows
                 ExceptionManager.Manage(exception);
             }
         }
+#endif
 
         /// <summary>
         /// Every long operation sets canUserClose to false. Each of its exit paths must set it
@@ -187,6 +189,7 @@ namespace InstrumentManager.Windows
                 e.Cancel = true;
         }
 
+#if false // other version (Config, StatusCode, PhysicalInstrument)
         private async Task SearchInstrumentOnSerial()
         {
             // The whole search runs on a thread-pool thread, so everything in this lambda,
@@ -1104,6 +1107,7 @@ namespace InstrumentManager.Windows
             // Reached only after one of the catches above. Null tells every caller to stop.
             return null;
         }
+#endif
 
         /// <summary>
         ///     This method checks if the option currently on the read instrument
@@ -1128,34 +1132,34 @@ namespace InstrumentManager.Windows
                     .ToList()
                     .Count != 0)
             {
-                var logMessage = Language.E067 + Environment.NewLine + Environment.NewLine;
+                var logMessage = Warnings.E067 + Environment.NewLine + Environment.NewLine;
                 var optMessage = Warnings.E067 + Environment.NewLine + Environment.NewLine;
 
                 if (Enumerable.Except(selectedOptions, connectedOptions).Any())
                 {
-                    logMessage += Language.IDS__OPZ_ONLY_ON_PROFILE + Environment.NewLine;
+                    logMessage += Warnings.E068 + Environment.NewLine;
                     optMessage += Warnings.E068 + Environment.NewLine;
 
                     Enumerable.Except(selectedOptions, connectedOptions)
                         .ToList()
                         .ForEach(x =>
                         {
-                            logMessage += $@"[{x.Code}] {x.Title} / ";
-                            optMessage += $"• {x.Title} [{x.Code}]\n";
+                            logMessage += $@"[{x.Id}] {x.DisplayName} / ";
+                            optMessage += $"• {x.DisplayName} [{x.Id}]\n";
                         });
                 }
 
                 if (Enumerable.Except(connectedOptions, selectedOptions).Any())
                 {
-                    logMessage += Language.IDS__OPZ_MISSING_IN_PROFILE + Environment.NewLine;
+                    logMessage += Warnings.E069 + Environment.NewLine;
                     optMessage += Warnings.E069 + Environment.NewLine;
 
                     Enumerable.Except(connectedOptions, selectedOptions)
                         .ToList()
                         .ForEach(x =>
                         {
-                            logMessage += $@"[{x.Code}] {x.Title} / ";
-                            optMessage += $"• {x.Title} [{x.Code}]\n";
+                            logMessage += $@"[{x.Id}] {x.DisplayName} / ";
+                            optMessage += $"• {x.DisplayName} [{x.Id}]\n";
                         });
                 }
 
@@ -1170,6 +1174,7 @@ namespace InstrumentManager.Windows
             return true;
         }
         
+#if false // other version (Config, StatusCode, PhysicalInstrument)
         private async void DisconnectButton_Click(object sender, RoutedEventArgs e)
         {
             viewModel.ReconnectMode = true;
@@ -1466,6 +1471,7 @@ namespace InstrumentManager.Windows
             canUserClose = true;
             ApplicationModel.Instance.UpdateFW = false;
         }
+#endif
 
         /// <summary>
         /// Starting a transfer resets both progress bars and blocks closing. Passing false releases

@@ -10,16 +10,12 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using InstrumentManager.Device;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Card;
 using InstrumentManager.Properties;
-using InstrumentManager.UserControls;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Serilog;
-using XModem;
 using File = System.IO.File;
 using Messages = InstrumentManager.Properties.Messages;
 
@@ -30,6 +26,7 @@ namespace InstrumentManager.Windows
     /// </summary>
     public partial class MainWindow : Window
     {
+#if false // repeats the base ctor; the rest is another version (Helpers.Calibration, hex windows)
         public MainWindow()
         {
             InitializeComponent();
@@ -163,6 +160,7 @@ namespace InstrumentManager.Windows
                 }
             }
         }
+#endif
 
         private void ConfigurationsMenu_Click(object sender, RoutedEventArgs e)
         {
@@ -190,6 +188,7 @@ namespace InstrumentManager.Windows
             Backup.SaveBackup();
         }
 
+#if false // another version (Helpers.Calibration)
         private async void BackupImport_Click(object sender, RoutedEventArgs e)
         {
             model.IsMainWindowBusy = true;
@@ -200,6 +199,7 @@ namespace InstrumentManager.Windows
                 Backup.RestoreBackup();
             }
         }
+#endif
 
         private void AuthenticateMenu_Click(object sender, RoutedEventArgs e)
         {
@@ -226,6 +226,7 @@ namespace InstrumentManager.Windows
             window.ShowDialog();
         }
 
+#if false // Constants.Product exists nowhere in this version
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void LogExport_Click(object sender, RoutedEventArgs e)
         {
@@ -272,6 +273,7 @@ namespace InstrumentManager.Windows
                 }
             }
         }
+#endif
 
         private void ToolboxNew_OnClick(object sender, RoutedEventArgs e)
         {
@@ -288,6 +290,7 @@ namespace InstrumentManager.Windows
             SaveHexMenu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
         }
 
+#if false // another version (Helpers.Calibration, ToolboxFileWindow)
         private async void ToolboxConnect_OnClick(object sender, RoutedEventArgs e)
         {
             model.IsMainWindowBusy = true;
@@ -313,6 +316,7 @@ namespace InstrumentManager.Windows
                 window.ShowDialog();
             }
         }
+#endif
 
         private void ToolboxDashboard_OnClick(object sender, RoutedEventArgs e)
         {
@@ -351,6 +355,7 @@ namespace InstrumentManager.Windows
             HelpMenu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
         }
 
+#if false // another version (Communication, ErrorLogHandler, hex files)
         private async void CommandRestartMenu_OnClick(object sender, RoutedEventArgs e)
         {
             model.IsMainWindowBusy = true;
@@ -641,5 +646,6 @@ namespace InstrumentManager.Windows
                 LoadHexMenu.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
             }
         }
+#endif
     }
 }

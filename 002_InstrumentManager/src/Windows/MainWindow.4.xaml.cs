@@ -14,7 +14,7 @@ namespace InstrumentManager.Windows
     /// </summary>
     public partial class MainWindow : Window
     {
-        private async Task ProcessConnectionWindowResult(ConnectionWindow cw)
+        private async Task AnalyzeUploadResult(ConnectionWindow cw)
         {
             // No instrument from the connection window leaves the current state untouched.
             if (cw.WorkingInstrument == null)

@@ -1,29 +1,9 @@
-using InstrumentManager.Controls.Editor;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
-using InstrumentManager.Helpers.ModbusCommThumbX;
 using InstrumentManager.Models;
-using InstrumentManager.Models.Calibration;
 using static InstrumentManager.Models.Constants;
 using static InstrumentManager.Models.Constants.Collections;
-using InstrumentManager.Models.Constants.Dispatcher;
-using InstrumentManager.Models.Constants.SmartAddress;
-using InstrumentManager.Models.Parameters;
-using InstrumentManager.Models.Signals;
-using InstrumentManager.Models.Signals.RealTimeMonitor;
-using InstrumentManager.Models.SmartAddress;
 using InstrumentManager.Properties;
-using InstrumentManager.Utilities;
-using InstrumentManager.ViewModel;
-using InstrumentManager.ViewModel.Commands;
-using InstrumentManager.ViewModel.Commands.ConfigurationCommands;
-using InstrumentManager.ViewModel.Commands.DatabaseCommands;
-using InstrumentManager.Windows.ConnectionWindowsPages;
-using InstrumentManager.Windows.DashboardWindowsPages;
-using InstrumentManager.Windows.Globalization;
-using InstrumentManager.Windows.MainWindowsUC;
-using InstrumentManager.Windows.MainWindowsUC.ParametersPage;
-using InstrumentManager.Windows.MainWindowsUC.RealTimeMonitorPage;
 using LiveCharts;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
@@ -36,8 +16,6 @@ using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using InstrumentManager.Models.InstrumentDownloadDatalog;
-using InstrumentManager.Windows.DashboardWindowsPages.DataLog;
 
 namespace InstrumentManager.Windows
 {

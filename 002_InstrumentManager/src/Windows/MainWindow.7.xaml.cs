@@ -100,7 +100,7 @@ namespace InstrumentManager.Windows
             // with no dialog, connection prompt or save check. -1 means no id was given.
             if (confId != -1)
             {
-                configuration = model.configurationsDao.LoadedConfigurations.FirstOrDefault(conf => conf.Id == confId);
+                configuration = model.configurationsDao.LoadedConfigurations.FirstOrDefault(conf => conf.ConfId == confId);
             }
             else
             {
@@ -166,5 +166,17 @@ namespace InstrumentManager.Windows
                 e.Cancel = true;
         }
 
+        /// <summary>
+        /// This routed event argument carries the id of the configuration to open.
+        /// </summary>
+        private class OpenConfEventArgs : RoutedEventArgs
+        {
+            public long ConfId;
+
+            public OpenConfEventArgs(RoutedEvent routedEvent, long confId) : base(routedEvent)
+            {
+                ConfId = confId;
+            }
+        }
     }
 }

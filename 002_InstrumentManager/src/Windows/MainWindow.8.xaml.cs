@@ -1,10 +1,7 @@
-using InstrumentManager.Enums;
-using InstrumentManager.Extensions;
 using static InstrumentManager.Ext.ConnectionTimers;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants;
-using InstrumentManager.Modules;
 using InstrumentManager.Properties;
 using InstrumentManager.ServiceMode;
 using MoreLinq;
@@ -24,6 +21,7 @@ namespace InstrumentManager.Windows
     /// </summary>
     public partial class MainWindow : Window
     {
+#if false // repeats the base ctor; MainWindow.xaml wires Loaded
         public MainWindow()
         {
             InitializeComponent();
@@ -31,6 +29,7 @@ namespace InstrumentManager.Windows
             Closing += MainWindow_Closing;
             Closed += MainWindow_Closed;
         }
+#endif
 
         #region Event Handlers
 
@@ -107,11 +106,13 @@ namespace InstrumentManager.Windows
             }
         }
 
+#if false // repeats MainWindow.4's MainWindow_Closed (the backup import)
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             Log.ForContext<MainWindow>().Information(Messages.M116);
             Log.CloseAndFlush();
         }
+#endif
 
         #endregion Event Handlers
 

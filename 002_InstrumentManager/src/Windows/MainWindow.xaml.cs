@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
 using InstrumentManager.Configurations;
-using InstrumentManager.ConfigurationUtils;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
@@ -49,7 +48,7 @@ namespace InstrumentManager.Windows
             model.configurationsDao.RetrieveConfigurations();
             // The Help menu appears only when a manual PDF path is found.
             HelpMenu.Visibility = IMUtilities.GetManualPdfPath() != null ? Visibility.Visible : Visibility.Collapsed;
-            FooterLabel.Visibility = model.CustomFooter ? Visibility.Visible : Visibility.Collapsed;
+            FooterLabel.Visibility = !string.IsNullOrEmpty(model.CustomFooter) ? Visibility.Visible : Visibility.Collapsed;
 
             #region DLL
             // A missing rule class is reported, but the window still opens.
@@ -66,11 +65,11 @@ namespace InstrumentManager.Windows
 
             RoutedCommand connectCmd = new RoutedCommand();
             connectCmd.InputGestures.Add(new KeyGesture(Key.K, ModifierKeys.Control));
-            CommandBindings.Add(new CommandBinding(connectCmd, ConnectMenu_Click));
+            CommandBindings.Add(new CommandBinding(connectCmd, HandleNewConnection));
 
             RoutedCommand loadCmd = new RoutedCommand();
             loadCmd.InputGestures.Add(new KeyGesture(Key.O, ModifierKeys.Control));
-            CommandBindings.Add(new CommandBinding(loadCmd, LoadLocalConfigurationMenu_Click));
+            CommandBindings.Add(new CommandBinding(loadCmd, OpenMenu_Click));
 
             RoutedCommand saveCmd = new RoutedCommand();
             saveCmd.InputGestures.Add(new KeyGesture(Key.S, ModifierKeys.Control));
@@ -78,11 +77,11 @@ namespace InstrumentManager.Windows
 
             RoutedCommand updateCmd = new RoutedCommand();
             updateCmd.InputGestures.Add(new KeyGesture(Key.F, ModifierKeys.Control));
-            CommandBindings.Add(new CommandBinding(updateCmd, FWUpdateMenu_Click));
+            CommandBindings.Add(new CommandBinding(updateCmd, ConnectButton_Click));
 
             RoutedCommand restoreCmd = new RoutedCommand();
             restoreCmd.InputGestures.Add(new KeyGesture(Key.R, ModifierKeys.Control));
-            CommandBindings.Add(new CommandBinding(restoreCmd, RestoreMenu_Click));
+            CommandBindings.Add(new CommandBinding(restoreCmd, RestoreInstrumentMenuItem_Click));
 
             RoutedCommand authenticateCmd = new RoutedCommand();
             authenticateCmd.InputGestures.Add(new KeyGesture(Key.U, ModifierKeys.Control));
@@ -100,6 +99,8 @@ namespace InstrumentManager.Windows
 
         private async void NewMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            ShowNewInstrumentWindow();
+#if false // other version (IoModel); New is MainWindow.8's ShowNewInstrumentWindow
             // Every other path returns, so the dialog is shown again only when a required serial
             // number is missing.
             while (true)
@@ -152,8 +153,10 @@ namespace InstrumentManager.Windows
                 }
                 return;
             }
+#endif
         }
 
+#if false // other version (Communicator, ConfigurationFile); Connect and Open are MainWindow.6's and .7's
         private async void ConnectMenu_Click(object sender, RoutedEventArgs e)
         {
             // The same handler serves connect and disconnect. A disabled ToolboxConnect means a
@@ -288,6 +291,7 @@ namespace InstrumentManager.Windows
                 RetrieveConfBin(data, profileId);
             }
         }
+#endif
 
         /// <summary>
         /// Returns false only when the user cancels. It returns true with no instrument open, with
@@ -322,10 +326,10 @@ namespace InstrumentManager.Windows
         {
             if (model.OpenedInstrument == null) { return; }
             // Parameter errors stop the save before any dialog opens.
-            if (parameterHelper.VerifyAndShowParamErrors()) { return; }
+            if (!parameterHelper.VerifyAndShowParamErrors()) { return; }
 
             InstrumentManager.Models.Configuration confHeader;
-            int profileId;
+            long profileId;
 
             // Save As and a configuration never saved before both ask for a name. Otherwise the
             // existing record is overwritten after confirmation.
@@ -338,7 +342,7 @@ namespace InstrumentManager.Windows
                 // name may exist under another profile.
                 do
                 {
-                    NewConfWindow dialog = new NewConfWindow();
+                    NewConfWindow dialog = new NewConfWindow(null);
                     dialog.Owner = this;
                     if (dialog.ShowDialog() != true) { return; }
 
@@ -453,6 +457,8 @@ namespace InstrumentManager.Windows
 
         private async Task ConnectionAsyncTimer_Tick()
         {
+            await SetInstrumentCommunicationReset();
+#if false // other version (RTData); the tick probes the link (MainWindow.6)
             // When communication is not allowed, the status shows no data, and only while the
             // status is visible.
             if (model.CommunicationAllowed)
@@ -461,6 +467,7 @@ namespace InstrumentManager.Windows
             {
                 RTData.StatusData.SetNoData();
             }
+#endif
         }
 
         #endregion
@@ -470,6 +477,8 @@ namespace InstrumentManager.Windows
         #region Multi Channel
         private async void MultichannelMenu_Click(object sender, RoutedEventArgs e)
         {
+            ShowMultichannelWindow();
+#if false // other version (RTData); MainWindow.8 opens the multichannel window
             await RTData.ReadDashboard(false, 0);
 
             // ItemsSource must be cleared before Items.Clear, because WPF throws
@@ -491,10 +500,12 @@ namespace InstrumentManager.Windows
             timers.AsyncTimerControl.Start();
 
             MultichannelMenu.IsChecked = true;
+#endif
         }
         #endregion
 
         #region DashBoard
+#if false // other version (RTData); the dashboard is MainWindow.6's HandleViewDashboard
         private async void DashboardMenu_Click(object sender, RoutedEventArgs e)
         {
             // The dashboard opens only when CheckIfLuxes passes. Otherwise I077 is shown and the
@@ -510,6 +521,7 @@ namespace InstrumentManager.Windows
             timers.AsyncTimerControl.Start();
             DashboardMenu.IsChecked = true; 
         }
+#endif
         #endregion
     }
 }

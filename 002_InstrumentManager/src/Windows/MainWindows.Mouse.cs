@@ -43,6 +43,7 @@ namespace InstrumentManager.Windows
             model.IsMainWindowBusy = false;
         }
 
+#if false // other version (LoadDataSync, StartTimers); Connect is MainWindow.6's HandleNewConnection
         /// <summary>
         /// New connection window open
         /// </summary>
@@ -79,6 +80,7 @@ namespace InstrumentManager.Windows
                 }
             }
         }
+#endif
         #endregion mouse events
 #pragma warning restore
     }
