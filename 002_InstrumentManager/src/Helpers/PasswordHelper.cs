@@ -54,6 +54,17 @@ namespace InstrumentManager.Helpers
         }
 
         /// <summary>
+        /// Signs the software session in when the password is a stored one or one read from a
+        /// configuration file.
+        /// </summary>
+        public bool QualifyWithPassword(string password)
+        {
+            if (possiblePasswords.Contains(password) || (Properties.Settings.Default.Pwds?.Contains(password) ?? false))
+                IsSwAuthenticated = true;
+            return IsSwAuthenticated;
+        }
+
+        /// <summary>
         /// Unlocks the instrument for the session; true when it accepted the password.
         /// </summary>
         public async Task<bool> QualifyOnDevice(Instrument instrument)
