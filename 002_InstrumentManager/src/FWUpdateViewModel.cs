@@ -17,6 +17,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
+using static InstrumentManager.Module;
 
 namespace InstrumentManager
 {

@@ -3,18 +3,16 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Threading;
-using InstrumentManager.DataAccessLayer;
-using InstrumentManager.Enums;
 using InstrumentManager.Ext;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
 using Serilog;
-using XModemProtocol;
 
 namespace InstrumentManager.Helpers
 {
 	partial class FWUpdateHelper
 	{
+#if false
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateViaFlashMagic_OutputDataReceived(object sender, DataReceivedEventArgs e)
 		{
@@ -61,6 +59,7 @@ namespace InstrumentManager.Helpers
 				progress.ProgressError = e.Data.IndexOf("Successfully completed", StringComparison.OrdinalIgnoreCase) < 0;
 			}
 		}
+#endif
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void AddStatusText(string t)
@@ -78,7 +77,7 @@ namespace InstrumentManager.Helpers
 			while (!string.IsNullOrEmpty(t))
 			{
 				progress.UserAlertMessage = t;
-				EventHandler eventHandler = gdd;
+				EventHandler eventHandler = AlertUserEventHandler;
 				if (eventHandler != null)
 				{
 					eventHandler(this, new FlashUpdateProgressEventArgs(progress));
@@ -98,7 +97,7 @@ namespace InstrumentManager.Helpers
 		private void KillFlashTasks()
 		{
 			// Each stop has its own try, so one failure does not skip the others.
-			bool flag = this.atloaderProcess != null && this.atloaderProcess.IsRunning();
+			bool flag = this.atloaderProcess != null && !this.atloaderProcess.HasExited;
 			if (flag)
 			{
 				try
@@ -110,7 +109,7 @@ namespace InstrumentManager.Helpers
 					Log.ForContext<FWUpdateHelper>().Error("Problem trying to kill AtLoader process, details... " + ex.Message);
 				}
 			}
-			bool flag2 = this.flashMagicProcess != null && this.flashMagicProcess.IsRunning();
+			bool flag2 = this.flashMagicProcess != null && !this.flashMagicProcess.HasExited;
 			if (flag2)
 			{
 				try
@@ -122,6 +121,7 @@ namespace InstrumentManager.Helpers
 					Log.ForContext<FWUpdateHelper>().Error("Problem trying to kill FlashMagic process, details... " + ex.Message);
 				}
 			}
+#if false
 			bool flag3 = this.xmodem != null;
 			if (flag3)
 			{
@@ -134,6 +134,7 @@ namespace InstrumentManager.Helpers
 					Log.ForContext<FWUpdateHelper>().Error("Problem trying to abort Xmodem upload, details... " + ex.Message);
 				}
 			}
+#endif
 		}
 	}
 }

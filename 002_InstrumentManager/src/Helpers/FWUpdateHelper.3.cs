@@ -3,15 +3,9 @@ using System.IO;
 using System.IO.Ports;
 using System.Reflection;
 using System.Threading.Tasks;
-using InstrumentManager.Annotations;
 using InstrumentManager.Ext;
-using InstrumentManager.Modbus;
 using InstrumentManager.Models;
-using InstrumentManager.Models.ApplicationLog;
-using InstrumentManager.Models.FWUpdate;
-using InstrumentManager.Models.InstrumentLogs;
 using InstrumentManager.Properties;
-using InstrumentManager.ViewModels.InstrumentLogs;
 using Newtonsoft.Json;
 using Serilog;
 

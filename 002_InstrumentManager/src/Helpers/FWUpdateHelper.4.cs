@@ -10,14 +10,6 @@ using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
 using InstrumentManager.Windows;
-using InstrumentManager.Windows.ChildForms;
-using InstrumentManager.Modbus;
-using InstrumentManager.Modbus.Application;
-using InstrumentManager.Modbus.Connection;
-using InstrumentManager.Modbus.Configurations;
-using InstrumentManager.Modbus.Configurations.Sectors;
-using InstrumentManager.Modbus.Configurations.Defaults;
-using InstrumentManager.Modbus.RegisterModel;
 
 namespace InstrumentManager.Helpers
 {
@@ -25,6 +17,7 @@ namespace InstrumentManager.Helpers
     {
         #region Public Methods
 
+#if false
         /// <summary>
         /// Restore data or update firmware
         /// </summary>
@@ -71,14 +64,15 @@ namespace InstrumentManager.Helpers
             }
         }
 
+#endif
         /// <summary>
         /// Sends the closing command, removes the restore file and sends finish alerts
         /// </summary>
-        public async Task FinalizeUpdate(bool? restoreFileSaved)
+        public async Task FinalizeUpdate(bool? restoreFileSaved = null)
         {
             // The step is chosen from ProgressError, so every error flag has to be set before this
             // method is called.
-            progress.FwUpdateStep = progress.ProgressError ? FlashProgress.FlashProcessSteps.UPDATE_FAILED : FlashProgress.FlashProcessSteps.UPDATE_COMPLETE;
+            progress.FwUpdateStep = progress.ProgressError ? FlashProgress.FlashProcessSteps.Error : FlashProgress.FlashProcessSteps.Complete;
             progress.PreventClosing = false;
             progress.IsRunning = false;
 
@@ -102,7 +96,7 @@ namespace InstrumentManager.Helpers
             // for a later restore.
             if (!progress.ProgressError)
             {
-                AddAlertMessage(updateMode == UpdateMode.FIRMWARE ? Warnings.FW016 : Messages.RestoreComplete);
+                AddAlertMessage(updateMode == UpdateMode.UPDATE ? Warnings.FW016 : Messages.RestoreComplete);
 
                 //Remove the file if exists
                 if (RestoreFilePath != null)
@@ -111,8 +105,8 @@ namespace InstrumentManager.Helpers
                     RestoreFunctions.DeleteRestoreData(RestoreFilePath);
                 }
             }
-            else if (updateMode == UpdateMode.FIRMWARE)
-                AddAlertMessage(procedureAborted ? Messages.UpdateAbortedMessage : restoreFileSaved.Value ? Messages.UpdateFailedMessageRestoreFile : Messages.UpdateFailedMessage);
+            else if (updateMode == UpdateMode.UPDATE)
+                AddAlertMessage(procedureAborted ? Messages.UpdateAbortedMessage : restoreFileSaved == true ? Messages.UpdateFailedMessageRestoreFile : Messages.UpdateFailedMessage);
             else
                 AddAlertMessage(procedureAborted ? Messages.RestoreAborted : Messages.RestoreFailed);
         }
@@ -121,6 +115,7 @@ namespace InstrumentManager.Helpers
 
         #region Private Methods
 
+#if false
         private async Task<int> ReWriteIdentityData()
         {
             // In bench restore mode, sectors with these names are neither read nor written back.
@@ -383,6 +378,7 @@ namespace InstrumentManager.Helpers
                 }
             }
         }
+#endif
 
         #endregion
     }

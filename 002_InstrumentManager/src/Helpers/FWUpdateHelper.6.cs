@@ -1,4 +1,3 @@
-using InstrumentManager.Helpers.Communication;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
 using Newtonsoft.Json;
@@ -19,7 +18,7 @@ namespace InstrumentManager.Helpers
             #region Exit bootloader & go live
             // Beyond step 2 this call only leaves flashing mode; no update route is chosen or
             // started.
-            if (FlashProcessStep > 2)
+            if (FlashProcessStep > FlashProgress.FlashProcessSteps.Flashing)
             {
                 await ExitFlashing();
                 return;
@@ -51,6 +50,7 @@ namespace InstrumentManager.Helpers
                 await UpdateViaAtmelLoader(instrument.Serialport, fwFilePath);
                 #endregion
             }
+#if false
             else if (instrument.UC == "XMODEM_UC")
             {
                 #region Try USB FW update
@@ -102,6 +102,7 @@ namespace InstrumentManager.Helpers
                 await UpdateViaFlashMagic(instrument.Serialport, fwFilePath);
                 #endregion
             }
+#endif
         }
     }
 }

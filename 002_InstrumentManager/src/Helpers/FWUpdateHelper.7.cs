@@ -1,6 +1,4 @@
 using InstrumentManager.Helpers;
-using InstrumentManager.Instruments.Enums;
-using InstrumentManager.Instruments.Shape;
 using InstrumentManager.Models;
 using System;
 using System.Diagnostics;
@@ -12,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
-using XModemProtocol;
 using Logger = Serilog.Log;
 using System.Linq;
 using System.IO.Ports;
@@ -74,6 +71,9 @@ namespace InstrumentManager.Helpers
                     AddStatusText(Module.rh<string>(451446979));
                     procedureAborted = false;
                     AddStatusText(Module.rh<string>(-2041218194));
+
+                    progress.FwUpdateStep = FlashProgress.FlashProcessSteps.Flashing;
+                    SaveRestoreProcedure();
 
                     atloaderProcess = Process.Start(startInfo);
                     // Exited is raised only when EnableRaisingEvents is true.

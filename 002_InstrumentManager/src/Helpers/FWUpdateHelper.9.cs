@@ -4,9 +4,7 @@ using InstrumentManager.Helpers;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants;
 using InstrumentManager.Properties;
-using InstrumentManager.Windows.Dialogs;
 using Serilog;
-using XModemProtocol;
 
 namespace InstrumentManager.Helpers
 {

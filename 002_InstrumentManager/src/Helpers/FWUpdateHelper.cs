@@ -13,8 +13,6 @@ using System.Windows;
 using System.Windows.Threading;
 using InstrumentManager.Models;
 using InstrumentManager.Windows;
-using XModemProtocol;
-using XModemProtocol.EventData;
 
 namespace InstrumentManager.Helpers
 {
@@ -43,14 +41,18 @@ namespace InstrumentManager.Helpers
         private Stopwatch watch;
         private Process atloaderProcess;
         private Process flashMagicProcess;
+#if false
         private XModemCommunicator xmodem;
+#endif
 
         private int updateBaud;
 
+#if false
         private readonly DispatcherTimer selfDestruction = new DispatcherTimer
         {
             Interval = TimeSpan.FromSeconds(5)
         };
+#endif
 
         private TimeSpan partTimeSpan;
 
@@ -156,6 +158,7 @@ namespace InstrumentManager.Helpers
             this.instrument = instrument;
             this.fwFilePath = flashFwFile;
 
+#if false
             // Illegal, Obsolete and NewFirmware boot hardware codes select a master update. Every
             // other code selects a single-instrument update.
             switch (this.instrument.InstrumentAppData.BootHardwareCode)
@@ -171,8 +174,9 @@ namespace InstrumentManager.Helpers
             }
 
             SavedUserSettings.LoadUserSettings(this.loadedInstrumentsList);
+#endif
 
-            await this.StartFlashingProcess();
+            await this.InitUpdate(instrument, flashFwFile);
         }
 
         /// <summary>
@@ -184,6 +188,7 @@ namespace InstrumentManager.Helpers
             this.procedureAborted = false;
             this.mre.Reset();
 
+#if false
             while (!this.cts.IsCancellationRequested)
             {
                 switch (this.progress.FwUpdateStep)
@@ -531,6 +536,8 @@ namespace InstrumentManager.Helpers
                         return;
                 }
             }
+#endif
+            await this.StartFirmwareUpdate();
 
             if (!this.cts.IsCancellationRequested) return;
 
@@ -540,6 +547,7 @@ namespace InstrumentManager.Helpers
             await this.FinalizeUpdate();
         }
 
+#if false
         /// <summary>
         /// Acts only while FlashProcessStep is UpdateStartStep. It marks the mode as aborted, kills
         /// the tools and restores the pre-update identity and status. It reloads the restore file
@@ -564,6 +572,7 @@ namespace InstrumentManager.Helpers
                     return;
             }
         }
+#endif
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveRestoreProcedure()
@@ -593,6 +602,7 @@ namespace InstrumentManager.Helpers
             return true;
         }
 
+#if false
         /// <summary>
         /// An aborted run only sets the completion flags. Otherwise the instrument is reached at
         /// 230400 baud or, failing that, reopened at 1150000 before being reset to normal mode.
@@ -869,11 +879,15 @@ namespace InstrumentManager.Helpers
             while (modbusXmodem.IsBusy) Thread.Sleep(1000);
         }
 
+#endif
+
         /// <summary>
-        /// When the loader process exits, cts is cancelled, which ends the flashing loop.
+        /// When the loader process exits, the result is read (PerformUpdateBOSSA), unless the run was aborted.
         /// </summary>
-        private async void UpdateViaAtmelLoader_Exited(object sender, EventArgs e) => 
-            this.cts.Cancel();
+        private async void UpdateViaAtmelLoader_Exited(object sender, EventArgs e)
+        {
+            if (!this.cts.IsCancellationRequested) this.PerformUpdateBOSSA();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateViaAtmelLoader_OutputDataReceived(object sender, DataReceivedEventArgs e)
@@ -887,10 +901,7 @@ namespace InstrumentManager.Helpers
                 // dispatcher because process output events arrive off the UI thread.
                 if (double.TryParse(e.Data.Split('%')[0].Replace(',', '.'),
                     NumberStyles.Any, CultureInfo.InvariantCulture, out var perc))
-                    App.Current.Dispatcher.Invoke(() =>
-                    {
-                        this.progress.ProgressValue = (int)perc;
-                    });
+                    this.SetLoaderProgress(perc);
 
                 return;
             }
@@ -906,6 +917,16 @@ namespace InstrumentManager.Helpers
         }
 
 
+
+        /// <summary>
+        /// Apart from the handler, so that the handler itself names no WPF type.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetLoaderProgress(double perc) =>
+            App.Current.Dispatcher.Invoke(() =>
+            {
+                this.progress.FwProgressValue = (int)perc;
+            });
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateViaAtmelLoader_OnError(object sender, DataReceivedEventArgs e)
@@ -924,6 +945,7 @@ namespace InstrumentManager.Helpers
             }
         }
 
+#if false
         /// <summary>
         /// fileName is the executable that is run. Returns -1 if the process exits without a result
         /// line, 1 or 0 from the result text, and 1 when the alert is shown.
@@ -1037,6 +1059,7 @@ namespace InstrumentManager.Helpers
 
             return retVal;
         }
+#endif
 
         #endregion Core
 

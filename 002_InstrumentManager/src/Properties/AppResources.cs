@@ -19,6 +19,8 @@ namespace InstrumentManager
 
         public const string SelectedInstrumentString = "SelectedInstrumentString";
 
+        public const string LogSwitchingBaud = "LogSwitchingBaud";
+
         public static class Strings
         {
             public const string LogFormat = "{Timestamp:yyyy-MM-dd HH:mm:ss.fff} [{Level:u3}] {SourceContext} {Message:lj}{NewLine}{Exception}";
