@@ -23,7 +23,7 @@ namespace InstrumentManager.Windows
         private readonly ParameterHelper pHelper = new ParameterHelper();
 
         private readonly ConnectionTimers timers =
-            Ext.ConnectionTimers.ConnectionTimers.Instance;
+            Ext.ConnectionTimers.Instance;
 
         private readonly ApplicationModel model = ApplicationModel.Instance;
 
