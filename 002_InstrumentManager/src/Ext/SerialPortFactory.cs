@@ -15,8 +15,8 @@ namespace InstrumentManager.Ext
             serialPort.PortName = PortName;
             // Any setting other than "None" or "Even", including an unknown one, gives odd parity.
             serialPort.Parity = (Settings.Default.SPParity == "None") ? System.IO.Ports.Parity.None : ((Settings.Default.SPParity == "Even") ? System.IO.Ports.Parity.Even : System.IO.Ports.Parity.Odd);
-            // Only "Two" selects two stop bits; anything else gives one.
-            serialPort.StopBits = ((Settings.Default.SPStopBit == "Two") ? System.IO.Ports.StopBits.Two : System.IO.Ports.StopBits.One);
+            // Only "2" (as the port settings window stores it) selects two stop bits; anything else gives one.
+            serialPort.StopBits = ((Settings.Default.SPStopBit == "2") ? System.IO.Ports.StopBits.Two : System.IO.Ports.StopBits.One);
             // Both timeouts are SPDelay plus 100 ms, e.g. SPDelay 50 gives 150 ms.
             serialPort.ReadTimeout = 100 + global::InstrumentManager.Properties.Settings.Default.SPDelay;
             serialPort.WriteTimeout = 100 + global::InstrumentManager.Properties.Settings.Default.SPDelay;
