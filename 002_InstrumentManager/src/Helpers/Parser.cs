@@ -765,9 +765,9 @@ namespace InstrumentManager.Helpers
 
 			conf.AddRange(Encoding.Default.GetBytes(Methods.Constants.Tags.SmartSuiteTag));
 			if (!skipHeader)
-				conf.AddRange(BitConverter.GetBytes(CalcHelper.CalcCRCFlash(conf.Take(conf.Count - 4).ToArray())));
+				conf.AddRange(BitConverter.GetBytes((int)CalcHelper.CalcCRCFlash(conf.Take(conf.Count - 4).ToArray())));
 			else
-				conf.AddRange(BitConverter.GetBytes(CalcHelper.CalcCRCFlash(conf.Skip(80).Take(conf.Count - 80 - 4).ToArray())));
+				conf.AddRange(BitConverter.GetBytes((int)CalcHelper.CalcCRCFlash(conf.Skip(80).Take(conf.Count - 80 - 4).ToArray())));
 		}
 
         public static Dictionary<string, int> LoadTagsFromFile(string fileName)
