@@ -67,23 +67,22 @@ namespace InstrumentManager.Configurations
                         return null;
                     }
                     
-                    // These selections are set on the shared list entry before cloning, so that
-                    // entry keeps them as well.
+                    // These selections are set on the clone, because Clone does not copy them.
+                    inst = inst.Clone();
                     inst.SelectedFwVersion = identity.FirmwareVersion;
                     inst.SelectedHwCode = inst.HwCodes.FirstOrDefault(p => p.Code == identity.HwCode);
                     inst.SelectedProgram = identity.Program;
-                    inst = inst.Clone();
                     
                     // This must run before TempBackup is deleted, because for an archive the
                     // custom tab file sits beside the extracted conf there.
                     LoadCustomTabConfiguration(inst, confFullPath);
+                    inst.LocalConfigurationTags = Helpers.Parser.LoadTagsFromFile(confFullPath);
                     if (Directory.Exists(Paths.TempBackup))
                         Directory.Delete(Paths.TempBackup, true);
 
                     inst.SelectedApproval = Models.Constants.Collections.ExistingApprovalStates.FirstOrDefault(p => p.Code == identity.Legal);
                     // Options are derived from these tags, and parameters are populated only after
                     // both are set.
-                    inst.LocalConfigurationTags = Helpers.Parser.LoadTagsFromFile(confFullPath);
                     inst.SelectedOpzs = Helpers.Parser.GetSelectedOptions(inst, inst.LocalConfigurationTags);
                     await new Helpers.Parser().PopulateParameters(inst);
 
@@ -120,7 +119,7 @@ namespace InstrumentManager.Configurations
 
             return new FileIdentity
             {
-                InstrumentName = Encoding.Default.GetString(fileBytes.Skip(0).Take(16).ToArray()).Replace("v", string.Empty),
+                InstrumentName = Encoding.Default.GetString(fileBytes.Skip(0).Take(16).ToArray()).TrimEnd(),
                 FirmwareVersion = version,
                 HwCode = int.Parse(Encoding.Default.GetString(fileBytes.Skip(32).Take(16).ToArray()).Replace("v", string.Empty)),
                 Program = int.Parse(Encoding.Default.GetString(fileBytes.Skip(48).Take(16).ToArray()).Replace(" ", string.Empty)),
@@ -203,7 +202,6 @@ namespace InstrumentManager.Configurations
         /// </summary>
         private CustomDataStore? LoadCustomTabConfigurationOldVersion(FileStream fs)
         {
-            XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas());
             List<Type> variousProtocols = new List<Type>();
             variousProtocols.Add(typeof(FormulasData));
             variousProtocols.Add(typeof(SetpointsData));
@@ -212,6 +210,7 @@ namespace InstrumentManager.Configurations
             {
                 try
                 {
+                    XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas());
                     IServiceData service = (IServiceData)new DataContractSerializer(protocol).ReadObject(reader, true);
                     CustomDataStore store = new CustomDataStore(new List<IServiceData>() { service });
                     reader.Close();
