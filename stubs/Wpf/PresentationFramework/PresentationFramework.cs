@@ -846,15 +846,21 @@ namespace System.Windows.Documents
     {
         public Inline() { }
     }
+    public class InlineCollection : global::System.Windows.Documents.TextElementCollection<global::System.Windows.Documents.Inline>
+    {
+        public InlineCollection() { }
+    }
     public class Paragraph : global::System.Windows.Documents.Block
     {
-        public Paragraph(global::System.Windows.Documents.Inline inline) { }
+        public Paragraph(global::System.Windows.Documents.Inline inline) { Inlines.Add(inline); }
         public Paragraph() { }
+        public global::System.Windows.Documents.InlineCollection Inlines { get; } = new global::System.Windows.Documents.InlineCollection();
     }
     public class Run : global::System.Windows.Documents.Inline
     {
-        public Run(string text) { }
+        public Run(string text) { Text = text; }
         public Run() { }
+        public string Text { get; set; }
     }
     public class Span : global::System.Windows.Documents.Inline
     {
@@ -871,8 +877,9 @@ namespace System.Windows.Documents
     }
     public class TableCell : global::System.Windows.Documents.TextElement
     {
-        public TableCell(global::System.Windows.Documents.Block blockItem) { }
+        public TableCell(global::System.Windows.Documents.Block blockItem) { Blocks.Add(blockItem); }
         public TableCell() { }
+        public global::System.Windows.Documents.BlockCollection Blocks { get; } = new global::System.Windows.Documents.BlockCollection();
         public global::System.Windows.Media.Brush BorderBrush { get; set; }
         public static readonly global::System.Windows.DependencyProperty BorderBrushProperty = new global::System.Windows.DependencyProperty();
         public global::System.Windows.Thickness BorderThickness { get; set; }
@@ -927,7 +934,7 @@ namespace System.Windows.Documents
     }
     public class TextElementCollection<TextElementType> : global::System.Collections.ObjectModel.Collection<object>
     {
-        public new void Add(TextElementType item) { }
+        public new void Add(TextElementType item) { base.Add(item); }
         public TextElementCollection() { }
     }
 }
