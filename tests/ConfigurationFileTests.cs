@@ -1,0 +1,60 @@
+using System.Text;
+using InstrumentManager.Helpers;
+using InstrumentManager.Models;
+using Xunit;
+
+namespace Tests;
+
+public class ConfigurationFileTests
+{
+    // Save As (NewConfWindow's name and notes), Save over it, Open from the recent list (OpenMenu_Click's
+    // path), then Export and the exported file opened (import, drag and drop).
+    [Fact]
+    public async Task SavedAndExportedConfigurationsOpenWithTheirValues()
+    {
+        Offline.Start();
+        var model = ApplicationModel.Instance;
+        var helper = model.configurationHelper;
+        var instrument = await Offline.NewInstrument(withOptions: true);
+        var zero = ParameterHelper.GetParameter(instrument.ParametersList, "ZERO");
+        zero.SetCurrentValue(12.34, false);
+
+        model.ActiveConfiguration = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1", ConfNotes = "n" }, 1);
+        Assert.False(new ParameterHelper().HasSomeValueChanged());
+        zero.SetCurrentValue(-5, false);
+        helper.SaveConfiguration(instrument, model.ActiveConfiguration, model.ActiveConfiguration.ConfProfile.ProfileId);
+        model.configurationsDao.RetrieveConfigurations();
+        var recent = Assert.Single(model.configurationsDao.LoadedConfigurations);
+
+        var opened = await helper.LoadInstrumentFromLocalConfiguration(recent.ConfFullPath);
+        Parser.LoadParValuesFromFile(opened.ParametersList, opened.LocalConfigurationTags);
+        Assert.Equal(-5, ParameterHelper.GetParameter(opened.ParametersList, "ZERO").CurrentValue);
+        Assert.True(ParameterHelper.GetParameter(opened.ParametersList, "SETP").IsVisible);
+
+        var exported = Path.Combine(Constants.Paths.BaseAppData, "export.lac");
+        Assert.True(helper.ExportConfiguration(opened, exported));
+        Assert.Equal(-500, (await helper.LoadInstrumentFromLocalConfiguration(exported)).LocalConfigurationTags["ZERO"]);
+    }
+
+    // Open refuses a file of another instrument (E027), a cut-off file and an empty one (E026).
+    [Theory]
+    [InlineData("other")]
+    [InlineData("cut")]
+    [InlineData("empty")]
+    public async Task ForeignOrDamagedFileIsNotOpened(string damage)
+    {
+        Offline.Start();
+        var helper = ApplicationModel.Instance.configurationHelper;
+        var file = helper.SaveConfiguration(await Offline.NewInstrument(), new Configuration { ConfName = "c1" }, 1).ConfFullPath;
+        var bytes = File.ReadAllBytes(file);
+
+        File.WriteAllBytes(file, damage switch
+        {
+            "other" => [.. Encoding.ASCII.GetBytes("OTHER-1".PadRight(16)), .. bytes.Skip(16)],
+            "cut" => bytes[..^3],
+            _ => [],
+        });
+
+        Assert.Null(await helper.LoadInstrumentFromLocalConfiguration(file));
+    }
+}
