@@ -12,6 +12,7 @@ namespace InstrumentManager.Ext
         private readonly TimeSpan interval;
         private CancellationTokenSource cts;
         private Task loop;
+        private static readonly AsyncLocal<AsyncTimer> ticking = new AsyncLocal<AsyncTimer>();
 
         public AsyncTimer(TimeSpan interval, bool start)
         {
@@ -37,11 +38,14 @@ namespace InstrumentManager.Ext
             if (loop == null)
                 return;
             cts.Cancel();
-            await loop;
+            // A tick that stops its own timer does not wait for itself.
+            if (ticking.Value != this)
+                await loop;
         }
 
         private async Task Run(CancellationToken token)
         {
+            ticking.Value = this;
             while (!token.IsCancellationRequested)
             {
                 try
