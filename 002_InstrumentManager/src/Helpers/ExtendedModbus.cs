@@ -211,11 +211,13 @@ namespace InstrumentManager.Helpers
     
     public static async Task<bool> DisableAutoSearchAtStartup()
     {
+      ConnectionTimers.Timers timers = await ConnectionTimers.Instance.StopTimers();
       SerialPort sp = model.OpenedInstrument.Serialport;
       CommandResult resp = await modbusHelper.SendCommandAsync(sp, 6124, true, 416, 60000, 50);
       if (resp.Error != ModbusError.NoError)
       {
         ShowError(6124, Strings.ModbusError15, resp.Error, resp.Echo);
+        await ConnectionTimers.Instance.StartTimer(timers);
         return false;
       }
 
@@ -223,6 +225,7 @@ namespace InstrumentManager.Helpers
       // of the 1 written in EnableAutoSearchAtStartup.
       ushort[] buffer = new ushort[1];
       ModbusError errCode = await modbusHelper.WriteMultipleRegistersAsync(sp, 76, 1, buffer, 3);
+      await ConnectionTimers.Instance.StartTimer(timers);
       if (errCode != ModbusError.NoError)
       {
         ShowError(40077, Strings.ModbusError3, errCode, 0);
