@@ -94,6 +94,8 @@ namespace Instrument
         private bool authenticated;
         private bool lookupArmed;
         private int activeChannels;
+        private int certificateWeight;
+        private int certificateMvv;
 
         public Device(Data data)
         {
@@ -241,6 +243,27 @@ namespace Instrument
                         points.Add((Micro, 0, true));
                         zeroOffset = 0;
                         break;
+                    // Calibration from a certificate: the weight and the mV/V are taken from their
+                    // registers, then the point (or the zero) is added at that mV/V.
+                    case 103:
+                        certificateWeight = Get32(data.CalibWeight);
+                        break;
+                    case 108:
+                        certificateMvv = Get32(data.Mvv);
+                        break;
+                    case 109:
+                    case 112:
+                        if (points.Any(p => p.Mvv == certificateMvv && (c == 109 || !p.Zero)))
+                            echo = 65533;
+                        else if (c == 109)
+                            points.Add((certificateMvv, certificateWeight, false));
+                        else
+                        {
+                            points.RemoveAll(p => p.Zero);
+                            points.Add((certificateMvv, 0, true));
+                            zeroOffset = 0;
+                        }
+                        break;
                     case 120:
                         regs[data.PwdSeed] = (ushort)random.Next(1, 65536);
                         authenticated = false;
@@ -270,6 +293,16 @@ namespace Instrument
                     case 6094:
                         activeChannels = data.Channels.Connected;
                         break;
+                    // Each channel's load in % of the nominal span ×10, not zeroed, in the swap area;
+                    // an active channel without a cell connected reads 9998 (channel error).
+                    case 6098:
+                        for (int i = 0; i < data.Channels.Count; i++)
+                        {
+                            bool on = (activeChannels >> i & 1) == 1;
+                            bool cell = (data.Channels.Connected >> i & 1) == 1;
+                            regs[385 + i] = (ushort)(short)(!on ? 0 : cell ? Math.Round(load / data.Weight.FullScaleMvv * 1000) : 9998);
+                        }
+                        break;
                     case 6124:
                         activeChannels = regs[385];
                         break;
@@ -288,6 +321,7 @@ namespace Instrument
                     case 6052:
                     case 6086:
                     case 6090:
+                    case 6100:
                     case 6741:
                         break;
                     default:
@@ -296,8 +330,9 @@ namespace Instrument
                 }
             }
 
-            // Multichannel commands answer in register 416, the others in the echo register.
-            regs[c > 6044 && c <= 6124 ? 416 : data.Echo] = echo;
+            // Multichannel commands answer in register 416, the others (the current measure 6100
+            // too) in the echo register.
+            regs[c > 6044 && c <= 6124 && c != 6100 ? 416 : data.Echo] = echo;
         }
 
         // Command 700 arms the lookup; the 4-character name then written to 106-107 is answered
