@@ -1,0 +1,95 @@
+using System.ComponentModel;
+using System.IO.Ports;
+using InstrumentManager.Ext;
+using InstrumentManager.Helpers;
+using InstrumentManager.Methods;
+using InstrumentManager.Models;
+using InstrumentManager.Properties;
+using Xunit;
+
+namespace Tests;
+
+/// <summary>
+/// The stand-in instrument opened as the program's connect path leaves it: the DB entry for the
+/// identity read over the port, its parameters and memory read, the model connected to it. A
+/// multichannel test gives a HW code the shipped DB does not list; the DB entry then gets it.
+/// Disposing stops the program's timers, closes the port and stops the stand-in.
+/// </summary>
+sealed class Connected : IAsyncDisposable
+{
+    public InstrumentStandIn StandIn { get; }
+    public Instrument Instrument { get; private set; }
+    SerialPort port;
+    readonly int delay = Settings.Default.SPDelay;
+
+    Connected(string data) => StandIn = new InstrumentStandIn(data);
+
+    public static async Task<Connected> Open(string data = null, int hwCode = 0)
+    {
+        AppData.Reset();
+        var connected = new Connected(data);
+        try
+        {
+            await connected.Connect(hwCode);
+        }
+        catch
+        {
+            await connected.DisposeAsync();
+            throw;
+        }
+        return connected;
+    }
+
+    async Task Connect(int hwCode)
+    {
+        var model = ApplicationModel.Instance;
+        model.InstrumentList = DBMethods.LoadInstrumentsList();
+        // The port's timeouts (100 ms + the port settings' delay) get room for a loaded machine.
+        Settings.Default.SPDelay = 500;
+        port = SerialPortFactory.CreateSerialPort(StandIn.Port);
+        Assert.True(await new ModbusHelper().Open(port));
+        Instrument instrument;
+        if (hwCode == 0)
+            instrument = IMUtilities.GetInstrumentFromIdentity(model.InstrumentList, await new ModbusIdentityMethods().ReadIdentityProcedure(port), port);
+        else
+        {
+            instrument = model.InstrumentList[0].Clone();
+            instrument.SelectedHwCode = new HardwareCode(hwCode, instrument.Name);
+            instrument.Serialport = port;
+        }
+        await new Parser().PopulateParameters(instrument);
+        instrument.DownloadedSectors = await new SectorsManager().ReadFullMemoryAsync(instrument, false);
+        model.OpenedInstrument = Instrument = instrument;
+        new ParameterHelper().UpdateValuesAfterReading(instrument);
+        new ParameterHelper().PopulateRealCalibrationPoints();
+        model.IsConnectedInstrument = true;
+    }
+
+    /// <summary>
+    /// Completes when a change of the view model (its timer tick's read) leaves the condition true.
+    /// </summary>
+    public static async Task Until(INotifyPropertyChanged source, Func<bool> condition)
+    {
+        var done = new TaskCompletionSource();
+        PropertyChangedEventHandler handler = (_, _) => { if (condition()) done.TrySetResult(); };
+        source.PropertyChanged += handler;
+        try
+        {
+            await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        }
+        finally
+        {
+            source.PropertyChanged -= handler;
+        }
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        await ConnectionTimers.Instance.StopTimers();
+        if (port != null)
+            await ModbusHelper.ClosePort(port);
+        ApplicationModel.Instance.IsConnectedInstrument = false;
+        Settings.Default.SPDelay = delay;
+        StandIn.Dispose();
+    }
+}
