@@ -50,8 +50,8 @@ namespace InstrumentManager.Methods
 
                 Version version;
                 string versionText = versionPart
-                    .Insert(versionPart.Length - 4, "")
-                    .Insert(versionPart.Length - 1, "");
+                    .Insert(versionPart.Length - 4, ".")
+                    .Insert(versionPart.Length - 1, ".");
                 if (!Version.TryParse(versionText, out version)) continue;
                 // Only versions strictly above the installed one count.
                 if (!(version > newIdentity.FirmwareVersion)) continue;

@@ -1,0 +1,79 @@
+using InstrumentManager.Ext;
+using InstrumentManager.Helpers;
+using InstrumentManager.Methods;
+using InstrumentManager.Models;
+using InstrumentManager.Properties;
+using InstrumentManager.ServiceMode;
+using Xunit;
+
+namespace Tests;
+
+public class ServiceModeTests
+{
+    [Fact]
+    public async Task StartDetectsTheInstrumentAndFlashesItsHigherFirmware()
+    {
+        AppData.Reset();
+        using var standIn = new InstrumentStandIn();
+        // As the service window loads the database and makes a port's component.
+        var instruments = DBMethods.LoadInstrumentsList();
+        ApplicationModel.Instance.InstrumentList = instruments;
+        var firmwares = Directory.CreateDirectory(Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware")).FullName;
+        foreach (var name in new[] { "SIM150_10100.bin", "SIM150_10300.bin", "SIM150_10200.bin" })
+            File.WriteAllBytes(Path.Combine(firmwares, name), new byte[64]);
+        var port = SerialPortFactory.CreateSerialPort(standIn.Port);
+        await new ModbusHelper().Open(port);
+        var vm = new ComFlashComponentViewModel(port, instruments);
+
+        await vm.ExecFWUpdate();
+        Assert.Equal(Path.Combine(firmwares, "SIM150_10300.bin"), vm.UpdateFirmwareFile);
+        Assert.Equal("150", vm.HwCode);
+
+        // Each boot request is confirmed as the component's confirm control does; the loader
+        // cannot flash with the stand-in texts, so the update ends as failed.
+        int confirmed = 0;
+        for (int i = 0; i < 300 && vm.FwUpdateStep < FlashProgress.FlashProcessSteps.Complete; i++)
+        {
+            if (vm.ShowBootRequestDialog)
+            {
+                vm.ConfirmBoot(standIn.Port, true);
+                confirmed++;
+            }
+            Thread.Sleep(100);
+        }
+        Assert.Equal(FlashProgress.FlashProcessSteps.Error, vm.FwUpdateStep);
+        Assert.Equal(2, confirmed);
+    }
+
+    [Fact]
+    public void NewLibraryFirmwaresAreCopiedToTheCustomerFolder()
+    {
+        AppData.Reset();
+        var root = Directory.CreateTempSubdirectory("servicefw").FullName;
+        Directory.CreateDirectory(Path.Combine(root, "Jalvotor"));
+        // The library's family folders are looked up from the working folder.
+        var library = Directory.CreateDirectory(Path.Combine(Directory.CreateTempSubdirectory("library").FullName, "TLB4")).FullName;
+        foreach (var name in new[] { "TLB4_Jalvotor_10523.mot", "TLB4_Cyberia_10523.mot", "TLB4_1052.mot", "TLB4_10524.txt" })
+            File.WriteAllText(Path.Combine(library, name), "S0");
+        var workingFolder = Directory.GetCurrentDirectory();
+        Settings.Default.ServiceModeFWFolder = root;
+        try
+        {
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(library)!);
+            var fwFolder = ServiceModeMethods.GetFwFolder();
+            var service = new ServiceModeUpdateService(ServiceModeMethods.GetAvailableCustomers(fwFolder), fwFolder);
+
+            var found = Assert.Single(service.SearchForNewFirmwares());
+            service.CopyNewFirmwares(new() { found });
+
+            Assert.Equal(("Jalvotor", "TLB4_Jalvotor_10523.mot", "TLB4_10523.mot"), (found.Item1, found.Item2.Name, found.Item3.Name));
+            Assert.True(File.Exists(found.Item3.FullName));
+            Assert.Empty(service.SearchForNewFirmwares());
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(workingFolder);
+            Settings.Default.ServiceModeFWFolder = null;
+        }
+    }
+}
