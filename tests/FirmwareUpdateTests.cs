@@ -97,6 +97,7 @@ public class FirmwareUpdateTests
         var vm = new FWUpdateViewModel(instrument, FirmwareFile("SIM151")) { CloseAction = () => closed = true };
         vm.ExecFWUpdate();
 
+        await ModbusHelper.ClosePort(instrument.Serialport);
         Assert.True(closed);
         Assert.True(vm.ProgressError);
         Assert.Equal(FlashProgress.FlashProcessSteps.Idle, vm.FwUpdateStep);

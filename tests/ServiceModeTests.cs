@@ -21,9 +21,7 @@ public class ServiceModeTests
         var firmwares = Directory.CreateDirectory(Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware")).FullName;
         foreach (var name in new[] { "SIM150_10100.bin", "SIM150_10300.bin", "SIM150_10200.bin" })
             File.WriteAllBytes(Path.Combine(firmwares, name), new byte[64]);
-        var port = SerialPortFactory.CreateSerialPort(standIn.Port);
-        await new ModbusHelper().Open(port);
-        var vm = new ComFlashComponentViewModel(port, instruments);
+        var vm = new ComFlashComponentViewModel(await Connected.OpenPort(standIn), instruments);
 
         await vm.ExecFWUpdate();
         Assert.Equal(Path.Combine(firmwares, "SIM150_10300.bin"), vm.UpdateFirmwareFile);

@@ -462,7 +462,7 @@ namespace Instrument
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
             var device = new Device(JsonSerializer.Deserialize<Data>(File.ReadAllText(args[1]), options));
 
-            using var port = new SerialPort(args[0]) { ReadTimeout = 50 };
+            using var port = new SerialPort(args[0]);
             port.Open();
             Console.WriteLine(args.Length > 2 ? args[2] : args[0]);
 
@@ -479,19 +479,17 @@ namespace Instrument
 
             var frame = new List<byte>();
             var buffer = new byte[512];
+            var lastRead = DateTime.MinValue;
             while (true)
             {
-                int n;
-                try
-                {
-                    n = port.BaseStream.Read(buffer, 0, buffer.Length);
-                }
-                catch (TimeoutException)
-                {
-                    // A pause ends whatever partial frame was pending.
+                // Reads wait without a timeout: on Linux a read that timed out can still take the
+                // bytes that come next.
+                int n = port.BaseStream.Read(buffer, 0, buffer.Length);
+
+                // A pause ends whatever partial frame was pending.
+                if ((DateTime.Now - lastRead).TotalMilliseconds > 50)
                     frame.Clear();
-                    continue;
-                }
+                lastRead = DateTime.Now;
                 frame.AddRange(buffer.Take(n));
 
                 int length;
