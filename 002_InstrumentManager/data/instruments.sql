@@ -302,3 +302,17 @@ VALUES
 INSERT INTO "Options" ("Id", "Name", "Notes", "LinkedParameterId", "ActiveValue") VALUES (1, 'OPZ1', NULL, 5, 1);
 INSERT INTO "InstrumentOptions" ("InstrumentId", "OptionId") VALUES (1, 1);
 INSERT INTO "ParameterOptions" ("ParameterId", "OptionId") VALUES (6, 1);
+
+-- LCD messages and the charsets they are written in (JollyLanguageService): register 78 of the
+-- instrument holds the active charset id; each charset's file lies in Paths.Charsets.
+INSERT INTO "Lcdmessages" ("Id", "English") VALUES (1, 'ZERO'), (2, 'TARE'), (3, 'OVERLOAD');
+INSERT INTO "Charsets" ("Id", "Name", "Filename", "Code", "EncodingCode")
+VALUES
+    (1, 'Western European', 'latin1.chr', 'ISO-8859-1', 28591),
+    (2, 'Cyrillic', 'cyrillic.chr', 'ISO-8859-5', 28595);
+
+-- Weight filters (WeightFiltersService): the FC and WPS filter values of the instrument and the
+-- pairs of them it accepts.
+INSERT INTO "-1515016230" ("Id", "LabelValue", "FwValue", "InstrumentId") VALUES (1, 'FC 1', 1, 1), (2, 'FC 2', 2, 1);
+INSERT INTO "1455029095" ("Id", "LabelValue", "FwValue", "InstrumentId") VALUES (1, 'WPS 1', 1, 1), (2, 'WPS 2', 2, 1);
+INSERT INTO "-1165265156" ("261898692", "-1170318563") VALUES (1, 1), (2, 2);

@@ -75,7 +75,7 @@ namespace InstrumentManager.Services
                         {
                             Name = string.Format(Messages.SetPointParaName, j),
                             Comment = string.Format(Messages.SetPointParaName, j),
-                            SevenSegment = string.Format("SP{0}.{1}", j),
+                            SevenSegment = string.Format("SP{0}.{1}", j, i),
                             TypeNumber = 100,
                             DefaultVal = 0,
                             Min = 0.ToString(),

@@ -152,7 +152,7 @@ namespace InstrumentManager.Windows
                 if (migrate)
                 {
                     dynamic newParameters = ((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue();
-                    var migratedParameters = ConfMigrationService.Instance.UpgradeConfiguration(instrument, oldParameters, newParameters);
+                    var migratedParameters = ConfMigrationService.Instance.UpgradeCustomConfiguration(instrument, oldParameters, newParameters);
                     ((ICustomTabParameters)tab.CustomUploadInterface).SetParametersValue(migratedParameters);
                 }
 
