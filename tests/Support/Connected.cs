@@ -20,7 +20,6 @@ sealed class Connected : IAsyncDisposable
     public InstrumentStandIn StandIn { get; }
     public Instrument Instrument { get; private set; }
     SerialPort port;
-    readonly int delay = Settings.Default.SPDelay;
 
     Connected(string data) => StandIn = new InstrumentStandIn(data);
 
@@ -40,23 +39,47 @@ sealed class Connected : IAsyncDisposable
         return connected;
     }
 
-    async Task Connect(int hwCode)
+    /// <summary>
+    /// The port made with the port settings' delay raised (its timeouts are 100 ms + delay): the
+    /// stand-in shares a loaded machine. The setting goes back at once.
+    /// </summary>
+    public static async Task<SerialPort> OpenPort(InstrumentStandIn standIn)
+    {
+        var delay = Settings.Default.SPDelay;
+        Settings.Default.SPDelay = 1000;
+        var port = SerialPortFactory.CreateSerialPort(standIn.Port);
+        Settings.Default.SPDelay = delay;
+        Assert.True(await new ModbusHelper().Open(port));
+        return port;
+    }
+
+    /// <summary>
+    /// The port opened and the identity read and matched to the instruments list, as the
+    /// connection finds it. The test closes the port (ModbusHelper.ClosePort) before the stand-in
+    /// goes: a port left open on a vanished pty keeps System.IO.Ports busy.
+    /// </summary>
+    public static async Task<Instrument> Identify(InstrumentStandIn standIn)
     {
         var model = ApplicationModel.Instance;
         model.InstrumentList = DBMethods.LoadInstrumentsList();
-        // The port's timeouts (100 ms + the port settings' delay) get room for a loaded machine.
-        Settings.Default.SPDelay = 500;
-        port = SerialPortFactory.CreateSerialPort(StandIn.Port);
-        Assert.True(await new ModbusHelper().Open(port));
+        var port = await OpenPort(standIn);
+        return IMUtilities.GetInstrumentFromIdentity(model.InstrumentList, await new ModbusIdentityMethods().ReadIdentityProcedure(port), port);
+    }
+
+    async Task Connect(int hwCode)
+    {
+        var model = ApplicationModel.Instance;
         Instrument instrument;
         if (hwCode == 0)
-            instrument = IMUtilities.GetInstrumentFromIdentity(model.InstrumentList, await new ModbusIdentityMethods().ReadIdentityProcedure(port), port);
+            instrument = await Identify(StandIn);
         else
         {
+            model.InstrumentList = DBMethods.LoadInstrumentsList();
             instrument = model.InstrumentList[0].Clone();
             instrument.SelectedHwCode = new HardwareCode(hwCode, instrument.Name);
-            instrument.Serialport = port;
+            instrument.Serialport = await OpenPort(StandIn);
         }
+        port = instrument.Serialport;
         await new Parser().PopulateParameters(instrument);
         instrument.DownloadedSectors = await new SectorsManager().ReadFullMemoryAsync(instrument, false);
         model.OpenedInstrument = Instrument = instrument;
@@ -89,7 +112,6 @@ sealed class Connected : IAsyncDisposable
         if (port != null)
             await ModbusHelper.ClosePort(port);
         ApplicationModel.Instance.IsConnectedInstrument = false;
-        Settings.Default.SPDelay = delay;
         StandIn.Dispose();
     }
 }
