@@ -4,6 +4,7 @@
 // confirmed through the echo register, configuration sectors found through registers 106-107.
 // Usage: Instrument DEVICE DATA.json [ANNOUNCE]. DEVICE is its end of a socat pty pair; once it
 // listens it prints ANNOUNCE (the program's end). Each stdin line "load <mV/V>" sets the load.
+// The data file's badCrcReplies gives that many first replies a wrong CRC.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,6 +70,7 @@ namespace Instrument
         public Channels Channels { get; set; }
         public Dictionary<string, Area> Areas { get; set; }
         public List<Sector> Sectors { get; set; }
+        public int BadCrcReplies { get; set; }
     }
 
     public sealed class Device
@@ -460,9 +462,10 @@ namespace Instrument
             }
 
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-            var device = new Device(JsonSerializer.Deserialize<Data>(File.ReadAllText(args[1]), options));
+            var data = JsonSerializer.Deserialize<Data>(File.ReadAllText(args[1]), options);
+            var device = new Device(data);
 
-            using var port = new SerialPort(args[0]) { ReadTimeout = 50 };
+            using var port = new SerialPort(args[0]);
             port.Open();
             Console.WriteLine(args.Length > 2 ? args[2] : args[0]);
 
@@ -479,19 +482,15 @@ namespace Instrument
 
             var frame = new List<byte>();
             var buffer = new byte[512];
+            var last = DateTime.MinValue;
             while (true)
             {
-                int n;
-                try
-                {
-                    n = port.BaseStream.Read(buffer, 0, buffer.Length);
-                }
-                catch (TimeoutException)
-                {
-                    // A pause ends whatever partial frame was pending.
+                // Reads wait without a timeout: a read timing out as bytes arrive can lose them.
+                int n = port.BaseStream.Read(buffer, 0, buffer.Length);
+                // A pause ends whatever partial frame was pending.
+                if ((DateTime.Now - last).TotalMilliseconds > 50)
                     frame.Clear();
-                    continue;
-                }
+                last = DateTime.Now;
                 frame.AddRange(buffer.Take(n));
 
                 int length;
@@ -504,6 +503,8 @@ namespace Instrument
                     }
                     var reply = device.Handle(frame.Take(length).ToArray());
                     frame.RemoveRange(0, length);
+                    if (reply != null && data.BadCrcReplies-- > 0)
+                        reply[reply.Length - 1] ^= 0xFF;
                     if (reply != null)
                         port.Write(reply, 0, reply.Length);
                 }

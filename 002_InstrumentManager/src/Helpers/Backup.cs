@@ -70,11 +70,11 @@ namespace InstrumentManager.Helpers
                 ClearBackupDirectory();
 
                 //Create a temporal directory to compress
-                Directory.CreateDirectory(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ConfigFiles));
-                Directory.CreateDirectory(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ProfileImages));
-                Directory.CreateDirectory(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.RestoreDataFiles));
-                // The database goes to the archive root under a fixed name, while restore looks
-                // for Constants.Paths.ProfilesDb inside the temp folder, so the two must name the
+                Directory.CreateDirectory(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ConfigFiles)));
+                Directory.CreateDirectory(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ProfileImages)));
+                Directory.CreateDirectory(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.RestoreDataFiles)));
+                // The database goes to the archive root under a fixed name, and restore looks
+                // for that name inside the temp folder, so the two must name the
                 // same entry.
                 File.Copy(Constants.Paths.ProfilesDb, Path.Combine(Constants.Paths.TempBackup, "Profiles.db"));
 
@@ -85,21 +85,21 @@ namespace InstrumentManager.Helpers
                 {
                     // Only top-level files are copied; subfolders of these directories are not
                     // included in the backup.
-                    File.Copy(fileInfo.FullName, Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ConfigFiles, fileInfo.Name));
+                    File.Copy(fileInfo.FullName, Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ConfigFiles), fileInfo.Name));
                 }
 
                 // Copy profiles' images files
                 foreach (var fileInfo in Directory.GetFiles(Constants.Paths.ProfileImages)
                     .Select(p => new FileInfo(p)))
                 {
-                    File.Copy(fileInfo.FullName, Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ProfileImages, fileInfo.Name));
+                    File.Copy(fileInfo.FullName, Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ProfileImages), fileInfo.Name));
                 }
 
                 // Copy dataStorage files
                 foreach (var fileInfo in Directory.GetFiles(Constants.Paths.RestoreDataFiles)
                     .Select(p => new FileInfo(p)))
                 {
-                    File.Copy(fileInfo.FullName, Path.Combine(Constants.Paths.TempBackup, Constants.Paths.RestoreDataFiles, fileInfo.Name));
+                    File.Copy(fileInfo.FullName, Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.RestoreDataFiles), fileInfo.Name));
                 }
 
                 //Delete previous file if exists
@@ -169,7 +169,7 @@ namespace InstrumentManager.Helpers
         {
             // Only the database is required; the three folders are optional and each is checked
             // separately when moving.
-            if (!File.Exists(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ProfilesDb)))
+            if (!File.Exists(Path.Combine(Constants.Paths.TempBackup, "Profiles.db")))
             {
                 return false;
             }
@@ -185,30 +185,30 @@ namespace InstrumentManager.Helpers
                 File.Delete(Constants.Paths.ProfilesDb);
                 // File.Move throws when the target exists, so the current database is deleted
                 // first.
-                File.Move(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ProfilesDb), Constants.Paths.ProfilesDb);
+                File.Move(Path.Combine(Constants.Paths.TempBackup, "Profiles.db"), Constants.Paths.ProfilesDb);
 
                 //Config files
-                if (Directory.Exists(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ConfigFiles)))
+                if (Directory.Exists(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ConfigFiles))))
                 {
                     Directory.Delete(Constants.Paths.ConfigFiles, true);
-                    Directory.Move(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ConfigFiles),
+                    Directory.Move(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ConfigFiles)),
                         Constants.Paths.ConfigFiles);
                 }
 
                 //Profile images
-                if (Directory.Exists(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ProfileImages)))
+                if (Directory.Exists(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ProfileImages))))
                 {
                     Directory.Delete(Constants.Paths.ProfileImages, true);
-                    Directory.Move(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.ProfileImages),
+                    Directory.Move(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.ProfileImages)),
                         Constants.Paths.ProfileImages);
                 }
 
                 //restore Data Files
                 RestoreFunctions.CheckRestoreDirectory();
 
-                if (Directory.Exists(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.RestoreDataFiles)))
+                if (Directory.Exists(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.RestoreDataFiles))))
                 {
-                    foreach (var fileInfo in Directory.GetFiles(Path.Combine(Constants.Paths.TempBackup, Constants.Paths.RestoreDataFiles))
+                    foreach (var fileInfo in Directory.GetFiles(Path.Combine(Constants.Paths.TempBackup, Path.GetFileName(Constants.Paths.RestoreDataFiles)))
                         .Select(p => new FileInfo(p)))
                     {
                         // Stored data files already present are kept and only logged; restore adds

@@ -1,0 +1,142 @@
+using System.Collections.Specialized;
+using System.Text.Json.Nodes;
+using System.Windows.Controls;
+using InstrumentManager.Helpers;
+using InstrumentManager.Methods;
+using InstrumentManager.Models;
+using InstrumentManager.Properties;
+using Xunit;
+using static InstrumentManager.Models.Constants.Collections;
+
+namespace Tests;
+
+public class ConnectionTests
+{
+    /// <summary>
+    /// The shipped instrument's data file with some values changed.
+    /// </summary>
+    static string Data(Action<JsonNode> change)
+    {
+        var json = JsonNode.Parse(File.ReadAllText(Path.Combine(AppData.Repo, "stubs/Instrument/instrument.json")))!;
+        change(json);
+        var file = Path.GetTempFileName();
+        File.WriteAllText(file, json.ToJsonString());
+        return file;
+    }
+
+    [Fact]
+    public async Task DownloadReadsTheInstrumentsConfigurationIntoItsParameters()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn();
+
+        var instrument = await Connection.Download(inst.Port);
+
+        Assert.Equal("SIM-150", instrument.Identity.InstrumentName);
+        Assert.Equal("15020241234", instrument.SerialNumber);
+        var helper = new ParameterHelper();
+        Assert.Equal(10000, helper.GetParameter("FSCA").CurrentValue);
+        Assert.Equal(50.0, helper.GetParameter("SETP").CurrentValue);
+    }
+
+    [Theory]
+    [InlineData("0", 20000)] // firmware 2.00.00, beyond the instrument's range
+    [InlineData("1", 151)] // a hardware code of no instrument
+    [InlineData("59", 8)] // a legal approval the instrument does not have
+    public async Task IdentityOfAnotherInstrumentIsRefused(string register, int value)
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn(Data(d => d["registers"]![register] = value));
+
+        var identity = await Connection.ReadIdentity(inst.Port);
+
+        Assert.False(ConnectionHelper.CheckIdentity(identity == null ? null : IMUtilities.GetInstrumentFromIdentity(identity), ConnectionHelper.CheckMode.Connection));
+    }
+
+    [Theory]
+    [InlineData(3, true)]
+    [InlineData(4, false)]
+    public async Task ReplyWithAWrongCrcIsAskedAgainThreeTimes(int badReplies, bool read)
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn(Data(d => d["badCrcReplies"] = badReplies));
+
+        Assert.Equal(read, await Connection.ReadIdentity(inst.Port) != null);
+    }
+
+    [Fact]
+    public async Task EditWithinLimitsIsUploadedAndOneBeyondThemRefused()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn();
+        var instrument = await Connection.Download(inst.Port);
+        var fsca = new ParameterHelper().GetParameter("FSCA");
+        // The tabs the main window shows: their controls need the XAML, so the home page stays empty.
+        new Homeworks().EmptyHomePage();
+
+        // The value typed into the parameter's cell, as the tab's grid hands it to the bodyguard.
+        void Edit(string text) => ((dynamic)new ParameterBodyguard()).DataGrid_LostFocus(new DataGrid { SelectedItem = fsca },
+            new DataGridCellEditEndingEventArgs { Column = new DataGridTextColumn { SortMemberPath = "CurrentString" }, EditingElement = new TextBox { Text = text } });
+        Edit("1000000");
+        Assert.False(fsca.CorrectValue);
+        Assert.Equal(10000, fsca.CurrentValue);
+        Edit("20000");
+        Assert.Equal(20000, fsca.CurrentValue);
+
+        // ConnectionWindow's UploadConfiguration and Upload: the memory read, the configuration put into its sectors and written.
+        Assert.True(new ConnectionHelper().CheckSelectedIdentityForWriting(instrument));
+        Assert.True(await new ModbusHelper().Open(instrument.Serialport));
+        var sectorsManager = new SectorsManager();
+        var parser = new Parser();
+        var sectors = await sectorsManager.ReadFullMemoryAsync(instrument, false);
+        sectors.Sectors = parser.CurrentConfToSectors(sectors.Sectors, false);
+        Assert.Equal(ModbusError.Ok, await sectorsManager.WriteFullMemoryAsync(instrument, parser.GenerateRawSectors(sectors.Sectors)));
+
+        Assert.Equal(20000, (await sectorsManager.ReadFullMemoryAsync(instrument, false)).AllTags["FSCA"]);
+        await ModbusHelper.ClosePort(instrument.Serialport);
+    }
+
+    [Theory]
+    [InlineData(0x5A5A, true)]
+    [InlineData(0x1234, false)]
+    public async Task MetricCommandRunsOnlyOnceTheInstrumentTookThePassword(int passwordKey, bool taken)
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn(Data(d =>
+        {
+            d["registers"]!["59"] = 8;
+            d["passwordKey"] = passwordKey;
+        }));
+        var instrument = IMUtilities.GetInstrumentFromIdentity(await Connection.ReadIdentity(inst.Port));
+        var modbus = new ModbusHelper();
+        Assert.True(await modbus.Open(instrument.Serialport));
+        Assert.Equal(ModbusError.Metric, (await modbus.SendCommandAsync(instrument.Serialport, CommandsHelper.SetZero, true, instrument.Regs.Echo)).Error);
+
+        // MainWindow's HandleNewConnection for a legal instrument.
+        Assert.True(instrument.SelectedIsLegal);
+        Assert.Equal(taken, await PasswordHelper.Instance.IsAuthenticated(instrument));
+
+        Assert.Equal(taken ? ModbusError.Ok : ModbusError.Metric, (await modbus.SendCommandAsync(instrument.Serialport, CommandsHelper.SetZero, true, instrument.Regs.Echo)).Error);
+        await ModbusHelper.ClosePort(instrument.Serialport);
+    }
+
+    [Fact]
+    public void SoftwareSignInTakesOnlyAStoredPassword()
+    {
+        var pwds = Settings.Default.Pwds;
+        Settings.Default.Pwds = new StringCollection { "stored" };
+        PasswordHelper.Instance.QualifyOnSw(0, 0, 0, false);
+
+        // What the authentication window (Ctrl+U) does with the password given when it closes with OK.
+        Assert.False(PasswordHelper.Instance.QualifyWithPassword("other"));
+        Assert.True(PasswordHelper.Instance.QualifyWithPassword("stored"));
+
+        PasswordHelper.Instance.QualifyOnSw(0, 0, 0, false);
+        Settings.Default.Pwds = pwds;
+    }
+}

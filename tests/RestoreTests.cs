@@ -1,0 +1,108 @@
+using System.IO.Compression;
+using System.Reflection;
+using System.Windows.Controls;
+using InstrumentManager.Helpers;
+using InstrumentManager.Models;
+using InstrumentManager.Windows;
+using Xunit;
+
+namespace Tests;
+
+public class RestoreTests
+{
+    static bool Backups(string step, params object[] args) =>
+        (bool)typeof(Backup).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Static)!.Invoke(null, args)!;
+
+    [Fact]
+    public void RestoredBackupGivesTheUserDataBack()
+    {
+        AppData.Reset();
+        var conf = Path.Combine(Constants.Paths.ConfigFiles, "a.conf");
+        var image = Path.Combine(Constants.Paths.ProfileImages, "a.png");
+        var restore = Path.Combine(Constants.Paths.RestoreDataFiles, "150_SIM-150_1234.nitro");
+        foreach (var file in new[] { conf, image, restore })
+            File.WriteAllText(file, "saved");
+        var profiles = File.ReadAllBytes(Constants.Paths.ProfilesDb);
+        var backup = Path.Combine(Directory.CreateTempSubdirectory().FullName, "user.backup");
+
+        // SaveBackup once the user chose the file; the dialogs of both need a screen.
+        Assert.True(Backups("CreateBackupFile", backup));
+        File.WriteAllText(conf, "changed");
+        File.Delete(image);
+        File.Delete(restore);
+        File.WriteAllText(Constants.Paths.ProfilesDb, "changed");
+        // RestoreBackup once the user chose the file and confirmed.
+        Backup.ClearBackupDirectory();
+        ZipFile.ExtractToDirectory(backup, Constants.Paths.TempBackup);
+        Assert.True(Backups("CheckBackupContent"));
+        Assert.True(Backups("MoveBackupFiles"));
+
+        Assert.Equal("saved", File.ReadAllText(conf));
+        Assert.Equal("saved", File.ReadAllText(image));
+        Assert.Equal("saved", File.ReadAllText(restore));
+        Assert.Equal(profiles, File.ReadAllBytes(Constants.Paths.ProfilesDb));
+    }
+
+    [Fact]
+    public async Task RestoreFileGivesBackTheInstrumentItWasSavedFrom()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn();
+        var instrument = await Connection.Download(inst.Port);
+
+        var file = RestoreFunctions.SaveRestoreData(instrument);
+        var restored = RestoreFunctions.GetRestoreData(file);
+
+        Assert.Equal(Path.Combine(Constants.Paths.RestoreDataFiles, "150_SIM-150_15020241234.nitro"), file);
+        Assert.Equal(instrument.SerialNumber, restored.SerialNumber);
+        Assert.Equal(instrument.SelectedHwCode.Code, restored.SelectedHwCode.Code);
+        Assert.Equal(instrument.DownloadedSectors.AllTags, restored.DownloadedSectors.AllTags);
+        Assert.Null(RestoreFunctions.GetRestoreData(file + ".missing"));
+    }
+
+    /// <summary>
+    /// Runs an async void handler and gives a task that ends with it.
+    /// </summary>
+    sealed class Handler : SynchronizationContext
+    {
+        readonly TaskCompletionSource done = new();
+
+        public override void OperationCompleted() => done.TrySetResult();
+
+        public static Task Run(object target, string name)
+        {
+            var context = new Handler();
+            var previous = Current;
+            SetSynchronizationContext(context);
+            try
+            {
+                target.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(target, new object[] { null, null });
+            }
+            finally
+            {
+                SetSynchronizationContext(previous);
+            }
+            return context.done.Task;
+        }
+    }
+
+    [Theory]
+    [InlineData("150075678", "5678", 7)]
+    [InlineData("151075678", "1234", 1)] // another hardware code
+    [InlineData("15007567", "1234", 1)] // not nine digits
+    public async Task SerialNumberIsWrittenOnlyWhenItStartsWithTheHardwareCode(string typed, string serial, long swCode)
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn();
+        var window = new RestoreSerialNumberWindow(Assert.IsType<ModbusIdentity>(await Connection.ReadIdentity(inst.Port)));
+        typeof(RestoreSerialNumberWindow).GetField("SerialTextBox", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, new TextBox { Text = typed });
+
+        await Handler.Run(window, "WriteButton_Click");
+
+        var identity = await Connection.ReadIdentity(inst.Port);
+        Assert.Equal(serial, identity.SerialNumber);
+        Assert.Equal(swCode, identity.SwCode);
+    }
+}
