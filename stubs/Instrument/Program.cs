@@ -4,6 +4,7 @@
 // confirmed through the echo register, configuration sectors found through registers 106-107.
 // Usage: Instrument DEVICE DATA.json [ANNOUNCE]. DEVICE is its end of a socat pty pair; once it
 // listens it prints ANNOUNCE (the program's end). Each stdin line "load <mV/V>" sets the load.
+// The data file's badCrcReplies gives that many first replies a wrong CRC.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,6 +70,7 @@ namespace Instrument
         public Channels Channels { get; set; }
         public Dictionary<string, Area> Areas { get; set; }
         public List<Sector> Sectors { get; set; }
+        public int BadCrcReplies { get; set; }
     }
 
     public sealed class Device
@@ -495,7 +497,8 @@ namespace Instrument
             }
 
             var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-            var device = new Device(JsonSerializer.Deserialize<Data>(File.ReadAllText(args[1]), options));
+            var data = JsonSerializer.Deserialize<Data>(File.ReadAllText(args[1]), options);
+            var device = new Device(data);
 
             using var port = new SerialPort(args[0]);
             port.Open();
@@ -537,6 +540,8 @@ namespace Instrument
                     }
                     var reply = device.Handle(frame.Take(length).ToArray());
                     frame.RemoveRange(0, length);
+                    if (reply != null && data.BadCrcReplies-- > 0)
+                        reply[reply.Length - 1] ^= 0xFF;
                     if (reply != null)
                         port.Write(reply, 0, reply.Length);
                 }
