@@ -674,7 +674,7 @@ namespace InstrumentManager.Models
 			/// <summary>
 			/// Colors to display on UI elements referring to the preloaded profile samples.
 			/// </summary>
-			public static Brush[] ProfileColors => new Brush[]
+			public static Brush[] ProfileColors = new Brush[]
 			{
 				Brushes.Bisque,
 				Brushes.Chartreuse,
