@@ -27,6 +27,9 @@ static class AppData
     public static string Reset()
     {
         Constants.Paths.SubCustomersFolder = root;
+        SQLiteConnection.ClearAllPools();
+        if (Directory.Exists(Path.Combine(root, "app")))
+            Directory.Delete(Path.Combine(root, "app"), true);
         Constants.Paths.UpdatePaths("app");
         var baseDir = Constants.Paths.BaseAppData;
         AppDomain.CurrentDomain.SetData("DataDirectory", baseDir);
@@ -40,8 +43,6 @@ static class AppData
 
     static void CreateDb(string file, string sql)
     {
-        SQLiteConnection.ClearAllPools();
-        File.Delete(file);
         using var connection = new SQLiteConnection($"Data Source={file}");
         connection.Open();
         using var command = new SQLiteCommand(File.ReadAllText(Path.Combine(Repo, "002_InstrumentManager/data", sql)), connection);
