@@ -23,10 +23,11 @@ namespace InstrumentManager.Ext
 
         public Func<Task> TickTask { get; set; }
 
-        public bool IsEnabled => loop != null && !loop.IsCompleted;
+        public bool IsEnabled => loop != null && !loop.IsCompleted && !cts.IsCancellationRequested;
 
         public void Start()
         {
+            // A timer stopped from its own tick starts a new loop; the old one ends after that tick.
             if (IsEnabled)
                 return;
             cts = new CancellationTokenSource();
