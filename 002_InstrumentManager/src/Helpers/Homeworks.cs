@@ -177,7 +177,7 @@ namespace InstrumentManager.Helpers
             // behaves as if the user were authenticated.
             var notSwAuthenticated = isLocked ? PasswordHelper.Instance.IsNotSwAuthenticated : false;
 
-            var lockIcon = tabItem.FindName($"{parameter.Name}{Constants.XamlNames.LockIconString}") as VectorIcon;
+            var lockIcon = tabItem.FindName($"parameter{parameter.Name}{Constants.XamlNames.LockIconString}") as VectorIcon;
             if (lockIcon != null)
             {
                 lockIcon.IconGeometry = (Geometry)Application.Current.FindResource(notSwAuthenticated ? @"mLocked" : @"mUnLocked");
@@ -187,7 +187,7 @@ namespace InstrumentManager.Helpers
             }
 
             // Get the combo Box to disable it.
-            var comboBox = tabItem.FindName($"{parameter.Name}{Constants.XamlNames.ComboBoxNameSuffix}") as Control;
+            var comboBox = tabItem.FindName($"parameter{parameter.Name}{Constants.XamlNames.ComboBoxNameSuffix}") as Control;
             if (comboBox == null)
                 return;
 

@@ -162,13 +162,13 @@ namespace InstrumentManager.Helpers
 
                 //01/03/2021 ip parameters are displayed in tabitemsUC in a diff way. Also, original code crashed during startup.
                 //so let's do a check here
-                Border grid = (Border)temp.FindName(par.IsIp == IpState.AB || par.IsIp == IpState.CD ? "g_" + par.Name : "p_" + par.Name);
+                Border grid = (Border)temp.FindName("parameter" + par.Name + "Border");
 
                 if (grid != null)
                 {
                     // Refresh conditionally shown parameters grid and finally also the banner content
                     grid.Visibility = isVisible ? Visibility.Visible : Visibility.Collapsed;
-                    var banner = temp.FindName($"gb_{par.GroupName}") as GroupBannerControl;
+                    var banner = temp.FindName($"GROUP_TEXT_{par.GroupName}") as GroupBannerControl;
                     banner?.ForceRefresh();
                 }
                 if (par.IsCurrentlyShown != isVisible)

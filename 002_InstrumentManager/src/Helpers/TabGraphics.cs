@@ -323,9 +323,9 @@ namespace InstrumentManager.Helpers
                     case 105:
                         StringBuilder combo_dataTemplate_XAML = new StringBuilder();
                         // The template is parsed from XAML on every call and shows each item's
-                        // Order, Description and CommandValue side by side.
+                        // DisplayValue and Value side by side.
                         combo_dataTemplate_XAML.Append(@"<DataTemplate xmlns=""http://schemas.microsoft.com/winfx/2006/xaml/presentation"">");
-                        combo_dataTemplate_XAML.Append("<StackPanel Orientation=\"Horizontal\"><Label Content=\"{Binding Order}\" MinWidth=\"30\"/><Label Content=\"{Binding Description}\" MinWidth=\"50\" MaxWidth=\"140\" /><Label Content=\"{Binding CommandValue}\" MinWidth=\"50\"/></StackPanel>");
+                        combo_dataTemplate_XAML.Append("<StackPanel Orientation=\"Horizontal\"><Label Content=\"{Binding DisplayValue}\" MinWidth=\"50\" MaxWidth=\"140\" /><Label Content=\"{Binding Value}\" MinWidth=\"50\"/></StackPanel>");
                         combo_dataTemplate_XAML.Append("</DataTemplate>");
                         DataTemplate template = XamlReader.Load(XmlReader.Create(new StringReader(combo_dataTemplate_XAML.ToString()))) as DataTemplate;
                         ComboBox combo = new ComboBox()
@@ -335,12 +335,12 @@ namespace InstrumentManager.Helpers
                             Height = 26,
                             Name = "parameter" + parameter.Name +
                             "ComboBox",
-                            SelectedValuePath = "CommandValue",
+                            SelectedValuePath = "Value",
                             TabIndex = tabIndex + 1,
                             ItemTemplate = template,
                             ItemsSource = parameter.ComboValues,
                         };
-                        // SelectedValuePath makes Value match against each item's CommandValue. If
+                        // SelectedValuePath makes CurrentValue match against each item's Value. If
                         // no item has that value, the combo shows no selection.
                         combo.SetBinding(ComboBox.SelectedValueProperty, new Binding(nameof(Parameter.CurrentValue))
                         {

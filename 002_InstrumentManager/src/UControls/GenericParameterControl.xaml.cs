@@ -83,14 +83,14 @@ namespace InstrumentManager.UControls
                     tbx.HorizontalAlignment = HorizontalAlignment.Left;
                     tbx.VerticalContentAlignment = VerticalAlignment.Center;
                     tbx.MinWidth = 100;
-                    // This limits only what the user types. A longer DisplayValue from the binding
+                    // This limits only what the user types. A longer CurrentValue from the binding
                     // is still shown in full.
                     tbx.MaxLength = 15;
                     // OneWay means text the user types is not written back to Parameter.
                     Binding b = new Binding
                     {
                         Source = Parameter,
-                        Path = new PropertyPath("DisplayValue"),
+                        Path = new PropertyPath("CurrentValue"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -112,7 +112,7 @@ namespace InstrumentManager.UControls
                     Binding b = new Binding
                     {
                         Source = Parameter,
-                        Path = new PropertyPath("DisplayValue"),
+                        Path = new PropertyPath("CurrentValue"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };
@@ -140,14 +140,14 @@ namespace InstrumentManager.UControls
                     cbx.MinWidth = 100;
                     cbx.Height = 26;
                     // The selection is the item whose property named by this resource equals
-                    // Parameter.Value. If no item matches, nothing is selected.
+                    // Parameter.CurrentValue. If no item matches, nothing is selected.
                     cbx.SelectedValuePath = Properties.Resources.String1;
                     cbx.ItemTemplate = dataTemplate;
                     cbx.ItemsSource = Parameter.ComboValues;
                     Binding b = new Binding
                     {
                         Source = Parameter,
-                        Path = new PropertyPath("Value"),
+                        Path = new PropertyPath("CurrentValue"),
                         Mode = BindingMode.OneWay,
                         UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                     };

@@ -273,10 +273,8 @@ namespace InstrumentManager.UControls
         private void IpTextBox_LostFocus(object sender, RoutedEventArgs e)
         {
             TextBox textBox = (TextBox)sender;
-            // Drops a 3-character prefix and an 8-character suffix from the control name. A
-            // 20-character name yields the 9 characters from index 3. Names shorter than 11
-            // characters throw.
-            var editedParName = textBox.Name.Substring(3, textBox.Name.Length - 8 - 3);
+            // Drops the "parameter" prefix and the "IPTextBox" suffix TabGraphics gives the name.
+            var editedParName = textBox.Name.Substring(9, textBox.Name.Length - 9 - 9);
 
             Parameter parameter = thisTab.Parameters.SingleOrDefault(p => p.Name == editedParName);
 
@@ -331,7 +329,7 @@ namespace InstrumentManager.UControls
             if (sender is not MultiSelectionComboBox multiSelectionComboBox)
                 return;
 
-            var editedParName = multiSelectionComboBox.Name.Substring(3, multiSelectionComboBox.Name.Length - 8 - 3);
+            var editedParName = multiSelectionComboBox.Name.Substring(9, multiSelectionComboBox.Name.Length - 14 - 9);
 
             var parameter = pHelper.GetParameter(editedParName);
 
@@ -373,7 +371,7 @@ namespace InstrumentManager.UControls
             // An indeterminate (null) state counts as 0.
             var calcVal = checkBox.IsChecked.HasValue && checkBox.IsChecked.Value ? 1 : 0;
 
-            var editedParName = checkBox.Name.Substring(3, checkBox.Name.Length - 8 - 3);
+            var editedParName = checkBox.Name.Substring(9, checkBox.Name.Length - 5 - 9);
 
             var parameter = pHelper.GetParameter(editedParName);
 
