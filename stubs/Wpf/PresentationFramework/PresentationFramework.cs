@@ -1,7 +1,7 @@
 // Stand-in for WPF's PresentationFramework assembly, for the net10 tests only: WPF does not run on Linux.
 // It declares the types and members the program names, with their real signatures and no UI: nothing is
 // drawn or shown, the dispatcher does not run UI work, and methods return default values. Properties keep
-// what is set, and dependency properties keep their values per object.
+// what is set, and dependency properties keep their values per object. FindName finds what RegisterName registered.
 #pragma warning disable
 namespace Microsoft.Win32
 {
@@ -78,7 +78,9 @@ namespace System.Windows
         public double ActualHeight { get; set; }
         public double ActualWidth { get; set; }
         public object DataContext { get; set; }
-        public object FindName(string name) { return default; }
+        // The element is its own name scope: RegisterName keeps the name (a second one throws, as in WPF) and FindName finds it.
+        private global::System.Collections.Generic.Dictionary<string, object> _Names;
+        public object FindName(string name) { return _Names != null && _Names.TryGetValue(name, out var found) ? found : null; }
         public object FindResource(object resourceKey) { return default; }
         public global::System.Windows.Data.BindingExpression GetBindingExpression(global::System.Windows.DependencyProperty dp) { return default; }
         public double Height { get; set; }
@@ -91,7 +93,7 @@ namespace System.Windows
         public string Name { get; set; }
         public bool OverridesDefaultStyle { get; set; }
         public global::System.Windows.DependencyObject Parent { get; set; }
-        public void RegisterName(string name, object scopedElement) { }
+        public void RegisterName(string name, object scopedElement) { (_Names ??= new global::System.Collections.Generic.Dictionary<string, object>()).Add(name, scopedElement); }
         public global::System.Windows.Data.BindingExpressionBase SetBinding(global::System.Windows.DependencyProperty dp, global::System.Windows.Data.BindingBase binding) { return default; }
         public event global::System.Windows.SizeChangedEventHandler SizeChanged;
         public event global::System.EventHandler<global::System.Windows.Data.DataTransferEventArgs> SourceUpdated;
