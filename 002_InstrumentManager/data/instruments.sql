@@ -284,8 +284,8 @@ VALUES
 
 INSERT INTO "TabParameters" ("TabId", "ParameterId") VALUES (1, 1), (1, 2), (1, 3), (2, 4), (2, 5), (2, 6);
 
--- Type rows count only from two rows on (Parser): a combo (105), a bool (101), and the decimals
--- 2 and 1 of ZERO and SETP.
+-- Type rows count only from two rows on (Parser): a combo (105), a bool (101), the decimals
+-- 2 and 1 of ZERO and SETP, and 0 decimals for FSCA and ADDR.
 INSERT INTO "ParameterTypes" ("Id", "ParameterId", "Type", "FwValue", "ComboDisplay", "IsProtected")
 VALUES
     (1, 2, '105', 0, '1', 0),
@@ -296,7 +296,11 @@ VALUES
     (6, 3, '2', 0, NULL, 0),
     (7, 3, '2', 1, NULL, 0),
     (8, 6, '1', 0, NULL, 0),
-    (9, 6, '1', 1, NULL, 0);
+    (9, 6, '1', 1, NULL, 0),
+    (10, 1, '0', 0, NULL, 0),
+    (11, 1, '0', 1, NULL, 0),
+    (12, 4, '0', 0, NULL, 0),
+    (13, 4, '0', 1, NULL, 0);
 
 -- Option OPZ1 sets ABIL to 1; SETP is shown only while ABIL equals 1.
 INSERT INTO "Options" ("Id", "Name", "Notes", "LinkedParameterId", "ActiveValue") VALUES (1, 'OPZ1', NULL, 5, 1);
