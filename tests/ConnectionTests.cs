@@ -34,7 +34,7 @@ public class ConnectionTests
         var instrument = await Connection.Download(inst.Port);
 
         Assert.Equal("SIM-150", instrument.Identity.InstrumentName);
-        Assert.Equal("15020241234", instrument.SerialNumber);
+        Assert.Equal("150241234", instrument.SerialNumber);
         var helper = new ParameterHelper();
         Assert.Equal(10000, helper.GetParameter("FSCA").CurrentValue);
         Assert.Equal(50.0, helper.GetParameter("SETP").CurrentValue);

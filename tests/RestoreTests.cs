@@ -54,8 +54,10 @@ public class RestoreTests
         var file = RestoreFunctions.SaveRestoreData(instrument);
         var restored = RestoreFunctions.GetRestoreData(file);
 
-        Assert.Equal(Path.Combine(Constants.Paths.RestoreDataFiles, "150_SIM-150_15020241234.nitro"), file);
+        Assert.Equal(Path.Combine(Constants.Paths.RestoreDataFiles, "150_SIM-150_150241234.nitro"), file);
         Assert.Equal(instrument.SerialNumber, restored.SerialNumber);
+        // The restore window (Ctrl+R) lists it.
+        Assert.Equal(instrument.SerialNumber, Assert.Single(new RestoreInstrumentWindow().Configurations).SerialNumber);
         Assert.Equal(instrument.SelectedHwCode.Code, restored.SelectedHwCode.Code);
         Assert.Equal(instrument.DownloadedSectors.AllTags, restored.DownloadedSectors.AllTags);
         Assert.Null(RestoreFunctions.GetRestoreData(file + ".missing"));
