@@ -18,7 +18,8 @@ public class ServiceModeTests
         // As the service window loads the database and makes a port's component.
         var instruments = DBMethods.LoadInstrumentsList();
         ApplicationModel.Instance.InstrumentList = instruments;
-        var firmwares = Directory.CreateDirectory(Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware")).FullName;
+        // The customer's Firmware folder, as the set-up makes it.
+        var firmwares = Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware");
         foreach (var name in new[] { "SIM150_10100.bin", "SIM150_10300.bin", "SIM150_10200.bin" })
             File.WriteAllBytes(Path.Combine(firmwares, name), new byte[64]);
         var vm = new ComFlashComponentViewModel(await Connected.OpenPort(standIn), instruments);
