@@ -45,8 +45,12 @@ public class UpdateTests : IDisposable
         Directory.CreateDirectory(Constants.Paths.Fws);
         File.WriteAllText(Path.Combine(Constants.Paths.Fws, "SIM150_10203.hex"), "old");
         File.WriteAllText(Path.Combine(served, "SIM150_10204.hex"), "new");
+        // A charset whose local file has the listed hash is not fetched again.
+        File.WriteAllText(Path.Combine(Constants.Paths.Charsets, "cyrillic.chr"), "chars");
+        File.WriteAllText(Path.Combine(served, "cyrillic.chr"), "chars");
+        var hash = Convert.ToHexStringLower(System.Security.Cryptography.MD5.HashData("chars"u8.ToArray()));
         File.WriteAllText(Path.Combine(served, "versions.json"),
-            $"{{ \"{Constants.DLL_FILE}\": [\"9.0.0.0\", \"/{Constants.DLL_FILE}\"], \"SIM150\": [\"1.2.4\", \"/SIM150_10204.hex\"] }}");
+            $"{{ \"{Constants.DLL_FILE}\": [\"9.0.0.0\", \"/{Constants.DLL_FILE}\"], \"SIM150\": [\"1.2.4\", \"/SIM150_10204.hex\"], \"charsetcyrillic\": [\"{hash}\", \"/cyrillic.chr\"] }}");
         System.Windows.Application.ResourceAssembly = new Executable();
 
         var manager = new UpdateManager();
@@ -62,6 +66,24 @@ public class UpdateTests : IDisposable
         ApplicationModel.Instance.LoadRulesDll();
         Assert.False(File.Exists(pending));
         Assert.NotNull(ApplicationModel.Instance.DLLRuleClass);
+    }
+
+    // A newer program: its installer, listed under the name the download dialog shows it by, is
+    // fetched into the app-data folder (starting it needs Windows).
+    [Fact]
+    public async Task NewerProgramFetchesItsInstaller()
+    {
+        File.WriteAllText(Path.Combine(served, "manager.msi"), "setup");
+        File.WriteAllText(Path.Combine(served, "versions.json"), "{ \"manager.msi\": [\"99.0.0.0\", \"/manager.msi\"] }");
+
+        var manager = new UpdateManager();
+        manager.CheckForUpdates(true);
+        var files = (List<FileDetails>)typeof(UpdateManager).GetField("filesToDownload", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
+        var installer = Assert.Single(files);
+        Assert.Equal(("manager.msi", false), (installer.Entry, installer.IsFirmware));
+        await manager.InstallUpdates();
+
+        Assert.Equal("setup", File.ReadAllText(Path.Combine(Constants.Paths.BaseAppData, "manager.msi")));
     }
 
     [Fact]

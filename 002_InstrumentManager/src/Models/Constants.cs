@@ -552,9 +552,9 @@ namespace InstrumentManager.Models
 			/// Keys of the versions file, and the files named by them.
 			/// </summary>
 			public const string ServerFtpDb = "db.fdb";
-			public const string ServerFtpRelease = "release";
-			public const string ServerFtpReleaseInstaller = ENTRY_SETUP;
-			public const string ServerFtpCharset = ENTRY_CHS_PREFIX;
+			public const string ServerFtpRelease = "manager.msi";
+			public const string ServerFtpReleaseInstaller = ServerFtpRelease;
+			public const string ServerFtpCharset = "charset";
 			public const string ServerFtpUsr = "anonymous";
 			public const string ServerFtpPwd = "";
 			public const string ServerGeneralUpdateInfoFile = "/versions.json";
