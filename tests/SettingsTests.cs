@@ -32,6 +32,10 @@ public class SettingsTests : IDisposable
         Directory.CreateDirectory(Constants.Paths.Themes);
         File.Copy(Path.Combine(AppData.Repo, "002_InstrumentManager/data/themes/Default.xaml"), Path.Combine(Constants.Paths.Themes, "Default.xaml"), true);
         var theme = new ThemeItem(Directory.GetFiles(Constants.Paths.Themes).Single());
+        // The window opens on the stored language; Save stores nothing while none of its list is
+        // selected, so the default is one of them.
+        Settings.Default.Reset();
+        Assert.Single(SettingsWindow.Languages, l => l.LangCulture == Settings.Default.Language);
 
         Settings.Default.Language = SettingsWindow.Languages.Single(l => l.LangText == "Italiano").LangCulture;
         Settings.Default.Theme = theme.ThemeName;
