@@ -41,7 +41,7 @@ public class ConnectionTests
     }
 
     [Theory]
-    [InlineData("0", 20000)] // firmware 2.00.00, beyond the instrument's range
+    [InlineData("0", 30000)] // firmware 3.00.00, beyond the instrument's ranges
     [InlineData("1", 151)] // a hardware code of no instrument
     [InlineData("59", 8)] // a legal approval the instrument does not have
     public async Task IdentityOfAnotherInstrumentIsRefused(string register, int value)

@@ -104,7 +104,7 @@ public class CustomTabServicesTests
     public async Task WeightFiltersOfferThePairsOfTheInstrumentsDatabase()
     {
         AppData.Reset();
-        var instrument = DBMethods.LoadInstrumentsList().Single();
+        var instrument = DBMethods.LoadInstrumentsList().First();
         var parameters = new[] { "FilterScale", "FC Filters", "WPS Filters" }.Select(n => new Parameter(instrument) { Name = n }).ToList();
         parameters.ForEach(p => p.SetCurrentValue(2));
         var tab = new Tab();
@@ -138,13 +138,14 @@ public class CustomTabServicesTests
         File.WriteAllText(file, data.ToJsonString());
         using var standIn = new InstrumentStandIn(file);
         var instrument = await Connected.Identify(standIn);
-        var model = ApplicationModel.Instance;
-        model.OpenedInstrument = instrument.Clone();
-        await new Parser().PopulateParameters(model.OpenedInstrument);
+        // A new configuration of the SIM-150 2.x, uploaded to this 1.x: ConnectionWindow's
+        // UploadConfiguration migrates when the firmware ranges differ.
+        var opened = await Offline.NewInstrument(firmwareFrom: new Version(2, 0, 0));
+        Assert.NotEqual(instrument.FirmwareFrom, opened.FirmwareFrom);
         new ParameterHelper().GetParameter("FSCA").SetCurrentValue(20000, false);
 
         // As ConnectionWindow.Upload does with migrate.
-        instrument.Tabs = model.OpenedInstrument.Tabs;
+        instrument.Tabs = opened.Tabs;
         var sectors = await new SectorsManager().ReadFullMemoryAsync(instrument, false);
         var modifications = ConfMigrationService.Instance.UpgradeConfiguration(instrument, new ParameterHelper().GetParameterIntDictionary(), sectors.AllTags, false);
         sectors.Sectors = new Parser().WriteConfTagsToSectors(modifications, sectors.Sectors, false);

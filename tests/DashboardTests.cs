@@ -67,7 +67,7 @@ public class DashboardTests
     [Fact]
     public async Task DashboardShowsChannelPercentagesAlsoWhenTheWeightIsInError()
     {
-        await using var connected = await Connected.Open(Path.Combine(AppData.Repo, "stubs/Instrument/multichannel.json"), 620);
+        await using var connected = await Connected.Open(Path.Combine(AppData.Repo, "stubs/Instrument/multichannel.json"));
         var vm = await DashboardViewModel.Create();
 
         connected.StandIn.Load(0.5);

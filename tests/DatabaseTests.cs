@@ -8,13 +8,14 @@ namespace Tests;
 public class DatabaseTests
 {
     [Fact]
-    public void InstrumentListLoadsTheShippedInstrument()
+    public void InstrumentListLoadsTheShippedInstruments()
     {
         AppData.Reset();
 
-        var instrument = Assert.Single(DBMethods.LoadInstrumentsList());
+        var instruments = DBMethods.LoadInstrumentsList();
+        var instrument = instruments[0];
 
-        Assert.Equal("SIM-150", instrument.Name);
+        Assert.Equal(["SIM-150 1.0.0", "SIM-150 2.0.0", "MC-620 1.0.0"], instruments.Select(i => $"{i.Name} {i.FirmwareFrom}"));
         Assert.Equal(150, Assert.Single(instrument.HwCodes).Code);
         Assert.Contains(0L, instrument.Programs);
         Assert.NotEmpty(instrument.Approvals);

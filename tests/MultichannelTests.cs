@@ -27,7 +27,10 @@ public class MultichannelTests
     [Fact]
     public async Task ChannelsAreReadScannedSelectedAndSaved()
     {
-        await using var connected = await Connected.Open(Data, 620);
+        await using var connected = await Connected.Open(Data);
+        // The main window opens it only for an instrument with RF1_ON; ChannelSelectionUC records
+        // the mode in Modbus_state and ActiveA_Num.
+        Assert.All(new[] { "RF1_ON", "Modbus_state", "ActiveA_Num" }, n => Assert.NotNull(new ParameterHelper().GetParameter(n)));
         var vm = await OpenWindow();
         Assert.Equal(new[] { true, true, false, true }, Active(vm));
         connected.StandIn.Load(0.5);
@@ -50,7 +53,7 @@ public class MultichannelTests
     [Fact]
     public async Task EqualizationWizardSendsItsSteps()
     {
-        await using var connected = await Connected.Open(Data, 620);
+        await using var connected = await Connected.Open(Data);
         connected.Instrument.FirmwareFrom = new Version(1, 9, 0);
         var vm = await OpenWindow();
         connected.StandIn.Load(0.5);

@@ -40,7 +40,7 @@ public class StartupTests
         new ProfilesViewModel().RetrieveDatabase();
 
         Assert.NotNull(model.DLLRuleClass);
-        Assert.Equal("SIM-150", Assert.Single(model.InstrumentList).Name);
+        Assert.Equal(["SIM-150", "SIM-150", "MC-620"], model.InstrumentList.Select(i => i.Name));
         Assert.Equal("Default Profile", Assert.Single(model.MProfiles).ProfileName);
     }
 }

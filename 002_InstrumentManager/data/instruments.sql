@@ -2,7 +2,8 @@
 -- Table and column names are those IContext maps: entity names pluralised by EF's convention, and
 -- the decimal texts of the Module calls where IContext names a table or column explicitly.
 -- Declared types follow the entity properties: integer = long, int = int, bit = bool, real = double.
--- Data: one instrument (see README), enough to be listed, created, connected and shown.
+-- Data: the SIM-150 in two firmware ranges and a four-channel instrument (see README), enough to
+-- be listed, created, connected and shown.
 
 PRAGMA foreign_keys = ON;
 
@@ -256,20 +257,43 @@ VALUES (1, 'SIM-150', '1.0.0', '1.99.99', 0, 1, 'AVR',
     26, 27, 20, 22,
     101, 105, 104);
 
-INSERT INTO "InstrumentHWCodes" ("InstrumentId", "HWCode") VALUES (1, 150);
+-- The SIM-150 of firmware 2.x: a configuration of this range uploaded to a 1.x instrument is
+-- migrated (ConnectionWindow.UploadConfiguration compares the ranges).
+INSERT INTO "Instruments" ("Id", "Name", "FWFrom", "FWTo", "IsHidden", "IsLegacy", "uC",
+    "REG_FlagMetrico", "REG_InOut", "REG_Mvv", "REG_CalibPointIndex", "REG_CalibWeight",
+    "REG_PwdSeed", "REG_PwdUser", "REG_Echo", "REG_weighte10",
+    "COM_AddPointCalib", "COM_DelPointCalib", "COM_ResetCalib")
+VALUES (2, 'SIM-150', '2.0.0', '2.99.99', 0, 1, 'AVR',
+    59, 16, 18, 28, 29,
+    26, 27, 20, 22,
+    101, 105, 104);
+
+-- The four-channel instrument of stubs/Instrument/multichannel.json (a Multichannel HW code).
+INSERT INTO "HWCodes" ("Code", "ModelCodeName", "DisplayName", "Fieldbus", "FirmwarePrefix")
+VALUES (620, 'MC620', 'MC-620', NULL, 'MC620');
+INSERT INTO "Instruments" ("Id", "Name", "FWFrom", "FWTo", "IsHidden", "IsLegacy", "uC",
+    "REG_FlagMetrico", "REG_InOut", "REG_Mvv", "REG_CalibPointIndex", "REG_CalibWeight",
+    "REG_PwdSeed", "REG_PwdUser", "REG_Echo", "REG_weighte10",
+    "COM_AddPointCalib", "COM_DelPointCalib", "COM_ResetCalib")
+VALUES (3, 'MC-620', '1.0.0', '1.99.99', 0, 1, 'AVR',
+    59, 16, 18, 28, 29,
+    26, 27, 20, 22,
+    101, 105, 104);
+
+INSERT INTO "InstrumentHWCodes" ("InstrumentId", "HWCode") VALUES (1, 150), (2, 150), (3, 620);
 
 -- Program 0 (BASE), register 4.
 INSERT INTO "Programs" ("Code") VALUES (0);
-INSERT INTO "InstrumentPrograms" ("InstrumentId", "ProgramId") VALUES (1, 0);
+INSERT INTO "InstrumentPrograms" ("InstrumentId", "ProgramId") VALUES (1, 0), (2, 0), (3, 0);
 
 -- Approval code Module.rk<string>(687640695): flag 0 in Constants.Collections.ExistingApprovalStates.
 INSERT INTO "Legals" ("Legal") VALUES ('687640695');
-INSERT INTO "InstrumentLegals" ("InstrumentId", "LegalId") VALUES (1, '687640695');
+INSERT INTO "InstrumentLegals" ("InstrumentId", "LegalId") VALUES (1, '687640695'), (2, '687640695'), (3, '687640695');
 
 INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (1, 'tab_Gen', 0, NULL);
 INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (2, 'tab_Com', 1, NULL);
-INSERT INTO "InstrumentTabs" ("InstrumentId", "TabId") VALUES (1, 1);
-INSERT INTO "InstrumentTabs" ("InstrumentId", "TabId") VALUES (1, 2);
+INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (3, 'tab_MultiCh', 2, NULL);
+INSERT INTO "InstrumentTabs" ("InstrumentId", "TabId") VALUES (1, 1), (1, 2), (2, 1), (2, 2), (3, 1), (3, 2), (3, 3);
 
 -- Names are the 4-character tags of the instrument's configuration sector.
 INSERT INTO "Parameters" ("Id", "Name", "Comment", "SevenSegment", "UnitOfMeasurement", "DefaultVal", "MinVal", "MaxVal",
@@ -282,7 +306,16 @@ VALUES
     (5, 'ABIL', 'Setpoint enable', 'ABIL', NULL, 0, 0, 1, NULL, NULL, NULL, NULL, 0, 0, 0),
     (6, 'SETP', 'Setpoint', 'SETP', NULL, 50, 0, 1000, NULL, NULL, NULL, NULL, 0, 0, 0);
 
-INSERT INTO "TabParameters" ("TabId", "ParameterId") VALUES (1, 1), (1, 2), (1, 3), (2, 4), (2, 5), (2, 6);
+-- What the multichannel window reads (hidden): RF1_ON opens it (MainWindow.ShowMultichannelWindow),
+-- ChannelSelectionUC sets Modbus_state on Auto and ActiveA_Num on Manual.
+INSERT INTO "Parameters" ("Id", "Name", "Comment", "SevenSegment", "UnitOfMeasurement", "DefaultVal", "MinVal", "MaxVal",
+    "MinPar", "MaxPar", "GroupName", "GroupIndex", "IsHidden", "IsReadOnly", "IsProtected")
+VALUES
+    (7, 'RF1_ON', 'Channel selection', NULL, NULL, 0, 0, 1, NULL, NULL, NULL, NULL, 1, 0, 0),
+    (8, 'Modbus_state', 'Automatic channel search', NULL, NULL, 0, 0, 1, NULL, NULL, NULL, NULL, 1, 0, 0),
+    (9, 'ActiveA_Num', 'Active channels', NULL, NULL, 0, 0, 15, NULL, NULL, NULL, NULL, 1, 0, 0);
+
+INSERT INTO "TabParameters" ("TabId", "ParameterId") VALUES (1, 1), (1, 2), (1, 3), (2, 4), (2, 5), (2, 6), (3, 7), (3, 8), (3, 9);
 
 -- Type rows count only from two rows on (Parser): a combo (105), a bool (101), the decimals
 -- 2 and 1 of ZERO and SETP, and 0 decimals for FSCA and ADDR.
@@ -304,7 +337,7 @@ VALUES
 
 -- Option OPZ1 sets ABIL to 1; SETP is shown only while ABIL equals 1.
 INSERT INTO "Options" ("Id", "Name", "Notes", "LinkedParameterId", "ActiveValue") VALUES (1, 'OPZ1', NULL, 5, 1);
-INSERT INTO "InstrumentOptions" ("InstrumentId", "OptionId") VALUES (1, 1);
+INSERT INTO "InstrumentOptions" ("InstrumentId", "OptionId") VALUES (1, 1), (2, 1), (3, 1);
 INSERT INTO "ParameterOptions" ("ParameterId", "OptionId") VALUES (6, 1);
 
 -- LCD messages and the charsets they are written in (JollyLanguageService): register 78 of the

@@ -11,8 +11,7 @@ namespace Tests;
 
 /// <summary>
 /// The stand-in instrument opened as the program's connect path leaves it: the DB entry for the
-/// identity read over the port, its parameters and memory read, the model connected to it. A
-/// multichannel test gives a HW code the shipped DB does not list; the DB entry then gets it.
+/// identity read over the port, its parameters and memory read, the model connected to it.
 /// Disposing stops the program's timers, closes the port and stops the stand-in.
 /// </summary>
 sealed class Connected : IAsyncDisposable
@@ -23,13 +22,13 @@ sealed class Connected : IAsyncDisposable
 
     Connected(string data) => StandIn = new InstrumentStandIn(data);
 
-    public static async Task<Connected> Open(string data = null, int hwCode = 0)
+    public static async Task<Connected> Open(string data = null)
     {
         AppData.Reset();
         var connected = new Connected(data);
         try
         {
-            await connected.Connect(hwCode);
+            await connected.Connect();
         }
         catch
         {
@@ -66,19 +65,10 @@ sealed class Connected : IAsyncDisposable
         return IMUtilities.GetInstrumentFromIdentity(model.InstrumentList, await new ModbusIdentityMethods().ReadIdentityProcedure(port), port);
     }
 
-    async Task Connect(int hwCode)
+    async Task Connect()
     {
         var model = ApplicationModel.Instance;
-        Instrument instrument;
-        if (hwCode == 0)
-            instrument = await Identify(StandIn);
-        else
-        {
-            model.InstrumentList = DBMethods.LoadInstrumentsList();
-            instrument = model.InstrumentList[0].Clone();
-            instrument.SelectedHwCode = new HardwareCode(hwCode, instrument.Name);
-            instrument.Serialport = await OpenPort(StandIn);
-        }
+        var instrument = await Identify(StandIn);
         port = instrument.Serialport;
         await new Parser().PopulateParameters(instrument);
         instrument.DownloadedSectors = await new SectorsManager().ReadFullMemoryAsync(instrument, false);

@@ -6,9 +6,9 @@ namespace Tests;
 
 /// <summary>
 /// The state the splash screen leaves (settings, default profile, instrument list, profiles), and a new
-/// offline configuration: the instrument, its first firmware range, model, program and approval and the
-/// chosen options taken as NewInstrumentWindow's OK handler takes them, then opened as
-/// MainWindow.ShowNewInstrumentWindow opens it (below its tabs UI).
+/// offline configuration: the instrument, its first firmware range (or the one given), model, program
+/// and approval and the chosen options taken as NewInstrumentWindow's OK handler takes them, then
+/// opened as MainWindow.ShowNewInstrumentWindow opens it (below its tabs UI).
 /// </summary>
 static class Offline
 {
@@ -21,10 +21,10 @@ static class Offline
         new ProfilesViewModel().RetrieveDatabase();
     }
 
-    public static async Task<Instrument> NewInstrument(bool withOptions = false)
+    public static async Task<Instrument> NewInstrument(bool withOptions = false, Version firmwareFrom = null)
     {
         var model = ApplicationModel.Instance;
-        var instrument = model.InstrumentList.First(p => !p.IsHidden);
+        var instrument = model.InstrumentList.First(p => !p.IsHidden && (firmwareFrom == null || p.FirmwareFrom == firmwareFrom));
         instrument.SelectedFwVersion = instrument.FirmwareFrom;
         instrument.SelectedProgram = (int)instrument.Programs.First();
         instrument.SelectedApproval = instrument.Approvals.First();
