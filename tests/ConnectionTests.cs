@@ -34,14 +34,14 @@ public class ConnectionTests
         var instrument = await Connection.Download(inst.Port);
 
         Assert.Equal("SIM-150", instrument.Identity.InstrumentName);
-        Assert.Equal("15020241234", instrument.SerialNumber);
+        Assert.Equal("150241234", instrument.SerialNumber);
         var helper = new ParameterHelper();
         Assert.Equal(10000, helper.GetParameter("FSCA").CurrentValue);
         Assert.Equal(50.0, helper.GetParameter("SETP").CurrentValue);
     }
 
     [Theory]
-    [InlineData("0", 20000)] // firmware 2.00.00, beyond the instrument's range
+    [InlineData("0", 30000)] // firmware 3.00.00, beyond the instrument's ranges
     [InlineData("1", 151)] // a hardware code of no instrument
     [InlineData("59", 8)] // a legal approval the instrument does not have
     public async Task IdentityOfAnotherInstrumentIsRefused(string register, int value)
