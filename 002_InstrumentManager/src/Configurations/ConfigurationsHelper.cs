@@ -73,18 +73,20 @@ namespace InstrumentManager.Configurations
                     inst.SelectedHwCode = inst.HwCodes.FirstOrDefault(p => p.Code == identity.HwCode);
                     inst.SelectedProgram = identity.Program;
                     
-                    // This must run before TempBackup is deleted, because for an archive the
-                    // custom tab file sits beside the extracted conf there.
-                    LoadCustomTabConfiguration(inst, confFullPath);
                     inst.LocalConfigurationTags = Helpers.Parser.LoadTagsFromFile(confFullPath);
-                    if (Directory.Exists(Paths.TempBackup))
-                        Directory.Delete(Paths.TempBackup, true);
 
                     inst.SelectedApproval = Models.Constants.Collections.ExistingApprovalStates.FirstOrDefault(p => p.Code == identity.Legal);
                     // Options are derived from these tags, and parameters are populated only after
                     // both are set.
                     inst.SelectedOpzs = Helpers.Parser.GetSelectedOptions(inst, inst.LocalConfigurationTags);
                     await new Helpers.Parser().PopulateParameters(inst);
+
+                    // The custom tab data goes to the tabs PopulateParameters has just made, and before
+                    // TempBackup is deleted, because for an archive the custom tab file sits beside the
+                    // extracted conf there.
+                    LoadCustomTabConfiguration(inst, confFullPath);
+                    if (Directory.Exists(Paths.TempBackup))
+                        Directory.Delete(Paths.TempBackup, true);
 
                     return inst;
                 }
