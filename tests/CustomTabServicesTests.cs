@@ -74,6 +74,28 @@ public class CustomTabServicesTests
         Assert.Equal(new double[] { 7, 8, 9, 100000, 11 }, new[] { data.Tolleranza[4], data.Volo[98], data.Lento[29], data.OPZWQMC_qtaTotaleCarico[0], data.OPZWSCARP_scaricoParzialeFC[1] });
     }
 
+    // The formula tables go below the tab's own parameter controls; a rebuild (the step count or
+    // the step-edit button) replaces only the tables.
+    [Fact]
+    public async Task FormulaTablesLeaveTheTabsOwnControls()
+    {
+        Offline.Start();
+        var instrument = await Offline.NewInstrument();
+        instrument.SelectedProgram = 15;
+        var service = Service(nameof(FormulasUploadService), instrument);
+        var panel = new StackPanel();
+        var own = new TextBox();
+        panel.Children.Add(own);
+
+        ((dynamic)service).RenderParameters(panel, false);
+        var tables = (StackPanel)panel.Children[1];
+        ((dynamic)service).RenderParameters(tables, true);
+
+        Assert.Equal(new object[] { own, tables }, panel.Children);
+        // 99 formulas, then the tolerance, fast and slow values.
+        Assert.Equal(102, tables.Children.Count);
+    }
+
     [Fact]
     public async Task PrinterHeaderRoundTrip()
     {

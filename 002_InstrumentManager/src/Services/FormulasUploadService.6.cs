@@ -176,9 +176,25 @@ namespace InstrumentManager.Services
             await modbus.SendFunction(Instrument.Serialport, command, data, Instrument.Regs.Echo);
         }
 
+        /// <summary>
+        /// The step count, taken once its box has lost the focus and the bodyguard has checked it (a
+        /// formula's 256-byte block holds 32 steps), and the button that turns step editing on and off.
+        /// </summary>
         public void PopulateServicePanel(StackPanel servicePanel)
         {
-
+            var steps = new Parameter(Instrument) { Name = Messages.FormulaStep, TypeNumber = 0, Min = "1", Max = (32 / (OPZWSCARI ? 2 : 1)).ToString() };
+            steps.SetCurrentValue(formulaProductStep / (OPZWSCARI ? 2 : 1));
+            var stepsBox = new TextBox { MinWidth = 50, ToolTip = Messages.FormulaStep };
+            stepsBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding(nameof(Parameter.CurrentValue)) { Source = steps, Mode = System.Windows.Data.BindingMode.OneWay });
+            stepsBox.LostKeyboardFocus += (s, e) =>
+            {
+                parameterBodyguard.TextBox_LostFocus(s, e);
+                HandleMahprUserChange(steps, new System.ComponentModel.PropertyChangedEventArgs("AreFormulasDone"));
+            };
+            var editSteps = new Button { Content = Messages.Edit };
+            editSteps.Click += EditFStepButton_Click;
+            servicePanel.Children.Add(stepsBox);
+            servicePanel.Children.Add(editSteps);
         }
 
         #endregion Public Methods

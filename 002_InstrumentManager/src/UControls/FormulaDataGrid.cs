@@ -51,7 +51,9 @@ namespace InstrumentManager.UControls
             Columns.Add(new DataGridTextColumn { Binding = new Binding("Name"), IsReadOnly = true });
             if (NeedsMin)
                 Columns.Add(new DataGridTextColumn { Binding = new Binding("Min"), IsReadOnly = true });
-            Columns.Add(new DataGridTextColumn { Binding = new Binding("CurrentValue") { UpdateSourceTrigger = UpdateSourceTrigger.LostFocus } });
+            // The value column is the one ParameterBodyguard.DataGrid_LostFocus checks (CurrentString): the
+            // value is stored only by that check, within its limits, as the tabs' own text boxes do.
+            Columns.Add(new DataGridTextColumn { Binding = new Binding("CurrentValue") { Mode = BindingMode.OneWay }, Header = Properties.Messages.Set, SortMemberPath = "CurrentString" });
             if (CanCheck)
             {
                 var check = new Binding("IsCurrentlyShown") { NotifyOnSourceUpdated = true };

@@ -388,6 +388,7 @@ namespace System.Windows.Controls
     }
     public class DataGridCell : global::System.Windows.Controls.ContentControl
     {
+        public static readonly global::System.Windows.RoutedEvent SelectedEvent = new global::System.Windows.RoutedEvent();
         public DataGridCell() { }
     }
     public class DataGridCellEditEndingEventArgs : global::System.EventArgs
