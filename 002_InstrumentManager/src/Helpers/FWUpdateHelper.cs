@@ -883,9 +883,12 @@ namespace InstrumentManager.Helpers
 
         /// <summary>
         /// When the loader process exits, the result is read (PerformUpdateBOSSA), unless the run was aborted.
+        /// Exited can come before the last output lines are handled, and the last line decides ProgressError:
+        /// WaitForExit without a timeout returns only once the redirected output has ended.
         /// </summary>
         private async void UpdateViaAtmelLoader_Exited(object sender, EventArgs e)
         {
+            ((Process)sender).WaitForExit();
             if (!this.cts.IsCancellationRequested) this.PerformUpdateBOSSA();
         }
 
@@ -919,13 +922,14 @@ namespace InstrumentManager.Helpers
 
 
         /// <summary>
-        /// Apart from the handler, so that the handler itself names no WPF type.
+        /// Apart from the handler, so that the handler itself names no WPF type. The loader prints a
+        /// percentage; the bar's scale is the file size (ProgressMax).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetLoaderProgress(double perc) =>
             App.Current.Dispatcher.Invoke(() =>
             {
-                this.progress.FwProgressValue = (int)perc;
+                this.progress.FwProgressValue = (int)(perc * this.progress.ProgressMax / 100);
             });
 
         [MethodImpl(MethodImplOptions.NoInlining)]
