@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Windows.Controls;
 using InstrumentManager.Helpers;
+using InstrumentManager.Properties;
 using InstrumentManager.Models;
 using InstrumentManager.Windows;
 using Xunit;
@@ -59,6 +60,40 @@ public class RestoreTests
         Assert.Equal(instrument.SelectedHwCode.Code, restored.SelectedHwCode.Code);
         Assert.Equal(instrument.DownloadedSectors.AllTags, restored.DownloadedSectors.AllTags);
         Assert.Null(RestoreFunctions.GetRestoreData(file + ".missing"));
+    }
+
+    // Recovery (RecoveryWindow's OK, then FWUpdateWindow) from the restore file of an update that
+    // had flashed already: the instrument is restarted, the saved configuration written back and
+    // the restore file removed.
+    [Fact]
+    public async Task RecoveryWritesTheSavedConfigurationBack()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn();
+        var saved = await Connection.Download(inst.Port);
+        saved.DownloadedSectors.Sectors.Single(s => s.Tags.ContainsKey("SETP")).Tags["SETP"] = 777;
+        saved.DownloadedSectors.UpdateStep = FlashProgress.FlashProcessSteps.Wait;
+        var firmware = Path.Combine(Constants.Paths.Fws, "SIM150_10300.bin");
+        File.WriteAllBytes(firmware, new byte[64]);
+        var file = RestoreFunctions.SaveRestoreData(saved, firmware);
+
+        var instrument = RestoreFunctions.GetRestoreData(file);
+        instrument.Serialport = await Connected.OpenPort(inst);
+        instrument.IsRecovery = true;
+        instrument.RecoveryFilePath = file;
+        var mre = new AutoResetEvent(false);
+        var helper = new FWUpdateHelper(ApplicationModel.Instance.InstrumentList, mre);
+        string alert = null;
+        helper.RebootRequestEventHandler += (o, ea) => mre.Set();
+        helper.AlertUserEventHandler += (o, ea) => alert = ((FlashUpdateProgressEventArgs)ea).Progress.UserAlertMessage;
+        // Past the flashing step, the restore runs to its end in this call.
+        await Task.Run(() => helper.ExecFWUpdate(instrument, Path.Combine(Constants.Paths.RestoreDataFiles, instrument.DownloadedSectors.RecoveryFwFileName))).WaitAsync(TimeSpan.FromSeconds(30));
+        await ModbusHelper.ClosePort(instrument.Serialport);
+
+        Assert.Equal(Messages.RestoreComplete, alert);
+        Assert.False(File.Exists(file));
+        Assert.Equal(777, (await Connection.Download(inst.Port)).DownloadedSectors.AllTags["SETP"]);
     }
 
     /// <summary>

@@ -34,7 +34,8 @@ namespace InstrumentManager.Helpers
 
         /// <summary>
         /// After a flash without error the instrument is restarted (reboot request, answered through mre)
-        /// and must answer with its identity; then the update is finished.
+        /// and must answer with its identity; a restore then writes the saved configuration back, and the
+        /// update is finished.
         /// </summary>
         private async Task ExitFlashing()
         {
@@ -44,6 +45,8 @@ namespace InstrumentManager.Helpers
                 RebootRequestEventHandler?.Invoke(this, new BootRequestEventArgs());
                 mre.WaitOne();
                 progress.ProgressError = await ConnectWithBaudIndex() == null;
+                if (!progress.ProgressError && updateMode == UpdateMode.RESTORE)
+                    progress.ProgressError = await RestoreFunctions.UploadIdentity(instrument, instrument, true, sectorsManager) != Constants.Collections.ModbusError.Ok;
             }
 
             await FinalizeUpdate(RestoreFilePath != null);
