@@ -174,14 +174,18 @@ namespace InstrumentManager
                     ApplicationModel.Instance.IsInternal = true;
                     var multicustomerWindow = new MulticustomerWindow();
                     multicustomerWindow.ShowDialog();
+                    // The dialog leaves OnMainWindowClose, under which closing the splash (the next main
+                    // window) would end the program before the main window is up; the default mode goes on.
+                    ShutdownMode = ShutdownMode.OnLastWindowClose;
                     var customer = multicustomerWindow.SelectedCustomer;
                     // A null or "Default" selection keeps the default paths; otherwise paths are
                     // switched before custom strings are read.
                     if(customer != null && !customer.Equals("Default"))
                     {
                         Log.Information("Customer: " + customer);
-                        AppDomain.CurrentDomain.SetData("DataCustomer", Path.Combine(Constants.Paths.SubCustomersFolder, customer));
                         Constants.Paths.UpdatePaths(customer);
+                        // The customer's databases are opened through |DataDirectory|.
+                        AppDomain.CurrentDomain.SetData("DataDirectory", Constants.Paths.BaseAppData);
                         ApplicationModel.Instance.ReadCustomStrings();
                     }
                 }
