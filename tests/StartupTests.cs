@@ -23,6 +23,30 @@ public class StartupTests
         Assert.False((bool)check.Invoke(RuntimeHelpers.GetUninitializedObject(typeof(App)), null));
     }
 
+    // A restart (settings, program update) starts the new instance while the old one still holds the
+    // instance mutex: the new one waits for the old one's end, which leaves the mutex abandoned.
+    [Fact]
+    public void RestartedInstanceStartsOnceTheOldOneHasEnded()
+    {
+        var taken = new ManualResetEventSlim();
+        Mutex old = null;
+        var oldInstance = new Thread(() =>
+        {
+            old = new Mutex(true, "Global\\" + nameof(InstrumentManager));
+            taken.Set();
+            Thread.Sleep(500);
+        });
+        oldInstance.Start();
+        taken.Wait();
+        var app = RuntimeHelpers.GetUninitializedObject(typeof(App));
+
+        Assert.True((bool)typeof(App).GetMethod("IsFirstInstance", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(app, null));
+        var mutex = (Mutex)typeof(App).GetField("instanceMutex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(app);
+        mutex.ReleaseMutex();
+        mutex.Dispose();
+        old.Dispose();
+    }
+
     // The splash screen's work, in its order.
     [Fact]
     public void SplashLoadsRulesSettingsProfilesAndInstruments()

@@ -17,10 +17,15 @@ namespace InstrumentManager
             public const string PreAmpGain = "PreAmpGain";
         }
 
+        /// <summary>
+        /// A restart starts the new instance before the old one has shut down, so the mutex is waited
+        /// for up to 10 s; the old instance ends without releasing it, which hands it over as abandoned.
+        /// </summary>
         private bool IsFirstInstance()
         {
             instanceMutex = new Mutex(true, "Global\\" + nameof(InstrumentManager), out bool createdNew);
-            return createdNew;
+            try { return createdNew || instanceMutex.WaitOne(10000); }
+            catch (AbandonedMutexException) { return true; }
         }
     }
 }
