@@ -44,7 +44,7 @@ namespace InstrumentManager.Helpers
         // If no btn2 is given, Ok button will be used
         public static MessageBoxResult ShowMessage(string msg, string title = "",
             string btn1 = null, string btn2 = null, string btn3 = null, MessageBoxImage image = MessageBoxImage.None,
-            MessageBoxResult defaultResult = MessageBoxResult.None)
+            MessageBoxResult defaultResult = MessageBoxResult.None, MessageBoxResult onCancel = MessageBoxResult.None)
         {
             MessageBoxResult result = MessageBoxResult.None;
 
@@ -96,6 +96,9 @@ namespace InstrumentManager.Helpers
                         var win = Application.Current.Windows.OfType<Window>().OrderByDescending(w => w.IsActive)
                             .FirstOrDefault();
                         result = MessageBox.Show(win, msg, title, buttons, image, defaultResult, okStyle);
+                        // A dialog cancelled or closed without a button reports onCancel, when one is given.
+                        if (onCancel != MessageBoxResult.None && (result == MessageBoxResult.Cancel || result == MessageBoxResult.None))
+                            result = onCancel;
                     }
                     catch (Exception e)
                     {

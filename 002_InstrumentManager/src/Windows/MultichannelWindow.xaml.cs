@@ -74,8 +74,8 @@ namespace InstrumentManager.Windows
                 IMUtilities.ShowMessage(I048, I, null, null, null, MessageBoxImage.Exclamation);
                 return;
             }
-            // No is the default, so cancelling deletes nothing.
-            if (IMUtilities.ShowMessage(I058, I015, Delete, Cancel, defaultResult: MessageBoxResult.No) == MessageBoxResult.No)
+            // onCancel makes Cancel report No, so cancelling deletes nothing.
+            if (IMUtilities.ShowMessage(I058, I015, Delete, Cancel, onCancel: MessageBoxResult.No) == MessageBoxResult.No)
             {
                 return;
             }
