@@ -35,10 +35,8 @@ public class CalibrationTests
     [Fact]
     public async Task RealCalibrationSetsZeroAddsAndDeletesPoints()
     {
+        // The capacity comes from the shipped point parameters, read on connection: the zero and one point.
         await using var connected = await Connected.Open();
-        // The shipped DB has no real-calibration point parameters, which give the model its
-        // capacity on connection; the test gives it the capacity they would.
-        ApplicationModel.Instance.RealCalibrationMaxPoints = 4;
         var vm = await RealCalibrationViewModel.Create();
 
         await Measure(connected, vm, 0.2);

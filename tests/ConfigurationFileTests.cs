@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
-using System.Data.SQLite;
 using System.Text;
-using InstrumentManager.Configurations;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
@@ -42,37 +40,21 @@ public class ConfigurationFileTests
         Assert.Equal(-500, (await helper.LoadInstrumentFromLocalConfiguration(exported)).LocalConfigurationTags["ZERO"]);
     }
 
-    // Open gives a saved configuration's custom tab data to the tab of the opened instrument: a
-    // setpoints tab, shown by its STATN parameter. The tab is added once the configuration is
-    // saved, as the conf file holds only 4-character tags.
+    // Save and Open of a configuration of the setpoints program: its setpoints tab, edited as the tab
+    // renders it, saves its data beside the file, and Open gives it back to that tab.
     [Fact]
     public async Task OpenedConfigurationGivesItsCustomTabDataBack()
     {
         Offline.Start();
         var helper = ApplicationModel.Instance.configurationHelper;
-        var file = helper.SaveConfiguration(await Offline.NewInstrument(), new Configuration { ConfName = "c1" }, 1).ConfFullPath;
-        var saved = (ICustomTabParameters)ApplicationModel.GetCustomUploadServiceNewInstance(typeof(SetpointsUploadService).FullName);
-        ((List<ObservableCollection<Parameter>>)saved.GetParameters())[2][3].SetCurrentValue(1234, false);
-        ConfigurationsDao.SaveConfigurationFiles(file, File.ReadAllBytes(file), new List<IServiceData> { saved.GetParametersValue() });
-        using (var db = new SQLiteConnection($"Data Source={Constants.Paths.InstrumentsDb}"))
-        {
-            db.Open();
-            using var command = new SQLiteCommand("""
-                INSERT INTO "Parameters" ("Id", "Name", "DefaultVal", "IsHidden", "IsReadOnly", "IsProtected") VALUES (90, @statn, 0, 0, 0, 0);
-                INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (90, @tab, 90, @service);
-                INSERT INTO "InstrumentTabs" ("InstrumentId", "TabId") VALUES (1, 90);
-                INSERT INTO "TabParameters" ("TabId", "ParameterId") VALUES (90, 90);
-                """, db);
-            command.Parameters.AddWithValue("@statn", "STATN");
-            command.Parameters.AddWithValue("@tab", "tab_Setp");
-            command.Parameters.AddWithValue("@service", typeof(SetpointsUploadService).FullName);
-            command.ExecuteNonQuery();
-        }
+        var instrument = await Offline.NewInstrument(program: 1);
+        var setpoints = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is SetpointsUploadService).CustomUploadInterface;
+        ((List<ObservableCollection<Parameter>>)setpoints.GetParameters())[2][3].SetCurrentValue(1234, false);
+        var file = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1" }, 1).ConfFullPath;
 
         var opened = await helper.LoadInstrumentFromLocalConfiguration(file);
 
-        var tab = opened.Tabs.Last(t => t.CustomUploadInterface is SetpointsUploadService);
-        Assert.True(tab.ShouldBeShown);
+        var tab = Assert.Single(opened.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown);
         Assert.Equal(1234, ((SetpointsData)((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue()).SetPoints[2][3]);
     }
 

@@ -1,4 +1,5 @@
 using InstrumentManager.Helpers;
+using InstrumentManager.Services;
 using Xunit;
 
 namespace Tests;
@@ -17,15 +18,31 @@ public class NewConfigurationTests
 
         var instrument = await Offline.NewInstrument(withOption);
 
-        Assert.Equal(["tab_Gen", "tab_Com"], instrument.Tabs.Select(t => t.Name));
-        Assert.Equal(["ABIL", "ADDR", "DIVI", "FSCA", "SETP", "ZERO"], instrument.ParametersList.Select(p => p.Name));
+        Assert.Equal(["tab_Gen", "tab_Com", "tab_Formulas", "tab_JollyLanguage", "tab_Printer", "tab_SetPoints", "tab_WeightFilters"], instrument.Tabs.Select(t => t.Name));
+        Assert.Equal(["tab_Gen", "tab_Com"], instrument.Tabs.Where(t => t.ShouldBeShown).Select(t => t.Name));
+        Assert.Equal(["ABIL", "ADDR", "DIVI", "FC Filters", "FSCA", "FilterScale", "P4A00", "P5500", "P55300", "SETP", "STATN", "WPS Filters", "ZERO"],
+            instrument.ParametersList.Select(p => p.Name));
         var setpoint = ParameterHelper.GetParameter(instrument.ParametersList, "SETP");
         Assert.Equal(50, setpoint.CurrentValue);
         Assert.Equal((10000d, 1d), (ParameterHelper.GetParameter(instrument.ParametersList, "FSCA").CurrentValue, ParameterHelper.GetParameter(instrument.ParametersList, "ADDR").CurrentValue));
-        // TabGraphics returns the stand-in's Control, not the one the program was built against.
-        Assert.All(instrument.ParametersList, p => Assert.NotEmpty(((dynamic)typeof(TabGraphics).GetMethod(nameof(TabGraphics.ParameterValueControl))!.Invoke(null, [p, 0])!).Name));
+        // TabGraphics returns the stand-in's Control, not the one the program was built against. The
+        // tab builds no editor for a hidden parameter.
+        Assert.All(instrument.ParametersList.Where(p => !p.Hidden), p => Assert.NotEmpty(((dynamic)typeof(TabGraphics).GetMethod(nameof(TabGraphics.ParameterValueControl))!.Invoke(null, [p, 0])!).Name));
         Assert.Equal(3, ParameterHelper.GetParameter(instrument.ParametersList, "DIVI").ComboValues.Count);
         Assert.Equal(withOption ? 1 : 0, ParameterHelper.GetParameter(instrument.ParametersList, "ABIL").CurrentValue);
         Assert.Equal(withOption, setpoint.IsVisible);
+    }
+
+    // New with a program of a custom tab: that tab shows, with the service its Tabs row names; the
+    // other custom tabs do not.
+    [Fact]
+    public async Task NewConfigurationOfAProgramShowsItsCustomTab()
+    {
+        Offline.Start();
+
+        var instrument = await Offline.NewInstrument(program: 15);
+
+        var tab = Assert.Single(instrument.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown);
+        Assert.IsType<FormulasUploadService>(tab.CustomUploadInterface);
     }
 }

@@ -282,9 +282,10 @@ VALUES (3, 'MC-620', '1.0.0', '1.99.99', 0, 1, 'AVR',
 
 INSERT INTO "InstrumentHWCodes" ("InstrumentId", "HWCode") VALUES (1, 150), (2, 150), (3, 620);
 
--- Program 0 (BASE), register 4.
-INSERT INTO "Programs" ("Code") VALUES (0);
-INSERT INTO "InstrumentPrograms" ("InstrumentId", "ProgramId") VALUES (1, 0), (2, 0), (3, 0);
+-- Program 0 (BASE), register 4. The SIM-150 1.x also offers the programs of its custom tabs
+-- (1 setpoints, 2 LCD messages, 3 printer header, 4 weight filters, 15 formulas).
+INSERT INTO "Programs" ("Code") VALUES (0), (1), (2), (3), (4), (15);
+INSERT INTO "InstrumentPrograms" ("InstrumentId", "ProgramId") VALUES (1, 0), (1, 1), (1, 2), (1, 3), (1, 4), (1, 15), (2, 0), (3, 0);
 
 -- Approval code Module.rk<string>(687640695): flag 0 in Constants.Collections.ExistingApprovalStates.
 INSERT INTO "Legals" ("Legal") VALUES ('687640695');
@@ -294,6 +295,17 @@ INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (1, '
 INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (2, 'tab_Com', 1, NULL);
 INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface") VALUES (3, 'tab_MultiCh', 2, NULL);
 INSERT INTO "InstrumentTabs" ("InstrumentId", "TabId") VALUES (1, 1), (1, 2), (2, 1), (2, 2), (3, 1), (3, 2), (3, 3);
+
+-- The SIM-150's custom tabs, one per service (Tab.CustomUploadInterface, Type.GetType on the
+-- full name). Each shows when its STATN parameter is shown: the STATN of the program chosen.
+INSERT INTO "Tabs" ("Id", "Name", "Index", "CustomUploadInterface")
+VALUES
+    (4, 'tab_SetPoints', 2, 'InstrumentManager.Services.SetpointsUploadService'),
+    (5, 'tab_JollyLanguage', 2, 'InstrumentManager.Services.JollyLanguageService'),
+    (6, 'tab_Printer', 2, 'InstrumentManager.Services.PrinterHeaderService'),
+    (7, 'tab_WeightFilters', 2, 'InstrumentManager.Services.WeightFiltersService'),
+    (8, 'tab_Formulas', 2, 'InstrumentManager.Services.FormulasUploadService');
+INSERT INTO "InstrumentTabs" ("InstrumentId", "TabId") VALUES (1, 4), (1, 5), (1, 6), (1, 7), (1, 8);
 
 -- Names are the 4-character tags of the instrument's configuration sector.
 INSERT INTO "Parameters" ("Id", "Name", "Comment", "SevenSegment", "UnitOfMeasurement", "DefaultVal", "MinVal", "MaxVal",
@@ -315,7 +327,40 @@ VALUES
     (8, 'Modbus_state', 'Automatic channel search', NULL, NULL, 0, 0, 1, NULL, NULL, NULL, NULL, 1, 0, 0),
     (9, 'ActiveA_Num', 'Active channels', NULL, NULL, 0, 0, 15, NULL, NULL, NULL, NULL, 1, 0, 0);
 
-INSERT INTO "TabParameters" ("TabId", "ParameterId") VALUES (1, 1), (1, 2), (1, 3), (2, 4), (2, 5), (2, 6), (3, 7), (3, 8), (3, 9);
+-- STATN, one per custom tab, each of one program: Parser.RemoveDoubleParameters keeps the one of
+-- the program chosen and takes the others out of their tabs. Read-only: its editor is a label.
+INSERT INTO "Parameters" ("Id", "Name", "Comment", "SevenSegment", "UnitOfMeasurement", "DefaultVal", "MinVal", "MaxVal",
+    "MinPar", "MaxPar", "GroupName", "GroupIndex", "IsHidden", "IsReadOnly", "IsProtected")
+VALUES
+    (10, 'STATN', 'Station', NULL, NULL, 0, 0, 9, NULL, NULL, NULL, NULL, 0, 1, 0),
+    (11, 'STATN', 'Station', NULL, NULL, 0, 0, 9, NULL, NULL, NULL, NULL, 0, 1, 0),
+    (12, 'STATN', 'Station', NULL, NULL, 0, 0, 9, NULL, NULL, NULL, NULL, 0, 1, 0),
+    (13, 'STATN', 'Station', NULL, NULL, 0, 0, 9, NULL, NULL, NULL, NULL, 0, 1, 0),
+    (14, 'STATN', 'Station', NULL, NULL, 0, 0, 9, NULL, NULL, NULL, NULL, 0, 1, 0);
+INSERT INTO "ParameterPrograms" ("ParameterId", "ProgramId") VALUES (10, 1), (11, 2), (12, 3), (13, 4), (14, 15);
+
+-- What WeightFiltersService reads: the scale and the FC and WPS values its pair buttons set
+-- (hidden, so without type rows they start at 0; scale 0 needs no pair).
+INSERT INTO "Parameters" ("Id", "Name", "Comment", "SevenSegment", "UnitOfMeasurement", "DefaultVal", "MinVal", "MaxVal",
+    "MinPar", "MaxPar", "GroupName", "GroupIndex", "IsHidden", "IsReadOnly", "IsProtected")
+VALUES
+    (15, 'FilterScale', 'Filter scale', NULL, NULL, 0, 0, 9, NULL, NULL, NULL, NULL, 1, 0, 0),
+    (16, 'FC Filters', 'FC filter', NULL, NULL, 0, 0, 99, NULL, NULL, NULL, NULL, 1, 0, 0),
+    (17, 'WPS Filters', 'WPS filter', NULL, NULL, 0, 0, 99, NULL, NULL, NULL, NULL, 1, 0, 0);
+
+-- One real-calibration point (ParameterHelper.PopulateRealCalibrationPoints): its display value,
+-- its flag and its mV/V. The P55 names ending in 0 (P5500, P55300) give room for two points, the
+-- zero and one more. Hidden, as the calibration tab hides its parameters; that tab (tab_Cal) is not shipped:
+-- RealCalibPlotCreator names its chart and grid with the hidden texts, which WPF refuses.
+INSERT INTO "Parameters" ("Id", "Name", "Comment", "SevenSegment", "UnitOfMeasurement", "DefaultVal", "MinVal", "MaxVal",
+    "MinPar", "MaxPar", "GroupName", "GroupIndex", "IsHidden", "IsReadOnly", "IsProtected")
+VALUES
+    (18, 'P5500', 'Calibration point 1 value', NULL, NULL, 0, NULL, NULL, NULL, NULL, NULL, NULL, 1, 0, 0),
+    (19, 'P55300', 'Calibration point 1 set', NULL, NULL, 0, 0, 1, NULL, NULL, NULL, NULL, 1, 0, 0),
+    (20, 'P4A00', 'Calibration point 1 mV/V', NULL, NULL, 0, NULL, NULL, NULL, NULL, NULL, NULL, 1, 0, 0);
+
+INSERT INTO "TabParameters" ("TabId", "ParameterId") VALUES (1, 1), (1, 2), (1, 3), (2, 4), (2, 5), (2, 6), (3, 7), (3, 8), (3, 9),
+    (4, 10), (5, 11), (6, 12), (7, 13), (7, 15), (7, 16), (7, 17), (8, 14), (1, 18), (1, 19), (1, 20);
 
 -- Type rows count only from two rows on (Parser): a combo (105), a bool (101), the decimals
 -- 2 and 1 of ZERO and SETP, and 0 decimals for FSCA and ADDR.

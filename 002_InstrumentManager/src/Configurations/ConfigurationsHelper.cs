@@ -348,9 +348,10 @@ namespace InstrumentManager.Configurations
             conf.AddRange(Encoding.Default.GetBytes(instrument.SelectedProgram.ToString().PadRight(16)));
             conf.AddRange(Encoding.Default.GetBytes(instrument.SelectedApproval.Code.PadRight(16)));
 
-            // Names have no length prefix or padding. Each name is followed directly by its value
-            // bytes in the machine's byte order.
-            foreach (Parameter ch in instrument.ParametersList)
+            // Each record is a 4-character name followed directly by its value bytes in the
+            // machine's byte order, the 8 bytes Parser.LoadTagsFromFile reads; other names are
+            // not written.
+            foreach (Parameter ch in instrument.ParametersList.Where(p => p.Name.Length == 4))
             {
                 conf.AddRange(Encoding.Default.GetBytes(ch.Name));
                 conf.AddRange(BitConverter.GetBytes(ch.CurrentIntValue));

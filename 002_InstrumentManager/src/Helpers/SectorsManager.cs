@@ -129,8 +129,8 @@ namespace InstrumentManager.Helpers
         }
 
         /// <summary>
-        /// Saves registers 106-107, sends command 700, then writes the first four ASCII characters
-        /// of parName into 106-107, first character in the high byte ("ABCD" gives 0x4142, 0x4344).
+        /// Sends command 700, writes the first four ASCII characters of parName into 106-107,
+        /// first character in the high byte ("ABCD" gives 0x4142, 0x4344), then reads 106-107 back.
         /// Names shorter than four characters throw on indexing.
         /// </summary>
         private async Task<int> GetParameterSector(Instrument instrument, string parName)
@@ -138,9 +138,6 @@ namespace InstrumentManager.Helpers
             const ushort regToRead = 106;
 
             ushort[] res = new ushort[2];
-
-            await modbusHelper.ReadMultipleRegistersAsync(instrument.Serialport, regToRead, 2, res, 3);
-            await Task.Delay(100);
 
             const ushort data = 700;
 
@@ -152,9 +149,10 @@ namespace InstrumentManager.Helpers
             ushort[] regData = { (ushort)((sector[0] << 8) + sector[1]), (ushort)((sector[2] << 8) + sector[3]) };
 
             await modbusHelper.WriteMultipleRegistersAsync(instrument.Serialport, regToRead, 2, regData, 3);
+            await Task.Delay(100);
 
-            // The sector index is the second register as read at the start, before command 700 and
-            // the name write.
+            // The sector index is the second register as the instrument answers the name.
+            await modbusHelper.ReadMultipleRegistersAsync(instrument.Serialport, regToRead, 2, res, 3);
             return res[1];
         }
 
