@@ -120,6 +120,8 @@ namespace InstrumentManager.Windows
             await SearchInstrumentOnSerial();
         }
 
+        private void ReloadButton_Click(object sender, RoutedEventArgs e) => StartSearchOnSerial();
+
         #endregion
     }
 }
