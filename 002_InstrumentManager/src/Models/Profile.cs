@@ -27,5 +27,7 @@ namespace InstrumentManager.Models
             ProfileNotes = profile.Notes;
             ProfileImageFileName = profile.Img;
         }
+
+        public override string ToString() => ProfileName;
     }
 }
