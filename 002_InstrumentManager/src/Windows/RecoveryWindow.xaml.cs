@@ -60,7 +60,7 @@ namespace InstrumentManager.Windows
 			{
 				List<HWCodes> hwCodes = db.HWCodes.ToList();
 				SelectInstrumentComboBox.ItemsSource = hwCodes;
-				SelectInstrumentComboBox.DisplayMemberPath = "ModelName";
+				SelectInstrumentComboBox.DisplayMemberPath = "DisplayName";
 				// --
 				if (this.restoreFilePath == null)  // Ручной выбор инструмента и порта
 				{
