@@ -18,7 +18,7 @@ namespace InstrumentManager.ViewModels
         private readonly ParameterHelper pHelper = new ParameterHelper();
         private readonly ModbusHelper modbusHelper = new ModbusHelper();
         private readonly ApplicationModel model = ApplicationModel.Instance;
-        private List<RealCalibrationPoint> calibrationPoints = new List<RealCalibrationPoint>();
+        private List<RealCalibrationPoint> calibrationPoints = ApplicationModel.Instance.CurrentRealCalibration;
         private bool busyWindow;
 
         public List<RealCalibrationPoint> CalibrationPoints
