@@ -625,6 +625,7 @@ namespace InstrumentManager.ViewModels {
             set {
                 currentWeight = value;
 
+                OnPropertyChanged(nameof(CurrentWeight));
                 OnPropertyChanged(nameof(ZeroThreshold));
                 OnPropertyChanged(nameof(FullScaleThreshold));
                 OnPropertyChanged(nameof(CurrentPercentage));
