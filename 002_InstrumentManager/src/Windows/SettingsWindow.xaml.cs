@@ -24,12 +24,12 @@ namespace InstrumentManager.Windows
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SettingsWindow()
         {
-            InitializeComponent();
-
             // Themes is static and rebuilt on every construction. It must be filled before
             // ThemeComboBox.SelectedValue is matched against it below. Each ThemeItem loads its
             // file, so one unreadable theme file makes this constructor throw.
             Themes = Directory.GetFiles(Paths.Themes).Select(p => new ThemeItem(p)).ToList();
+            // The combo reads the list once, here.
+            InitializeComponent();
             // SingleOrDefault throws if two entries share a culture, and gives null if the saved
             // language is not listed.
             LanguageComboBox.SelectedValue = Languages.SingleOrDefault(p => p.LangCulture == Settings.Default.Language);
