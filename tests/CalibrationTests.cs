@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Models;
@@ -30,6 +31,24 @@ public class CalibrationTests
         var until = DateTime.Now.AddSeconds(10);
         while ((await new ModbusHelper().ReadWeightAsync(connected.Instrument))?.Mvv != (int)Math.Round(mvv * 1e6) && DateTime.Now < until) { }
         return (await new ModbusHelper().ReadWeightAsync(connected.Instrument)).CurrentWeight;
+    }
+
+    // The Real calibration menu binds IsRealCalibrationEnabled; it follows the connection (Connect, or an
+    // Upload's AnalyzeUploadResult).
+    [Fact]
+    public async Task RealCalibrationMenuIsEnabledOnceConnected()
+    {
+        Offline.Start();
+        await Offline.NewInstrument();
+        var model = ApplicationModel.Instance;
+        var raised = new List<string>();
+        PropertyChangedEventHandler handler = (_, e) => raised.Add(e.PropertyName);
+        model.PropertyChanged += handler;
+        model.IsConnectedInstrument = true;
+        model.PropertyChanged -= handler;
+        model.IsConnectedInstrument = false;
+
+        Assert.Contains(nameof(model.IsRealCalibrationEnabled), raised);
     }
 
     [Fact]

@@ -58,6 +58,29 @@ public class ConfigurationFileTests
         Assert.Equal(1234, ((SetpointsData)((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue()).SetPoints[2][3]);
     }
 
+    // A formulas configuration saved with another step count than a new tab's opens with its own count.
+    [Fact]
+    public async Task FormulasSavedWithAnotherStepCountOpen()
+    {
+        Offline.Start();
+        var helper = ApplicationModel.Instance.configurationHelper;
+        var instrument = await Offline.NewInstrument(program: 15);
+        var formulas = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is FormulasUploadService).CustomUploadInterface;
+        formulas.GetParameters();
+        var data = (FormulasData)formulas.GetParametersValue();
+        foreach (var key in data.Formulas.Keys.ToList())
+            data.Formulas[key] = data.Formulas[key].Take(5).ToList();
+        data.Formulas[7][4] = Tuple.Create(2, 15);
+        formulas.SetParametersValue(data);
+        var file = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1" }, 1).ConfFullPath;
+
+        var opened = await helper.LoadInstrumentFromLocalConfiguration(file);
+
+        var tab = Assert.Single(opened.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown);
+        var steps = ((FormulasData)((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue()).Formulas[7];
+        Assert.Equal((5, Tuple.Create(2, 15)), (steps.Count, steps[4]));
+    }
+
     // Open refuses a file of another instrument (E027), a cut-off file and an empty one (E026).
     [Theory]
     [InlineData("other")]

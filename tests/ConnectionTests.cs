@@ -2,9 +2,11 @@ using System.Collections.Specialized;
 using System.Text.Json.Nodes;
 using System.Windows.Controls;
 using InstrumentManager.Helpers;
+using InstrumentManager.Interfaces;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
+using InstrumentManager.Services.Data;
 using Xunit;
 using static InstrumentManager.Models.Constants.Collections;
 
@@ -29,7 +31,8 @@ public class ConnectionTests
     {
         AppData.Reset();
         new Parser().LoadInstrumentList();
-        using var inst = new InstrumentStandIn();
+        // Program 1 shows the setpoints tab; its memory area holds bytes of 1.
+        using var inst = new InstrumentStandIn(Data(json => { json["registers"]!["4"] = 1; json["areas"]!["1140"]!["fill"] = 1; }));
 
         var instrument = await Connection.Download(inst.Port);
 
@@ -38,6 +41,8 @@ public class ConnectionTests
         var helper = new ParameterHelper();
         Assert.Equal(10000, helper.GetParameter("FSCA").CurrentValue);
         Assert.Equal(50.0, helper.GetParameter("SETP").CurrentValue);
+        var setpoints = Assert.Single(instrument.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown).CustomUploadInterface;
+        Assert.Equal(0x01010101, ((SetpointsData)((ICustomTabParameters)setpoints).GetParametersValue()).SetPoints[2][3]);
     }
 
     [Theory]

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Windows.Controls;
+using InstrumentManager.Context;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Methods;
@@ -114,8 +115,12 @@ public class CustomTabServicesTests
     {
         // net48 knows every code page; net10 needs them added.
         Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-        var data = await RoundTrip<JollyLangData>(nameof(JollyLanguageService),
-            tab => tab.SetParametersValue(new JollyLangData(2, new Dictionary<int, string> { [2] = "ТАРА" })),
+        var data = await RoundTrip<JollyLangData>(nameof(JollyLanguageService), tab =>
+            {
+                // The editor's length limit: each message fits its 17-byte record.
+                Assert.All((IEnumerable<object>)tab.GetParameters(), m => Assert.InRange(((Lcdmessages)m.GetType().GetProperty("Message")!.GetValue(m)!).MaxLen, 1, 17));
+                tab.SetParametersValue(new JollyLangData(2, new Dictionary<int, string> { [2] = "ТАРА" }));
+            },
             instrument => File.WriteAllBytes(Path.Combine(InstrumentManager.Models.Constants.Paths.Charsets, "cyrillic.chr"), new byte[1024]));
 
         Assert.Equal(2, data.ActiveEncoding);
@@ -134,16 +139,20 @@ public class CustomTabServicesTests
         instrument.Tabs = new List<Tab> { tab };
         var service = Service(nameof(WeightFiltersService), instrument);
         var panel = new StackPanel();
+        var own = new TextBox();
+        panel.Children.Add(own);
 
         // Panel is named by the stand-in's assembly, not the one the program was built against.
         ((dynamic)service).RenderParameters(panel, false);
-        Assert.Equal(2, panel.Children.Count);
+        var pairs = (StackPanel)panel.Children[1];
+        Assert.Equal(2, pairs.Children.Count);
         Assert.False(((ICustomTabParameters)service).AnyParameterError());
 
-        // FC 1 with WPS 2 is no pair of the instrument.
+        // FC 1 with WPS 2 is no pair of the instrument. A render (a change of scale) keeps the tab's own rows.
         parameters[1].SetCurrentValue(1);
-        ((dynamic)service).RenderParameters(panel, false);
+        ((dynamic)service).RenderParameters(pairs, false);
         Assert.True(((ICustomTabParameters)service).AnyParameterError());
+        Assert.Equal(new object[] { own, pairs }, panel.Children);
         // Its values are configuration parameters: the tab's own transfers move nothing.
         Assert.True(await service.Upload());
         Assert.True(await service.Download());

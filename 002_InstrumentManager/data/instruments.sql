@@ -89,7 +89,8 @@ CREATE TABLE "ParameterTypes" (
 
 CREATE TABLE "Lcdmessages" (
     "Id" integer NOT NULL PRIMARY KEY,
-    "English" text NULL
+    "English" text NULL,
+    "MaxLen" int NOT NULL
 );
 
 CREATE TABLE "Charsets" (
@@ -387,7 +388,8 @@ INSERT INTO "ParameterOptions" ("ParameterId", "OptionId") VALUES (6, 1);
 
 -- LCD messages and the charsets they are written in (JollyLanguageService): register 78 of the
 -- instrument holds the active charset id; each charset's file lies in Paths.Charsets.
-INSERT INTO "Lcdmessages" ("Id", "English") VALUES (1, 'ZERO'), (2, 'TARE'), (3, 'OVERLOAD');
+-- MaxLen: a message's record on the instrument is 17 bytes.
+INSERT INTO "Lcdmessages" ("Id", "English", "MaxLen") VALUES (1, 'ZERO', 17), (2, 'TARE', 17), (3, 'OVERLOAD', 17);
 INSERT INTO "Charsets" ("Id", "Name", "Filename", "Code", "EncodingCode")
 VALUES
     (1, 'Western European', 'latin1.chr', 'ISO-8859-1', 28591),

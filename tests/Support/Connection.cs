@@ -1,7 +1,11 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
+using InstrumentManager.ViewModels;
+using InstrumentManager.Windows;
 using Xunit;
 
 namespace Tests;
@@ -25,22 +29,27 @@ static class Connection
     }
 
     /// <summary>
-    /// ConnectionWindow's Download (the instrument of the identity, checked, its configuration read) and
-    /// MainWindow's HandleNewConnection after it (opened, values taken from the tags).
+    /// ConnectionWindow's Download button (DownloadButton_Click on the identity selected: the instrument
+    /// checked, its configuration and shown custom tabs read) and MainWindow's HandleNewConnection after it
+    /// (opened, its parameters and services made anew and given the values read).
     /// </summary>
     public static async Task<Instrument> Download(string portName)
     {
-        var instrument = IMUtilities.GetInstrumentFromIdentity(await ReadIdentity(portName));
-        Assert.True(ConnectionHelper.CheckIdentity(instrument, ConnectionHelper.CheckMode.Connection));
-        Assert.True(await new ModbusHelper().Open(instrument.Serialport));
-        await new Parser().PopulateParameters(instrument);
-        instrument.DownloadedSectors = await new SectorsManager().ReadFullMemoryAsync(instrument, false);
-        instrument.SelectedOpzs = Parser.GetSelectedOptions(instrument, instrument.DownloadedSectors?.AllTags);
-        await ModbusHelper.ClosePort(instrument.Serialport);
+        var window = (ConnectionWindow)RuntimeHelpers.GetUninitializedObject(typeof(ConnectionWindow));
+        Set(window, "viewModel", new ConnectionWindowViewModel { SelectedIdentity = await ReadIdentity(portName) });
+        Set(window, "modbusHelper", new ModbusHelper());
+        Set(window, "sectorsManager", new SectorsManager());
+        typeof(ConnectionWindow).GetMethod("DownloadButton_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[2]);
+        for (var until = DateTime.Now.AddSeconds(60); window.ExitCode != ConnectionWindow.ExitCodeType.Download; await Task.Delay(100))
+            Assert.True(DateTime.Now < until);
 
+        var instrument = window.WorkingInstrument;
         ApplicationModel.Instance.OpenedInstrument = instrument;
         await new Parser().PopulateParameters(instrument);
         new ParameterHelper().UpdateValuesAfterReading(instrument);
         return instrument;
     }
+
+    static void Set(object window, string field, object value) =>
+        typeof(ConnectionWindow).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, value);
 }

@@ -15,6 +15,8 @@ namespace InstrumentManager.Context
         [StringLength(int.MaxValue)]
         public string English { get; set; }
 
+        public int MaxLen { get; set; }
+
         public virtual ICollection<InstrumentsLcdmessage> InstrumentsLcdmessages { get; set; }
     }
 }

@@ -275,6 +275,7 @@ namespace InstrumentManager.Models
                 OnPropertyChanged("ShowChangeProgram");
                 OnPropertyChanged("IsOwCalibrationActive");
                 OnPropertyChanged("RealTimeSyncExpired");
+                OnPropertyChanged("IsRealCalibrationEnabled");
             }
         }
 
@@ -340,8 +341,8 @@ namespace InstrumentManager.Models
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]get
             {
                 // A missing LenghtAdjustMode parameter counts as enabled. A value of 2 disables
-                // real calibration, and without a connection it is always off. This property is
-                // not raised by the connection setter, so callers refresh it through
+                // real calibration, and without a connection it is always off. The connection
+                // setter raises it; a change of the parameter is refreshed through
                 // RefreshRealCalibrationEnabled.
                 Parameter selected = new ParameterHelper().GetParameter("LenghtAdjustMode");
 

@@ -27,6 +27,16 @@ namespace InstrumentManager.Services
             }
 
             var readValues = ((FormulasData)data).Formulas;
+            // The tables are built again to the step count the values were saved with.
+            var savedSteps = readValues.Values.FirstOrDefault()?.Count;
+            if (savedSteps != null && savedSteps != formulaProductStep)
+            {
+                maxFormulaProductStep = savedSteps.Value;
+                if (panel == null)
+                    ResetParameters();
+                else
+                    HandleMaxStepChange();
+            }
             var tolleranzaReadValues = ((FormulasData)data).Tolleranza;
             var voloReadValues = ((FormulasData)data).Volo;
             var lentoReadValues = ((FormulasData)data).Lento;

@@ -182,7 +182,7 @@ namespace InstrumentManager.Services
         /// </summary>
         public void PopulateServicePanel(StackPanel servicePanel)
         {
-            var steps = new Parameter(Instrument) { Name = Messages.FormulaStep, TypeNumber = 0, Min = "1", Max = (32 / (OPZWSCARI ? 2 : 1)).ToString() };
+            var steps = new Parameter(Instrument) { Name = Messages.FormulaStep, TypeNumber = 0, IsVisible = true, Min = "1", Max = (32 / (OPZWSCARI ? 2 : 1)).ToString() };
             steps.SetCurrentValue(formulaProductStep / (OPZWSCARI ? 2 : 1));
             var stepsBox = new TextBox { MinWidth = 50, ToolTip = Messages.FormulaStep };
             stepsBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding(nameof(Parameter.CurrentValue)) { Source = steps, Mode = System.Windows.Data.BindingMode.OneWay });

@@ -14,7 +14,9 @@ namespace InstrumentManager.Services
         /// </summary>
         public void RenderParameters(Panel panel, bool refresh = false)
         {
-            customPanel = panel;
+            // The pairs sit in a panel of their own, so a render leaves the tab's own rows in place.
+            if (panel != customPanel)
+                panel.Children.Add(customPanel = new StackPanel());
             if (filterScaleParameter == null)
             {
                 GetParameters();
@@ -33,7 +35,7 @@ namespace InstrumentManager.Services
                 }
             }
 
-            panel.Children.Clear();
+            customPanel.Children.Clear();
             filterRadioButtonList = new List<FilterRadioButton>();
             foreach (var match in wpsFilters.SelectMany(p => p.WpsFcMatches))
             {
@@ -41,7 +43,7 @@ namespace InstrumentManager.Services
                 button.UpdateCheckedStatus(fcParameter.CurrentIntValue, wpsParameter.CurrentIntValue);
                 button.Checked += ToggleButton_Checked;
                 filterRadioButtonList.Add(button);
-                panel.Children.Add(button);
+                customPanel.Children.Add(button);
             }
         }
     }

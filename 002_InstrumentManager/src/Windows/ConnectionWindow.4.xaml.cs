@@ -1,4 +1,5 @@
 using InstrumentManager.Helpers;
+using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
 using static InstrumentManager.Models.Constants.Collections;
 using InstrumentManager.Properties;
@@ -71,6 +72,8 @@ namespace InstrumentManager.Windows
             instrument.SelectedOpzs = Parser.GetSelectedOptions(instrument, rawDevice?.AllTags);
 
             var tabsCustomD = instrument.Tabs.Where(t => t.CustomUploadInterface != null && t.ShouldBeShown);
+            // Kept for the services MainWindow makes anew (ParameterHelper.UpdateValuesAfterReading).
+            instrument.CustomParametersValue = new Dictionary<string, IServiceData>();
             foreach (var t in tabsCustomD)
             {
                 // Subscribed before the AutoDownload check, so every shown tab forwards progress
@@ -87,6 +90,10 @@ namespace InstrumentManager.Windows
 
                 // Downloads are awaited one at a time on the port opened above.
                 await t.CustomUploadInterface.Download(true);
+                // SetParametersValue with no data applies what the download stored.
+                ((ICustomTabParameters)t.CustomUploadInterface).SetParametersValue();
+                instrument.CustomParametersValue.Add(t.CustomUploadInterface.GetType().ToString(),
+                    ((ICustomTabParameters)t.CustomUploadInterface).GetParametersValue());
             }
 
             // Closed only after every tab download has finished.
