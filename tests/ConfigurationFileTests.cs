@@ -40,22 +40,28 @@ public class ConfigurationFileTests
         Assert.Equal(-500, (await helper.LoadInstrumentFromLocalConfiguration(exported)).LocalConfigurationTags["ZERO"]);
     }
 
+    // The configuration saved (Save As) and opened again: the service of its one shown custom tab.
+    static async Task<ICustomTabParameters> SavedAndOpened(Instrument instrument)
+    {
+        var helper = ApplicationModel.Instance.configurationHelper;
+        var file = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1" }, 1).ConfFullPath;
+        var opened = await helper.LoadInstrumentFromLocalConfiguration(file);
+        return (ICustomTabParameters)Assert.Single(opened.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown).CustomUploadInterface;
+    }
+
     // Save and Open of a configuration of the setpoints program: its setpoints tab, edited as the tab
     // renders it, saves its data beside the file, and Open gives it back to that tab.
     [Fact]
     public async Task OpenedConfigurationGivesItsCustomTabDataBack()
     {
         Offline.Start();
-        var helper = ApplicationModel.Instance.configurationHelper;
         var instrument = await Offline.NewInstrument(program: 1);
         var setpoints = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is SetpointsUploadService).CustomUploadInterface;
         ((List<ObservableCollection<Parameter>>)setpoints.GetParameters())[2][3].SetCurrentValue(1234, false);
-        var file = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1" }, 1).ConfFullPath;
 
-        var opened = await helper.LoadInstrumentFromLocalConfiguration(file);
+        var opened = await SavedAndOpened(instrument);
 
-        var tab = Assert.Single(opened.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown);
-        Assert.Equal(1234, ((SetpointsData)((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue()).SetPoints[2][3]);
+        Assert.Equal(1234, ((SetpointsData)opened.GetParametersValue()).SetPoints[2][3]);
     }
 
     // A formulas configuration saved with another step count than a new tab's opens with its own count.
@@ -63,7 +69,6 @@ public class ConfigurationFileTests
     public async Task FormulasSavedWithAnotherStepCountOpen()
     {
         Offline.Start();
-        var helper = ApplicationModel.Instance.configurationHelper;
         var instrument = await Offline.NewInstrument(program: 15);
         var formulas = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is FormulasUploadService).CustomUploadInterface;
         formulas.GetParameters();
@@ -72,12 +77,10 @@ public class ConfigurationFileTests
             data.Formulas[key] = data.Formulas[key].Take(5).ToList();
         data.Formulas[7][4] = Tuple.Create(2, 15);
         formulas.SetParametersValue(data);
-        var file = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1" }, 1).ConfFullPath;
 
-        var opened = await helper.LoadInstrumentFromLocalConfiguration(file);
+        var opened = await SavedAndOpened(instrument);
 
-        var tab = Assert.Single(opened.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown);
-        var steps = ((FormulasData)((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue()).Formulas[7];
+        var steps = ((FormulasData)opened.GetParametersValue()).Formulas[7];
         Assert.Equal((5, Tuple.Create(2, 15)), (steps.Count, steps[4]));
     }
 
