@@ -7,6 +7,7 @@ using InstrumentManager.Methods;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
 using InstrumentManager.Services.Data;
+using InstrumentManager.Windows;
 using Xunit;
 using static InstrumentManager.Models.Constants.Collections;
 
@@ -26,15 +27,17 @@ public class ConnectionTests
         return file;
     }
 
-    [Fact]
-    public async Task DownloadReadsTheInstrumentsConfigurationIntoItsParameters()
+    [Theory]
+    [InlineData(ConnectionWindow.ExitCodeType.Download)]
+    [InlineData(ConnectionWindow.ExitCodeType.New)]
+    public async Task DownloadAndNewReadTheInstrumentsConfigurationIntoItsParameters(ConnectionWindow.ExitCodeType button)
     {
         AppData.Reset();
         new Parser().LoadInstrumentList();
         // Program 1 shows the setpoints tab; its memory area holds bytes of 1.
         using var inst = new InstrumentStandIn(Data(json => { json["registers"]!["4"] = 1; json["areas"]!["1140"]!["fill"] = 1; }));
 
-        var instrument = await Connection.Download(inst.Port);
+        var instrument = await Connection.Download(inst.Port, button);
 
         Assert.Equal("SIM-150", instrument.Identity.InstrumentName);
         Assert.Equal("150241234", instrument.SerialNumber);

@@ -29,18 +29,19 @@ static class Connection
     }
 
     /// <summary>
-    /// ConnectionWindow's Download button (DownloadButton_Click on the identity selected: the instrument
-    /// checked, its configuration and shown custom tabs read) and MainWindow's HandleNewConnection after it
-    /// (opened, its parameters and services made anew and given the values read).
+    /// ConnectionWindow's Download button, or its New button (DownloadButton_Click or NewButton_Click on the
+    /// identity selected: the instrument checked, its configuration and shown custom tabs read) and
+    /// MainWindow's HandleNewConnection after it (opened, its parameters and services made anew and given
+    /// the values read).
     /// </summary>
-    public static async Task<Instrument> Download(string portName)
+    public static async Task<Instrument> Download(string portName, ConnectionWindow.ExitCodeType button = ConnectionWindow.ExitCodeType.Download)
     {
         var window = (ConnectionWindow)RuntimeHelpers.GetUninitializedObject(typeof(ConnectionWindow));
         Set(window, "viewModel", new ConnectionWindowViewModel { SelectedIdentity = await ReadIdentity(portName) });
         Set(window, "modbusHelper", new ModbusHelper());
         Set(window, "sectorsManager", new SectorsManager());
-        typeof(ConnectionWindow).GetMethod("DownloadButton_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[2]);
-        for (var until = DateTime.Now.AddSeconds(60); window.ExitCode != ConnectionWindow.ExitCodeType.Download; await Task.Delay(100))
+        typeof(ConnectionWindow).GetMethod(button + "Button_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[2]);
+        for (var until = DateTime.Now.AddSeconds(60); window.ExitCode != button; await Task.Delay(100))
             Assert.True(DateTime.Now < until);
 
         var instrument = window.WorkingInstrument;

@@ -37,10 +37,10 @@ namespace InstrumentManager.ServiceMode
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            // Files in the active customer's Updater folder, one row per name prefix before the
-            // first underscore.
+            // Files in the active customer's Firmware folder, which the flash picks from, one row per
+            // name prefix before the first underscore.
             var firmwareFiles =
-                System.IO.Directory.GetFiles(System.IO.Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Updater")).ToList();
+                System.IO.Directory.GetFiles(System.IO.Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware")).ToList();
             var firmwareOptions = firmwareFiles
                 .GroupBy(f =>
                 {

@@ -93,7 +93,7 @@ namespace InstrumentManager.ServiceMode
             set
             {
                 activeCustomer = value;
-                OnPropertyChanged(nameof(MainTitle));
+                OnPropertyChanged(nameof(ActiveCustomer));
             }
         }
 
@@ -243,7 +243,7 @@ namespace InstrumentManager.ServiceMode
                 loadedInstrumentsList = DBMethods.LoadInstrumentsList();
                 InstrumentManager.Models.ApplicationModel.Instance.InstrumentList = loadedInstrumentsList;
 
-                // A null list means the load failed. The title shows "Error", and
+                // A null list means the load failed. The customer label shows "Error", and
                 // EnableStartButtons keeps every start button disabled.
                 if (loadedInstrumentsList != null)
                 {

@@ -1,5 +1,6 @@
 using InstrumentManager.Models;
 using InstrumentManager.Helpers;
+using InstrumentManager.Interfaces;
 using InstrumentManager.Properties;
 using Serilog;
 using System;
@@ -66,6 +67,8 @@ namespace InstrumentManager.Windows
 
                             // CUSTOM UPLOADER
                             IEnumerable<Tab> toBeShownTabs = selInstrument.Tabs.Where(t => t.CustomUploadInterface != null && t.ShouldBeShown);
+                            // Kept for the services MainWindow makes anew (ParameterHelper.UpdateValuesAfterReading).
+                            selInstrument.CustomParametersValue = new Dictionary<string, IServiceData>();
                             foreach (Tab tab in toBeShownTabs)
                             {
                                 // Every custom tab that is shown reports progress to the shared
@@ -77,6 +80,10 @@ namespace InstrumentManager.Windows
                                     // is still open, and all finish before the port is closed
                                     // below.
                                     await tab.CustomUploadInterface.Download(true);
+                                    // SetParametersValue with no data applies what the download stored.
+                                    ((ICustomTabParameters)tab.CustomUploadInterface).SetParametersValue();
+                                    selInstrument.CustomParametersValue.Add(tab.CustomUploadInterface.GetType().ToString(),
+                                        ((ICustomTabParameters)tab.CustomUploadInterface).GetParametersValue());
                                 }
                             }
 
