@@ -39,6 +39,10 @@ public class CompareTests
         Assert.Equal(("ZERO", "0", "1.5"), (row.ParameterName, row.Display1, row.Display2));
         Assert.Contains($"ZERO | 0 | 1.5 | {Messages.Print_Different}",
             Document.Rows("GetCompareDocument", compare.ShownComparedValues, compare.SelectedConfiguration1, compare.SelectedConfiguration2));
+        // A side read from an instrument prints its serial number.
+        instrument.SerialNumber = "150241234";
+        Assert.Contains($"{Messages.SerialNumber} | 150241234 | -",
+            Document.Rows("GetCompareDocument", compare.ShownComparedValues, instrument, compare.SelectedConfiguration2));
     }
 
     // Comparer.Browse once its ConfigurationsWindow has given the chosen configuration.

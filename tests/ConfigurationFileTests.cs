@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Runtime.Serialization;
 using System.Text;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
@@ -40,26 +41,35 @@ public class ConfigurationFileTests
         Assert.Equal(-500, (await helper.LoadInstrumentFromLocalConfiguration(exported)).LocalConfigurationTags["ZERO"]);
     }
 
-    // The configuration saved (Save As) and opened again: the service of its one shown custom tab.
-    static async Task<ICustomTabParameters> SavedAndOpened(Instrument instrument)
+    // The configuration saved (Save As) and opened again: the service of its one shown custom tab. With
+    // olderFormat, the custom tab file is first replaced by that data alone, as older versions saved it.
+    static async Task<ICustomTabParameters> SavedAndOpened(Instrument instrument, IServiceData olderFormat = null)
     {
         var helper = ApplicationModel.Instance.configurationHelper;
         var file = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c1" }, 1).ConfFullPath;
+        if (olderFormat != null)
+        {
+            using var stream = File.Create(file.Replace(Constants.ConfigurationFileExtension, Constants.CustomTabConfigurationFileExtension));
+            new DataContractSerializer(olderFormat.GetType()).WriteObject(stream, olderFormat);
+        }
         var opened = await helper.LoadInstrumentFromLocalConfiguration(file);
         return (ICustomTabParameters)Assert.Single(opened.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown).CustomUploadInterface;
     }
 
     // Save and Open of a configuration of the setpoints program: its setpoints tab, edited as the tab
-    // renders it, saves its data beside the file, and Open gives it back to that tab.
-    [Fact]
-    public async Task OpenedConfigurationGivesItsCustomTabDataBack()
+    // renders it, saves its data beside the file, and Open gives it back to that tab, also from a
+    // file in the older format.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task OpenedConfigurationGivesItsCustomTabDataBack(bool olderFormat)
     {
         Offline.Start();
         var instrument = await Offline.NewInstrument(program: 1);
         var setpoints = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is SetpointsUploadService).CustomUploadInterface;
         ((List<ObservableCollection<Parameter>>)setpoints.GetParameters())[2][3].SetCurrentValue(1234, false);
 
-        var opened = await SavedAndOpened(instrument);
+        var opened = await SavedAndOpened(instrument, olderFormat ? setpoints.GetParametersValue() : null);
 
         Assert.Equal(1234, ((SetpointsData)opened.GetParametersValue()).SetPoints[2][3]);
     }

@@ -212,6 +212,8 @@ namespace InstrumentManager.Configurations
             {
                 try
                 {
+                    // Each try reads the file from its start again.
+                    fs.Position = 0;
                     XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas());
                     IServiceData service = (IServiceData)new DataContractSerializer(protocol).ReadObject(reader, true);
                     CustomDataStore store = new CustomDataStore(new List<IServiceData>() { service });

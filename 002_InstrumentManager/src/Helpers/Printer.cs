@@ -606,10 +606,10 @@ namespace InstrumentManager.Helpers
             cell = new TableCell(new Paragraph(new Run(InstrumentManager.Properties.Messages.SerialNumber)));
             cell.Style = CellStyle;
             row.Cells.Add(cell);
-            cell = new TableCell(new Paragraph(new Run(conf1 is Configuration ? "-" : (conf1 as Instrument)?.Serialport.PortName)));
+            cell = new TableCell(new Paragraph(new Run(conf1 is Configuration ? "-" : (conf1 as Instrument)?.SerialNumber)));
             cell.Style = CellStyle;
             row.Cells.Add(cell);
-            cell = new TableCell(new Paragraph(new Run(conf2 is Configuration ? "-" : (conf2 as Instrument)?.Serialport.PortName)));
+            cell = new TableCell(new Paragraph(new Run(conf2 is Configuration ? "-" : (conf2 as Instrument)?.SerialNumber)));
             cell.Style = CellStyle;
             row.Cells.Add(cell);
             headerGroup.Rows.Add(row);

@@ -387,6 +387,8 @@ namespace InstrumentManager.ServiceMode
                     }
                 }
             }
+            // The new panels take the firmware versions chosen in this session.
+            UpdateFirmwareUpdateSettings();
         }
 
         #endregion

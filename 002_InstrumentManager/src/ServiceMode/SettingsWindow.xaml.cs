@@ -66,10 +66,11 @@ namespace InstrumentManager.ServiceMode
         public SettingsWindow(string[] ports)
         {
             InitializeComponent();
-            // Bindings in the XAML resolve against this window's own properties.
+            // ComPorts raises no change, so it is set before the bindings resolve against this
+            // window's own properties.
+            ComPorts = ports.ToList();
             DataContext = this;
 
-            ComPorts = ports.ToList();
             Init();
         }
 
