@@ -71,12 +71,13 @@ namespace InstrumentManager.Windows
 
                         model.ActiveConfiguration = new Configuration();
                         model.ShowHeaderLabel = true;
-                        SaveMenu_Click(sender, e);
 
                         model.OpenedInstrument = instrument;
                         homeworks.LoadInstrument(true, true);
                         Parser.LoadParValuesFromFile(instrument.ParametersList, instrument.LocalConfigurationTags);
                         homeworks.RefreshParametersUI();
+                        // The imported instrument is the one saved.
+                        SaveMenu_Click(sender, e);
                     }
                 }
                 catch (Exception)
