@@ -180,7 +180,7 @@ namespace InstrumentManager.Models
             set
             {
                 unitOfMeasurement = value;
-                OnPropertyChanged(nameof(LabelValue));
+                OnPropertyChanged(nameof(UnitOfMeasurement));
             }
         }
 
