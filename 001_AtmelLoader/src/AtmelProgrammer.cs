@@ -64,6 +64,8 @@ namespace AtmelLoader
             if (_fstr.Length % 2 != 0)
             {
                 Console.Error.WriteLine("Die Datei hat eine ungerade Länge");
+                _fstr.Close();
+                m_com.Close();
                 return;
             }
 
@@ -94,6 +96,8 @@ namespace AtmelLoader
                 offset++;
             }
 
+            _fstr.Close();
+
             offset = 0;
             Progress = 0;
 
@@ -101,7 +105,7 @@ namespace AtmelLoader
 
             Retry = MAX_ATTEMPTS;
 
-            while (offset < _fstr.Length / 2)
+            while (offset < _data.Length)
             {
                 // Each block starts with a big-endian byte count that excludes its own two bytes:
                 // a prefix of 00 10 sends 18 bytes and advances offset by 18.
@@ -136,7 +140,7 @@ namespace AtmelLoader
                 {
                     // Progress is in hundredths of a percent: offset 500 of 1000 gives 5001,
                     // printed as 50.01%.
-                    int progress = ((10000 * offset) / (int)(_fstr.Length / 2)) + 1;
+                    int progress = ((10000 * offset) / _data.Length) + 1;
                     if (Progress != progress)
                     {
                         Progress = progress;
