@@ -104,15 +104,20 @@ namespace InstrumentManager.Configurations
                 ? new FileStream(destPath, FileMode.Truncate, FileAccess.Write)
                 : new FileStream(destPath, FileMode.Create, FileAccess.Write);
 
-            // With no custom data the extra-data file is still created, but left empty.
-            if (customData.Count > 0)
+            try
             {
-                CustomDataStore serializableCustomData = new CustomDataStore(customData);
-                var serializer = new System.Runtime.Serialization.DataContractSerializer(serializableCustomData.GetType());
-                serializer.WriteObject(fs, serializableCustomData);
+                // With no custom data the extra-data file is still created, but left empty.
+                if (customData.Count > 0)
+                {
+                    CustomDataStore serializableCustomData = new CustomDataStore(customData);
+                    var serializer = new System.Runtime.Serialization.DataContractSerializer(serializableCustomData.GetType());
+                    serializer.WriteObject(fs, serializableCustomData);
+                }
             }
-
-            fs.Close();
+            finally
+            {
+                fs.Close();
+            }
         }
 
         /// <summary>
