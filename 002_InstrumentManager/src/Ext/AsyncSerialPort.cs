@@ -79,6 +79,7 @@ namespace InstrumentManager.Ext
             {
                 cts.Cancel();
                 cts.Dispose();
+                await writeTask;
             }
         }
 
