@@ -344,7 +344,7 @@ set
                 }
 
                 // Verify Extention
-                if (file.Extension != ".bin")
+                if (!string.Equals(file.Extension, ".bin", StringComparison.OrdinalIgnoreCase))
                 {
                     AddStatusText(ps<string>(-2024039688) + filename +
                                   Environment.NewLine);
@@ -476,7 +476,7 @@ set
             if (ret == true)
             {
                 args.RS232 = confirmDialog.SelectedCom;
-                Settings.Default.RS232Port = instrument.Serialport?.PortName;
+                Settings.Default.RS232Port = confirmDialog.SelectedCom;
                 Settings.Default.Save();
             }
             else
