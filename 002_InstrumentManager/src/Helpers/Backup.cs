@@ -23,7 +23,7 @@ namespace InstrumentManager.Helpers
                 Title = Messages.Save,
                 DefaultExt = ".backup",
                 Filter = Warnings.I005,
-                FileName = $@"{Warnings.I018}{DateTime.Now.ToString(@"g")}"
+                FileName = $@"{Warnings.I018}{DateTime.Now.ToString(@"yyyy-MM-dd HH-mm")}"
             };
 
             // ShowDialog returns a nullable bool, so a cancelled or closed dialog (false or null)
@@ -224,10 +224,11 @@ namespace InstrumentManager.Helpers
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
-                // Failures return false without a message; the finally block still empties the
-                // temp folder.
+                // Failures are logged and return false without a message; the finally block still
+                // empties the temp folder.
+                Log.ForContext<Backup>().Error(e, $@"Unable to restore backup files");
                 return false;
             }
             finally
