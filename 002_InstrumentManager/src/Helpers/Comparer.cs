@@ -234,6 +234,7 @@ namespace InstrumentManager.Helpers
             SelectConnectWindow confWindow = null;
             Instrument instr = null;
             SectorsCollection sectorCollection;
+            bool portOpened = false;
             try
             {
                 // Any existing connection is closed before another instrument is chosen.
@@ -258,6 +259,7 @@ namespace InstrumentManager.Helpers
                 await parser.PopulateParameters(instr);
 
                 await modbusHelper.Open(instr.Serialport);
+                portOpened = true;
 
                 //wait for all sectors to be copied
                 sectorCollection = await sectorsManager.ReadFullMemoryAsync(instr, instr.IsLegacy);
@@ -274,6 +276,10 @@ namespace InstrumentManager.Helpers
             }
             catch (Exception)
             {
+                if (portOpened)
+                {
+                    await ModbusHelper.ClosePort(instr.Serialport);
+                }
                 owner.IsBusy = false;
                 return (null, null);
             }
