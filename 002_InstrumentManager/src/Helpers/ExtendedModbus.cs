@@ -44,7 +44,7 @@ namespace InstrumentManager.Helpers
     /// Set the equalization point.
     /// Writes the new point and sends the equalization command.
     /// </summary>
-    /// <returns>0 if success, -1 if the point could not be written, otherwise the equalization point read from the instrument</returns>
+    /// <returns>0 if success, -1 if the point could not be written or read back, otherwise the equalization point read from the instrument</returns>
     public static async Task<int> SetEqualizationPoint(int currentPoint)
     {
       SerialPort sp = model.OpenedInstrument.Serialport;
@@ -75,11 +75,10 @@ namespace InstrumentManager.Helpers
         ushort[] buffer = new ushort[1];
         // Register 415 (40416) holds the point read back when command 6050 fails.
         errCode = await modbusHelper.ReadMultipleRegistersAsync(sp, 415, 1, buffer, 3);
-        // buffer[0] is logged as the echo and returned whatever errCode holds; it stays 0 if
-        // nothing is written into it.
+        // buffer[0] is logged as the echo; it stays 0 if nothing is written into it.
         ShowError(6050, Strings.ModbusError8, resp.Error, buffer[0]);
         await ConnectionTimers.Instance.StartTimer(timers);
-        return buffer[0];
+        return (errCode != ModbusError.NoError || buffer[0] == 0) ? -1 : buffer[0];
       }
 
       // A successful command returns 0, so 0, -1 and a read-back point are the three outcomes
