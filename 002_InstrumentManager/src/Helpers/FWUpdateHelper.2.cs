@@ -26,7 +26,7 @@ namespace InstrumentManager.Helpers
 					bool flag3 = e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0;
 					if (flag3)
 					{
-						int currentPosition = Convert.ToInt32(e.Data.Substring(e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase), 10), 16);
+						int currentPosition = Convert.ToInt32(e.Data.Substring(e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) + "Address:".Length, 10).Trim(), 16);
 						// Remaining kilobytes turned into progress: ProgressMax 256 and address
 						// 65536 give (262144 - 65536) / 1024 = 192.
 						progress.FwProgressValue = (int)(progress.ProgressMax * 1024L - currentPosition) / 1024;
