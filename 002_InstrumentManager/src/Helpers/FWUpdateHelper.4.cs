@@ -298,7 +298,7 @@ namespace InstrumentManager.Helpers
             AddStatusText(Resources.SaveRestoreFileWrite);
             CommandResult result = ConfigurationFactory.WriteCompleteConfigurationToDisk(restoreConfiguration.ToSectorArray(), savePath);
 
-            // On failure, a fallback name is built but only the result message is reported. For
+            // On failure, the write is retried under a fallback name. For
             // example, a savePath ending "COM3123" and a serial value "456" give
             // "COM3123_456.bin".
             if (result.ReturnCode != 0)
@@ -322,7 +322,14 @@ namespace InstrumentManager.Helpers
                 if (restoredBoardSerialNo != null)
                     savePath += "_" + restoredBoardSerialNo.Value;
 
-                result.ReturnValue = savePath + ".bin";
+                CommandResult retryResult = ConfigurationFactory.WriteCompleteConfigurationToDisk(restoreConfiguration.ToSectorArray(), savePath);
+                if (retryResult.ReturnCode == 0)
+                {
+                    result = retryResult;
+                    restoreFilePath = savePath;
+                }
+                else
+                    result.ReturnValue = savePath + ".bin";
             }
             AddStatusText(result.ResultMessage);
         }
