@@ -70,12 +70,13 @@ namespace InstrumentManager.Helpers
             //Read the custom parameters before updating
             foreach (Tab tab in instrument.Tabs.Where(tab => tab.CustomUploadInterface != null && tab.ShouldBeShown))
             {
+                EventHandler progressHandler = new EventHandler((object o, EventArgs ea) =>
+                {
+                    progress.FwProgressValue = ((ProgressEventArgs)ea).CurrentValue;
+                });
                 try
                 {
-                    tab.CustomUploadInterface.ProgressChangedRequest += new EventHandler((object o, EventArgs ea) =>
-                    {
-                        progress.FwProgressValue = ((ProgressEventArgs)ea).CurrentValue;
-                    });
+                    tab.CustomUploadInterface.ProgressChangedRequest += progressHandler;
 
                     progress.FwProgressValue = 0;
                     progress.ProgressMax = 100;
@@ -97,6 +98,10 @@ namespace InstrumentManager.Helpers
                     // values.
                     Log.Fatal("CustomUploadInterface Exception {0}", ExceptionHelper.ExtractExceptionDetails(e));
                 }
+                finally
+                {
+                    tab.CustomUploadInterface.ProgressChangedRequest -= progressHandler;
+                }
             }
 
             // The flag is never set to true here, so no identity upload in this method includes
@@ -110,7 +115,7 @@ namespace InstrumentManager.Helpers
                 //BACKUP
                 Task<Constants.Collections.ModbusError> t5 = RestoreFunctions.UploadIdentity(instrument, PreUpdateInstrument, flagCalibDates, sectorsManager);
                 Constants.Collections.ModbusError e5 = await t5;
-                if (t5 == null)
+                if (e5 != Constants.Collections.ModbusError.None)
                 {
                     return 1;
                 }
@@ -139,7 +144,7 @@ namespace InstrumentManager.Helpers
                 //BACKUP
                 Task<Constants.Collections.ModbusError> t5 = RestoreFunctions.UploadIdentity(instrument, PreUpdateInstrument, flagCalibDates, sectorsManager);
                 Constants.Collections.ModbusError e5 = await t5;
-                if (t5 == null)
+                if (e5 != Constants.Collections.ModbusError.None)
                 {
                     return 1;
                 }
