@@ -278,6 +278,8 @@ namespace InstrumentManager.Helpers
                                 ? this.instrument.InstrumentAppData
                                 : await this.WaitRestart();
 
+                            if (identity == null) break;
+
                             this.watch.Stop();
                             this.progress.UpdateOverallCompletion(0);
 
@@ -812,15 +814,15 @@ namespace InstrumentManager.Helpers
 
             modbusXmodem.DoWork += (s, _) =>
             {
-                // Only the fourth character of instrumentPort.PortName is kept. For "COM7" this is
-                // '7'.
-                this.modbusHelper.Instrument.PortConfiguration.PortName = Module.rn<string>(992425535) + instrumentPort.PortName[3];
+                // Everything from the fourth character of instrumentPort.PortName is kept. For "COM7"
+                // this is "7".
+                this.modbusHelper.Instrument.PortConfiguration.PortName = Module.rn<string>(992425535) + instrumentPort.PortName.Substring(3);
                 // The baud follows the same rule as updateBaud: 1150000 for a master update and
                 // 921600 otherwise.
                 this.modbusHelper.Instrument.PortConfiguration.BaudRate = this.updateMode == UpdateMode.MasterUpdate ? (1150000) : (921600);
 
                 this.modbusHelper.OpenPort();
-                this.instrument.Instrument.PortConfiguration.PortName = Module.rn<string>(992425535) + instrumentPort.PortName[3];
+                this.instrument.Instrument.PortConfiguration.PortName = Module.rn<string>(992425535) + instrumentPort.PortName.Substring(3);
                 this.instrument.Instrument.PortConfiguration.BaudRate = this.updateMode == UpdateMode.MasterUpdate ? (1150000) : (921600);
 
                 // The port is closed and reopened so the new port name and baud take effect.
@@ -982,14 +984,16 @@ namespace InstrumentManager.Helpers
             if (seconds < after.TotalSeconds) seconds = (int)after.TotalSeconds;
 
             this.flashMagicProcess.Start();
-            while (!this.flashMagicProcess.HasExited)
+            long readCount = 0;
+            while (!this.flashMagicProcess.HasExited || !this.flashMagicProcess.StandardOutput.EndOfStream)
             {
                 var memoryStreamReader = this.flashMagicProcess.StandardOutput;
-                // Progress is the output stream position scaled by seconds. For example, position
-                // 15 with 30 s gives 50.
-                this.progress.ProgressValue = (int)(memoryStreamReader.BaseStream.Position * 100.0 / seconds);
+                // Progress is the count of output characters read so far scaled by seconds. For
+                // example, 15 characters with 30 s gives 50.
+                this.progress.ProgressValue = (int)(readCount * 100.0 / seconds);
 
                 var dData = await memoryStreamReader.ReadLineAsync();
+                if (dData != null) readCount += dData.Length + Environment.NewLine.Length;
 
                 while (dData != null)
                 {
