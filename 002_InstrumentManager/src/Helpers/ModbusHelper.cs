@@ -187,6 +187,7 @@ namespace InstrumentManager.Helpers
             catch (Exception e)
             {
                 Log.ForContext<ModbusHelper>().Warning($"{Sp.PortName}{nameof(OpenCom)}{nameof(Exception)}{e.Message}");
+                throw;
             }
         }
 
@@ -400,6 +401,7 @@ namespace InstrumentManager.Helpers
 
             //Build the outgoing message
             int originalTimeout = Sp.ReadTimeout;
+            int originalWriteTimeout = Sp.WriteTimeout;
             // Writing a whole page gets 5-second timeouts for every try. They are put back before
             // returning.
             Sp.WriteTimeout = 5000;
@@ -423,7 +425,7 @@ namespace InstrumentManager.Helpers
                 await Task.Delay(100 * attempts);
             }
 
-            Sp.WriteTimeout = originalTimeout;
+            Sp.WriteTimeout = originalWriteTimeout;
             Sp.ReadTimeout = originalTimeout;
 
             return error;
@@ -611,42 +613,47 @@ namespace InstrumentManager.Helpers
             //Stop the timers, and prevent relogin issues.
             var timers = await ConnectionTimers.Instance.StopTimers();
 
-            //Reset the user password
-            var hasErrors = await WriteMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdUser, 1, new ushort[] { 1 }, 3);
-            if (hasErrors != ModbusError.Ok)
-                return hasErrors;
+            try
+            {
+                //Reset the user password
+                var hasErrors = await WriteMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdUser, 1, new ushort[] { 1 }, 3);
+                if (hasErrors != ModbusError.Ok)
+                    return hasErrors;
 
-            var result = await SendCommandAsync(selectedInstrument.Serialport, 120, true, selectedInstrument.Regs.Echo, 60000, 50);
-            if (result.Error != ModbusError.Ok)
-                return result.Error;
+                var result = await SendCommandAsync(selectedInstrument.Serialport, 120, true, selectedInstrument.Regs.Echo, 60000, 50);
+                if (result.Error != ModbusError.Ok)
+                    return result.Error;
 
-            var response = new ushort[1];
+                var response = new ushort[1];
 
-            //Read the unlock seed
-            hasErrors = await ReadMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdSeed, 1, response, 3);
-            if (hasErrors != ModbusError.Ok)
-                return hasErrors;
+                //Read the unlock seed
+                hasErrors = await ReadMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdSeed, 1, response, 3);
+                if (hasErrors != ModbusError.Ok)
+                    return hasErrors;
 
-            var seed = new ushort[1] { (ushort)PasswordHelper.Instance.GetMetricPassword(1, response[0]) };
+                var seed = new ushort[1] { (ushort)PasswordHelper.Instance.GetMetricPassword(1, response[0]) };
 
-            //Write the unlock password
-            hasErrors = await WriteMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdUser, 1, seed, 3);
-            if (hasErrors != ModbusError.Ok)
-                return hasErrors;
+                //Write the unlock password
+                hasErrors = await WriteMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdUser, 1, seed, 3);
+                if (hasErrors != ModbusError.Ok)
+                    return hasErrors;
 
-            //Check for the validation command
-            result = await SendCommandAsync(selectedInstrument.Serialport, 121, true, selectedInstrument.Regs.Echo, 60000, 300);
-            if (result.Error != ModbusError.Ok)
-                return result.Error;
+                //Check for the validation command
+                result = await SendCommandAsync(selectedInstrument.Serialport, 121, true, selectedInstrument.Regs.Echo, 60000, 300);
+                if (result.Error != ModbusError.Ok)
+                    return result.Error;
 
-            //Read back the user password state
-            hasErrors = await ReadMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdUser, 1, response, 3);
-            if (hasErrors != ModbusError.Ok)
-                return hasErrors;
+                //Read back the user password state
+                hasErrors = await ReadMultipleRegistersAsync(selectedInstrument.Serialport, selectedInstrument.Regs.PwdUser, 1, response, 3);
+                if (hasErrors != ModbusError.Ok)
+                    return hasErrors;
 
-            await ConnectionTimers.Instance.StartTimer(timers);
-
-            return response[0] != 0 ? ModbusError.Metric : ModbusError.Ok;
+                return response[0] != 0 ? ModbusError.Metric : ModbusError.Ok;
+            }
+            finally
+            {
+                await ConnectionTimers.Instance.StartTimer(timers);
+            }
         }
 
         #endregion
@@ -697,7 +704,7 @@ namespace InstrumentManager.Helpers
             if (received[0] != Settings.Default.SPAddress)
                 return ModbusError.WrongAddress;
 
-            if (received[1] == (function & 128))
+            if (received[1] == (function | 128))
                 return ModbusError.InternalError;
 
             // Function byte 170 is reported as an EEPROM error before the function-mismatch check
