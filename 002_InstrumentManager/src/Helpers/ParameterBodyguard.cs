@@ -335,6 +335,7 @@ namespace InstrumentManager.Helpers
                 {
                     if (IMUtilities.ShowMessage(value == 0d ? Properties.Warnings.I040 : Properties.Warnings.I041, Properties.Warnings.I015, Properties.Messages.SetValue, Properties.Messages.Cancel) != System.Windows.MessageBoxResult.Yes)
                     {
+                        CheckDependence(par.Name, par.CurrentValue);
                         par.SetCurrentValue(par.CurrentValue, false);
                         return;
                     }
@@ -343,6 +344,7 @@ namespace InstrumentManager.Helpers
                 {
                     if (IMUtilities.ShowMessage(Properties.Warnings.I072, Properties.Warnings.I015, Properties.Messages.SetValue, Properties.Messages.Cancel) != System.Windows.MessageBoxResult.Yes)
                     {
+                        CheckDependence(par.Name, par.CurrentValue);
                         par.SetCurrentValue(par.CurrentValue, false);
                         return;
                     }
@@ -360,7 +362,7 @@ namespace InstrumentManager.Helpers
             {
                 par.CorrectValue = false;
                 SetErrorStatusGui(par, Properties.Warnings.E022);
-                par.SetCurrentValue(value, false);
+                par.SetCurrentValue(par.CurrentValue, false);
             }
         }
     }
