@@ -119,7 +119,7 @@ namespace InstrumentManager.Helpers
         /// </summary>
         public double? GetRoundedValue(double original)
         {
-            if (!double.TryParse(DivisStringValue(), NumberStyles.Any, CultureInfo.InvariantCulture, out var val)) return null;
+            if (!double.TryParse(DivisStringValue().Replace(',', '.'), NumberStyles.Any, CultureInfo.InvariantCulture, out var val)) return null;
             return Math.Round(original / val) * val;
         }
 
@@ -266,7 +266,7 @@ namespace InstrumentManager.Helpers
             model.CurrentRealCalibration = new List<RealCalibrationPoint>();
             for (var i = 0; i < model.RealCalibrationMaxPoints; i++)
                 if (GetParameter($"P55{i:00}") != null)
-                    if (GetParameter($"P553{i:00}").CurrentValue.DoubleEquals(1.0))
+                    if ((GetParameter($"P553{i:00}")?.CurrentValue ?? 0).DoubleEquals(1.0))
                         model.CurrentRealCalibration.Add(
                             new RealCalibrationPoint(
                                 GetParameter($"P4A{i:00}")?.CurrentValue ??
@@ -329,7 +329,7 @@ namespace InstrumentManager.Helpers
                 IServiceData customParamValue = null;
                 instrument.CustomParametersValue?.TryGetValue(tab.CustomUploadInterface.GetType().ToString(),
                     out customParamValue);
-                ((ICustomTabParameters) tab.CustomUploadInterface).SetParametersValue(customParamValue);
+                (tab.CustomUploadInterface as ICustomTabParameters)?.SetParametersValue(customParamValue);
             }
 
             model.InitValues = false;
