@@ -253,10 +253,10 @@ namespace InstrumentManager.Helpers
                         };
 
                         parXX.SetCurrentValue(parXX.DefaultVal);
-                        // GroupIndex is used as the list position, so it must not exceed the
-                        // number of parameters already in the tab. A missing GroupIndex was stored
-                        // as int.MaxValue.
-                        m.Parameters.Insert((int)parXX.GroupIndex.Value, parXX);
+                        // GroupIndex is used as the list position. An index beyond the number of
+                        // parameters already in the tab, such as a missing GroupIndex stored
+                        // as int.MaxValue, places it at the end.
+                        m.Parameters.Insert(Math.Min((int)parXX.GroupIndex.Value, m.Parameters.Count), parXX);
                     }
 
                     // The AB and CD halves start hidden, and the XX placeholder stands in for the
