@@ -177,6 +177,13 @@ namespace InstrumentManager.Helpers
                 }
             };
 
+            if (source.Count == 0)
+            {
+                cartesianChart.Series = series;
+                ((DataGrid)tabUserControl.FindName(Module.rk<string>(568472050))).ItemsSource = ApplicationModel.Instance.CurrentRealCalibration;
+                return;
+            }
+
             double intercept;
             if (source.Count < 2)
             {
