@@ -114,7 +114,7 @@ namespace InstrumentManager.Helpers
                     continue;
                 }
                 //Remove useless suffix
-                if (instrument.Contains("6.2.2022"))
+                if (instrument.Contains("6.2023."))
                 {
                     instrument = instrument.Replace("6.2023.", "");
                 }
