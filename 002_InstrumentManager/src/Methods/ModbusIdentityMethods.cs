@@ -64,7 +64,7 @@ namespace InstrumentManager.Methods
             if (newInstrument is null || newInstrument.IsHidden)
             {
                 newIdentity.IsUnsupported = true;
-                return null;
+                return newIdentity;
             }
 
             var legacyResponse = new ushort[1];
