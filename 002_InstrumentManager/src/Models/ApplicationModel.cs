@@ -448,6 +448,8 @@ namespace InstrumentManager.Models
                 OnPropertyChanged("OpenedInstrument");
                 OnPropertyChanged("IsSelectedInstrument");
                 OnPropertyChanged("CanPasswordAuthenticate");
+                OnPropertyChanged("ShowChangeProgram");
+                OnPropertyChanged("IsCalibrationTaratEnabled");
             }
         }
 
