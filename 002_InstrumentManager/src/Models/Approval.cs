@@ -31,7 +31,10 @@ namespace InstrumentManager.Models
 
         public object Clone()
         {
-            return new Approval(Index, Code, FlagMetrico, VerboseName, CompleteFlagMetrico);
+            return new Approval(Index, Code, FlagMetrico, VerboseName, CompleteFlagMetrico)
+            {
+                PasswordLoginPermitted = PasswordLoginPermitted
+            };
         }
 
         /// <summary>
