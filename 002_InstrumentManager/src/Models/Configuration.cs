@@ -50,11 +50,14 @@ namespace InstrumentManager.Models
             // inclusive range. FW "1.5" matches From 1.0 and To 2.0. Version.Parse throws on a
             // malformed FW string.
             ConfInstrument = ApplicationModel.Instance.InstrumentList.FirstOrDefault(p => Equals(p.Name, conf.Instrument) && p.FirmwareFrom <= Version.Parse(conf.FW) && Version.Parse(conf.FW) <= p.FirmwareTo && p.HwCodes.Select(x => x.Code).ToList().Contains((int)conf.HWCode))?.Clone();
-            ConfInstrument.SelectedHwCode = ConfInstrument.HwCodes.FirstOrDefault(p => p.Code == conf.HWCode);
-            ConfInstrument.SelectedApproval = Constants.Collections.ExistingApprovalStates.FirstOrDefault(p => Equals(p.Code, conf.Legal));
-            // Program must be an integer string, or int.Parse throws.
-            ConfInstrument.SelectedProgram = int.Parse(conf.Program);
-            ConfInstrument.SelectedFwVersion = Version.Parse(conf.FW);
+            if (ConfInstrument != null)
+            {
+                ConfInstrument.SelectedHwCode = ConfInstrument.HwCodes.FirstOrDefault(p => p.Code == conf.HWCode);
+                ConfInstrument.SelectedApproval = Constants.Collections.ExistingApprovalStates.FirstOrDefault(p => Equals(p.Code, conf.Legal));
+                // Program must be an integer string, or int.Parse throws.
+                ConfInstrument.SelectedProgram = int.Parse(conf.Program);
+                ConfInstrument.SelectedFwVersion = Version.Parse(conf.FW);
+            }
             ConfFileName = conf.FilePath;
             ConfProfile = profile;
         }
