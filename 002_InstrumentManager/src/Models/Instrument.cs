@@ -263,7 +263,7 @@ namespace InstrumentManager.Models
 
         public override int GetHashCode()
         {
-            return SelectedHwCode.GetHashCode() + SelectedProgram.GetHashCode() + SelectedApproval.GetHashCode() + FirmwareFrom.GetHashCode() + FirmwareTo.GetHashCode() + selectedOpzs.GetHashCode();
+            return SelectedHwCode.GetHashCode() + SelectedProgram.GetHashCode() + SelectedApproval.GetHashCode() + FirmwareFrom.GetHashCode() + FirmwareTo.GetHashCode() + selectedOpzs.Aggregate(0, (h, o) => unchecked(h + (o?.GetHashCode() ?? 0)));
         }
 
         SectorsCollection downloadedSectors;
