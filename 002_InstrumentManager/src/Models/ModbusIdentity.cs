@@ -83,8 +83,8 @@ namespace InstrumentManager.Models
             get
             {
                 // The last four digits become two dotted pairs: "10203" gives "1.02.03". Four or
-                // fewer characters give "9.9.9". VersionString must not be null here.
-                return this.VersionString.Length > 4 ? this.VersionString.Insert(this.VersionString.Length - 4, ".").Insert(this.VersionString.Length - 1, ".") : "9.9.9";
+                // fewer characters, or a null VersionString, give "9.9.9".
+                return this.VersionString?.Length > 4 ? this.VersionString.Insert(this.VersionString.Length - 4, ".").Insert(this.VersionString.Length - 1, ".") : "9.9.9";
             }
         }
 
