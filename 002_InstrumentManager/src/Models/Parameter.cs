@@ -82,8 +82,9 @@ namespace InstrumentManager.Models
             set
             {
                 correctValue = value;
-                // Only EffectiveCorrectValue is notified, because that is the property exposing
-                // the raw flag.
+                // Both CorrectValue and EffectiveCorrectValue, which exposes the raw flag, are
+                // notified.
+                OnPropertyChanged(nameof(CorrectValue));
                 OnPropertyChanged(nameof(EffectiveCorrectValue));
             }
         }
@@ -270,7 +271,7 @@ namespace InstrumentManager.Models
                 {
                     if (IsIp == IpState.AB)
                         ipv6Ms.SetCurrentValue(((long)ipv6Ms.CurrentValue & 0xFFFF) + ((long)newValue << 16), isInit);
-                    else if (IsIp != IpState.CD)
+                    else if (IsIp == IpState.CD)
                         ipv6Ms.SetCurrentValue(((long)ipv6Ms.CurrentValue & 0xFFFF0000) + (long)newValue, isInit);
                 }
             }
