@@ -50,9 +50,6 @@ namespace InstrumentManager.Models
             foreach (var i in condVisi.Values)
                 hashValue ^= (int)i;
 
-            foreach (var i in condVisi.NotValues)
-                hashValue ^= (int)i;
-
             return hashId ^ hashValue ^ 19;
         }
     }
