@@ -267,9 +267,9 @@ namespace InstrumentManager.Models
         {
             get
             {
-                // Uses default double formatting, not the fixed Decimals format of NetFormatted.
+                // Uses default double formatting, not the fixed Decimals format of CurrentFormatted.
                 if (!this.IsError)
-                    return string.Format("{0}{1}", this.Net, this.UdmShort);
+                    return string.Format("{0}{1}", this.CurrentWeight, this.UdmShort);
                 return "Err.";
             }
         }
