@@ -105,7 +105,7 @@ namespace InstrumentManager.ServiceMode
                 {
                     IMUtilities.ShowMessageError(Messages.WrongFileSelected);
                 }
-                else if (Path.GetExtension(OpenFileDialog.FileName) == @".rly" && !FWUpdateMethods.CheckCRC(OpenFileDialog.FileName))
+                else if (string.Equals(Path.GetExtension(OpenFileDialog.FileName), @".rly", StringComparison.OrdinalIgnoreCase) && !FWUpdateMethods.CheckCRC(OpenFileDialog.FileName))
                 {
                     // Reached for a .rly file whose CRC check fails; other extensions are never
                     // CRC-checked.
