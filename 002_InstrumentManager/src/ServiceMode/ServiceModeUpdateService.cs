@@ -224,9 +224,10 @@ namespace InstrumentManager.ServiceMode
                 version = fileNameParsed[1];
             }
 
-            // The family part must be an enum member name, compared ignoring case (e.g. "TLB4").
+            // The family part must be an enum member name, with or without its leading underscore,
+            // compared ignoring case (e.g. "TLB4").
             // The library directory name (e.g. "tl-b4") does not count.
-            if (!Enum.TryParse(fwFamilyName, true, out FwFamilies family))
+            if (!Enum.TryParse(fwFamilyName, true, out FwFamilies family) && !Enum.TryParse("_" + fwFamilyName, true, out family))
             {
                 throw new Exception($"Customer's FW family ({fwFamilyName}) should match an enum value");
             }
