@@ -22,7 +22,7 @@ namespace InstrumentManager.Services
             selectedProgram = Instrument.SelectedProgram.Value;
 
             //Settore Lento
-            if (Lento != null || selectedProgram <= 14 || selectedProgram >= 18)
+            if (Lento != null)
             {
                 // Sized by Lento's own count at two bytes per entry, so 12 entries give 24 bytes.
                 finalFormula = new byte[2 * Lento.Count];
@@ -45,7 +45,7 @@ namespace InstrumentManager.Services
             currentProgress += stepProgress;
 
             //Settore OPZWQ
-            if (OPZWQMC || Instrument.SelectedOpzs.Any(o => o.Id == 5) || OPZWQMC_qtaTotaleCarico != null)
+            if (OPZWQMC_qtaTotaleCarico != null)
             {
                 // Four bytes per formula, so 10 formulas give 40 bytes. More items than
                 // numberOfFormulas make BlockCopy throw, and fewer leave trailing zero bytes.
@@ -68,7 +68,7 @@ namespace InstrumentManager.Services
             currentProgress += stepProgress;
 
             //Settore OPZWSCA
-            if (OPZWSCARP || OPZWSCARP_scaricoParzialeFC != null)
+            if (OPZWSCARP_scaricoParzialeFC != null)
             {
                 finalFormula = new byte[4 * numberOfFormulas];
                 var i = 0;
