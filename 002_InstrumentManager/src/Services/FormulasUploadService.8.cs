@@ -44,7 +44,7 @@ namespace InstrumentManager.Services
             }
 
             // The first two registers combine into one start address; the third is not used here.
-            int address = scaleInfo[0] * 65535 + scaleInfo[1];
+            int address = scaleInfo[0] * 65536 + scaleInfo[1];
 
             for (int program = 0; program <= this.numberOfFormulas; program++)
             {
