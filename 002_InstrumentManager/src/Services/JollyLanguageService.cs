@@ -226,10 +226,11 @@ namespace InstrumentManager.Services
             for (var repeat = 0; repeat <= messagesLength / 256; repeat++)
             {
                 var streamResult = await modbus.ReadStreamingAsync(Instrument.Serialport, (ushort)((messagesAddress + 256 * repeat) / 256), response);
-                OnProgressChangedRequest(repeat * 99 / (messagesLength / 256));
+                OnProgressChangedRequest(repeat * 99 / Math.Max(1, messagesLength / 256));
 
-                if (streamResult == ModbusError.Success)
-                    deviceBytes.AddRange(response);
+                if (streamResult != ModbusError.Success)
+                    return await Exit(activeTimer);
+                deviceBytes.AddRange(response);
             }
 
             // ------ Build results -----------
@@ -898,8 +899,7 @@ namespace InstrumentManager.Services
                     return await Exit(activeTimer);
                 }
 
-                var stream = File.OpenRead(filename);
-
+                using (var stream = File.OpenRead(filename))
                 for (var repeat = 0; repeat < charsetBlocks; repeat++)
                 {
                     var block = new byte[256];
@@ -926,8 +926,7 @@ namespace InstrumentManager.Services
             commandResult = await modbus.SendCommandAsync(Instrument.Serialport, 1144, true, Instrument.Regs.Echo, 5000, 50);
             if (commandResult.Error != ModbusError.Success)
             {
-                model.IsMainWindowBusy = false;
-                return false;
+                return await Exit(activeTimer);
             }
 
             var messageArea = new ushort[3];
@@ -949,11 +948,12 @@ namespace InstrumentManager.Services
             // the divisor is 2, so the reported values are 0, 25, 50 and then 50, 75, 100.
             for (var repeat = 0; repeat <= messagesLength / 256; repeat++)
             {
-                OnProgressChangedRequest(repeat * 50 / (messagesLength / 256));
+                OnProgressChangedRequest(repeat * 50 / Math.Max(1, messagesLength / 256));
 
                 var streamResult = await modbus.ReadStreamingAsync(Instrument.Serialport, (ushort)((messagesAddress + 256 * repeat) / 256), response);
-                if (streamResult == ModbusError.Success)
-                    deviceBytes.AddRange(response);
+                if (streamResult != ModbusError.Success)
+                    return await Exit(activeTimer);
+                deviceBytes.AddRange(response);
             }
 
             // ReadValues is rebuilt from the texts being sent. After the upload, the edited icon
@@ -984,7 +984,7 @@ namespace InstrumentManager.Services
 
             for (var repeat = 0; repeat <= messagesLength / 256; repeat++)
             {
-                OnProgressChangedRequest(50 + repeat * 50 / (messagesLength / 256));
+                OnProgressChangedRequest(50 + repeat * 50 / Math.Max(1, messagesLength / 256));
 
                 var writeResult = await modbus.WriteStreamingAsync(Instrument.Serialport, (ushort)((messagesAddress + 256 * repeat) / 256), deviceBytes.Skip(256 * repeat).Take(256).ToArray());
                 if (writeResult != ModbusError.Success)
