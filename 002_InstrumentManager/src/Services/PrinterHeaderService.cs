@@ -106,7 +106,7 @@ namespace InstrumentManager.Services
                 comparedParameters.Add(new ComparedParameter()
                 {
                     TabName = InstrumentManager.Properties.Messages.tab_Printer,
-                    GroupName = pair.Key.Substring(0, pair.Key.Length - 3),
+                    GroupName = pair.Key.Substring(0, pair.Key.Length - 2),
                     ParameterName = pair.Key,
                     Value1 = pair.Value.GetHashCode(),
                     Display1 = pair.Value,
@@ -597,6 +597,10 @@ namespace InstrumentManager.Services
             // The whole block is read before writing so the bytes after the seven slots (168–255)
             // go back to the device as they were read.
             error = await modbus.ReadStreamingAsync(Instrument.Serialport, (ushort)(address / 256), data);
+            if (error != 0)
+            {
+                return await Exit(activeTimer);
+            }
             var encoder = Encoding.GetEncoding(28591);
 
             if (error == 0)
