@@ -350,7 +350,7 @@ namespace InstrumentManager.Services
             List<Parameter> List2 = Conf2 as List<Parameter>;
             ObservableCollection<ComparedParameter> matches = new ObservableCollection<ComparedParameter>();
             // Inputs that are not parameter lists give an empty collection.
-            if (Conf1 is List<Parameter> && Conf2 is List<Parameter>)
+            if (Conf1 is List<Parameter> && Conf2 is List<Parameter> && !List1.Contains(null) && !List2.Contains(null))
             {
                 // Index 0 is the filter scale, as built by GetParametersValueForCompare.
                 int i1 = List1[0].CurrentIntValue;
