@@ -33,6 +33,8 @@ namespace InstrumentManager.TestMain
 
                 ResourceDictionary skin = new ResourceDictionary();
                 skin.Source = uri;
+                if (Application.Current == null)
+                    new Application();
                 Application.Current.Resources.MergedDictionaries.Clear();
                 Application.Current.Resources.MergedDictionaries.Add(skin);
             }
