@@ -60,7 +60,8 @@ namespace InstrumentManager.UControls
             InitializeComponent();
             // Is null for type codes 102 to 104 and above 105.
             control = GetControl();
-            panel.Children.Add(control);
+            if (control != null)
+                panel.Children.Add(control);
         }
 
         #endregion
