@@ -24,7 +24,7 @@ namespace InstrumentManager.UControls
             // This is a reference comparison. Reassigning the same collection, or changing it in
             // place, leaves the columns as they are.
             if (args.NewValue == args.OldValue || _this == null) return;
-            var hidden = (IEnumerable<string>)args.NewValue;
+            var hidden = (IEnumerable<string>)args.NewValue ?? Enumerable.Empty<string>();
 
             foreach (var column in _this.Columns)
             {
