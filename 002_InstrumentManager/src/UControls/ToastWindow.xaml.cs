@@ -37,7 +37,11 @@ namespace InstrumentManager.UControls
             Close();
         }
 
-        void Timebomb_Tick(object sender, EventArgs e) => Close();
+        void Timebomb_Tick(object sender, EventArgs e)
+        {
+            timebomb.Stop();
+            Close();
+        }
 
         void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
