@@ -24,6 +24,7 @@ namespace InstrumentManager.UControls
         {
             InitializeComponent();
             this.configurationsDao = model.configurationsDao;
+            Unloaded += UserControl_Unloaded;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -32,9 +33,16 @@ namespace InstrumentManager.UControls
             if (DesignerProperties.GetIsInDesignMode(this))
                 return;
 
+            configurationsDao.ConfigurationsUpdated -= ConfigurationsDao_ConfigurationsUpdated;
             configurationsDao.ConfigurationsUpdated += ConfigurationsDao_ConfigurationsUpdated;
             // Fill the list now instead of waiting for the first update event.
             ConfigurationsDao_ConfigurationsUpdated(sender, e);
+        }
+
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (configurationsDao != null)
+                configurationsDao.ConfigurationsUpdated -= ConfigurationsDao_ConfigurationsUpdated;
         }
 
         private void ConfigurationsDao_ConfigurationsUpdated(object sender, EventArgs e)
