@@ -91,11 +91,19 @@ namespace InstrumentManager.ViewModels
             {
                 SelectedConfiguration1 = instr;
                 Values1 = values;
+                if (values != null)
+                {
+                    ComparedValues = null;
+                }
             }
             else
             {
                 SelectedConfiguration2 = instr;
                 Values2 = values;
+                if (values != null)
+                {
+                    ComparedValues = null;
+                }
             }
         }
 
