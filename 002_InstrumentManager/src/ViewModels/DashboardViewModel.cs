@@ -297,7 +297,7 @@ namespace InstrumentManager.ViewModels {
                 // Lower Threshold
                 if (setpointType == null || setpointType.Value.DoubleEquals(0) || setpointType.Value.DoubleEquals(2)) {
                     AxisSection newAxis = new AxisSection {
-                        Value = -setpoint.CurrentValue + ((enabled.Value == 0 && currentWeight.IsNet)
+                        Value = -setpoint.CurrentValue + ((enabled == 0 && currentWeight.IsNet)
                                         ? -currentWeight.Gross.Value + currentWeight.Net.Value
                                         : 0),
                         Stroke = Application.Current.Resources[nameof(Resources.Dimensions)] as SolidColorBrush,
@@ -311,7 +311,7 @@ namespace InstrumentManager.ViewModels {
                 // Upper Threshold
                 if (setpointType == null || setpointType.Value == 0 || setpointType.Value == 1) {
                     AxisSection newAxis = new AxisSection {
-                        Value = setpoint.CurrentValue + ((enabled.Value == 0 && currentWeight.IsNet)
+                        Value = setpoint.CurrentValue + ((enabled == 0 && currentWeight.IsNet)
                                          ? -currentWeight.Gross.Value + currentWeight.Net.Value
                                          : 0),
                         Stroke = Application.Current.Resources[nameof(Resources.PrintBalancing)] as SolidColorBrush,
@@ -608,7 +608,7 @@ namespace InstrumentManager.ViewModels {
         /// Lowest plotted weight, or 0 if higher, minus yThreshold; e.g. lowest -200 with
         /// yThreshold 500 gives -700, all-positive data gives -500.
         /// </summary>
-        public double ZeroThreshold => Math.Min((WeightPoints.Any(p => !double.IsNaN(p.Weight)) ? WeightPoints.Min(p => p.Weight) : 0), 0) - yThreshold;
+        public double ZeroThreshold => Math.Min((WeightPoints.Any(p => !double.IsNaN(p.Weight)) ? WeightPoints.Where(p => !double.IsNaN(p.Weight)).Min(p => p.Weight) : 0), 0) - yThreshold;
 
         /// <summary>
         /// Highest plotted weight, or maxWeight if higher, plus yThreshold; with maxWeight 10000
