@@ -205,6 +205,10 @@ namespace InstrumentManager.ViewModels
                 ushort[] args = { (ushort)CalibrationPoints.IndexOf(point) };
                 var res = await modbusHelper.WriteMultipleRegistersAsync(model.OpenedInstrument.Serialport,
                                                                          model.OpenedInstrument.Regs.CalibIndex, 1, args);
+                if (res != ModbusError.NoError)
+                {
+                    return;
+                }
 
                 var commCR = await ManageCommand(model.OpenedInstrument.Comms.COM_DelPointCalib, true);
                 if (!commCR)
@@ -250,8 +254,8 @@ namespace InstrumentManager.ViewModels
             // example, with 2 decimals, 12.5 becomes 1250, sent as {0, 1250}. A negative value
             // such as -1 goes out in two's complement as {0xFFFF, 0xFFFF}.
             var intWeight = manualWeight * globalPrecision;
-            var strWeight = intWeight.ToString().Replace(".", string.Empty);
-            var intVersion = int.Parse(strWeight);
+            var strWeight = Math.Round(intWeight).ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty);
+            var intVersion = int.Parse(strWeight, CultureInfo.InvariantCulture);
 
             ushort[] args = { (ushort)(intVersion >> 16), (ushort)(intVersion & 0xffff) };
             
@@ -348,7 +352,7 @@ namespace InstrumentManager.ViewModels
 
             var intWeight = zeroWeight * globalPrecision;
             // Invariant culture, so the decimal separator being stripped is always '.'.
-            var strWeight = intWeight.ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty);
+            var strWeight = Math.Round(intWeight).ToString(CultureInfo.InvariantCulture).Replace(".", string.Empty);
 
             if (int.TryParse(strWeight, out var intVersion))
             {
@@ -388,6 +392,10 @@ namespace InstrumentManager.ViewModels
 
                     CalibrationPoints = new ChartValues<RealCalibrationPoint>(CalibrationPoints.OrderBy(p => p.Mvv));
                 }
+            }
+            else
+            {
+                return CalibErrors.ModbusRefused;
             }
 
             BusyWindow = false;
