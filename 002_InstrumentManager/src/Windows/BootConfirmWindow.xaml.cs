@@ -46,7 +46,7 @@ namespace InstrumentManager.Windows
 			CommandBindings.Add(new CommandBinding(refreshCommand, RefreshButton_Click));
 			RoutedCommand proceedCommand = new RoutedCommand();
 			proceedCommand.InputGestures.Add(new KeyGesture(Key.Return));
-			CommandBindings.Add(new CommandBinding(proceedCommand, ProceedButton_Click));
+			CommandBindings.Add(new CommandBinding(proceedCommand, ProceedButton_Click, (s, e) => e.CanExecute = ProceedButton.IsEnabled));
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -195,11 +195,11 @@ namespace InstrumentManager.Windows
 			}
 			else if (askForRS232Selection)
 			{
+				// Null when the combo has no selected item.
+				SelectedCom = Rs232Combo.SelectedItem as string;
 				RefreshPorts();
 				askForRS232Selection = false;
 				Rs232SelectPanel.Visibility = Visibility.Collapsed;
-				// Null when the combo has no selected item.
-				SelectedCom = Rs232Combo.SelectedItem as string;
 				UpdateView();
 			}
 			else
@@ -246,6 +246,7 @@ namespace InstrumentManager.Windows
 		{
 			// Five seconds after the boot stage appears, Proceed is enabled and its caption loses
 			// the count.
+			((DispatcherTimer)sender).Stop();
 			ProceedButton.IsEnabled = true;
 			ProceedButton.Text = ProceedButtonText;
 		}
