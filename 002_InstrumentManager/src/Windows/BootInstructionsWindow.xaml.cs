@@ -41,7 +41,7 @@ namespace InstrumentManager.Windows
 
             var OkCommand = new RoutedCommand();
             OkCommand.InputGestures.Add(new KeyGesture(Key.Return));
-            CommandBindings.Add(new CommandBinding(OkCommand, ProceedButton_Click));
+            CommandBindings.Add(new CommandBinding(OkCommand, ProceedButton_Click, (s, e) => e.CanExecute = ProceedButton.IsEnabled));
         }
 
         private void RefreshButton_Click(object sender, RoutedEventArgs e)
