@@ -270,6 +270,10 @@ namespace InstrumentManager.Windows
             calibChart.Series.Clear();
 
             var realCalibPoints = new ChartValues<RealCalibrationPoint>(model.CurrentRealCalibration);
+            if (realCalibPoints.Count == 0)
+            {
+                return;
+            }
 
             double preload = pHelper.GetParameter(ParamNames.Preload)?.CurrentValue ?? 0;
 
