@@ -73,6 +73,7 @@ namespace InstrumentManager.Windows
             {
                 // Release the port opened above when the connection fails.
                 await ModbusHelper.ClosePort(instrument.Serialport);
+                return;
             }
 
             DialogResult = true;
