@@ -131,19 +131,26 @@ namespace InstrumentManager.Windows
             startSector--;
 
             if (string.IsNullOrEmpty(SaveNOfSectors.Text) ||
-                !int.TryParse(SaveNOfSectors.Text, out endSector))
+                !int.TryParse(SaveNOfSectors.Text, out endSector) ||
+                endSector < 1)
             {
                 IMUtilities.ShowMessageError("Cannot accept 0 as number of sectors");
                 return;
             }
 
-            // Only a No result cancels the erase.
-            if (IMUtilities.ShowMessage(Warnings.I037, Warnings.I015, Messages.Reset, Messages.Cancel) == MessageBoxResult.No)
+            // A No, Cancel or dismissed result cancels the erase.
+            var confirmResult = IMUtilities.ShowMessage(Warnings.I037, Warnings.I015, Messages.Reset, Messages.Cancel);
+            if (confirmResult == MessageBoxResult.No || confirmResult == MessageBoxResult.Cancel || confirmResult == MessageBoxResult.None)
             {
                 return;
             }
 
             InstrumentManager.Models.Instrument instrument = InstrumentManager.Helpers.IMUtilities.GetInstrumentFromIdentity(identity);
+            if (instrument == null)
+            {
+                IMUtilities.ShowMessageError(string.Format(Warnings.I003, identity.Firmware, identity.InstrumentName));
+                return;
+            }
 
             var errorOpening = await modbusHelper.Open(instrument.Serialport, false);
             if (!errorOpening)
