@@ -86,9 +86,10 @@ namespace InstrumentManager.Windows
                             IMUtilities.ShowMessageError(Warnings.E038);
                             canWrite = false;
                         }
-                        else
+                        else if (!await passwordHelper.QualifyOnDevice(instrument))
                         {
-                            await passwordHelper.QualifyOnDevice(instrument);
+                            IMUtilities.ShowMessageError(Warnings.E038);
+                            canWrite = false;
                         }
                     }
                     else if (!await passwordHelper.QualifyOnDevice(instrument))
@@ -139,11 +140,8 @@ namespace InstrumentManager.Windows
 
                 tab.CustomUploadInterface.Instrument = instrument;
 
-                tab.CustomUploadInterface.ProgressChangedRequest += (o, ea) =>
-                {
-                    if (ea is ProgressEventArgs progressEventArgs)
-                        viewModel.CurrentProgress = progressEventArgs.CurrentValue;
-                };
+                tab.CustomUploadInterface.ProgressChangedRequest -= OnCustomTabProgressChanged;
+                tab.CustomUploadInterface.ProgressChangedRequest += OnCustomTabProgressChanged;
 
                 result = await tab.CustomUploadInterface.Upload();
                 if (!result)
@@ -158,6 +156,11 @@ namespace InstrumentManager.Windows
 
                 if (tab.CustomUploadInterface.AutoUpload)
                     result = await tab.CustomUploadInterface.Download(false);
+            }
+
+            if (!result)
+            {
+                return UploadResult.ERROR;
             }
 
             Log.ForContext<ConnectionWindow>().Information("Configuration file has been migrated!");
@@ -180,6 +183,12 @@ namespace InstrumentManager.Windows
             }
 
             return UploadResult.UPLOADED;
+        }
+
+        private void OnCustomTabProgressChanged(object o, EventArgs ea)
+        {
+            if (ea is ProgressEventArgs progressEventArgs)
+                viewModel.CurrentProgress = progressEventArgs.CurrentValue;
         }
     }
 }
