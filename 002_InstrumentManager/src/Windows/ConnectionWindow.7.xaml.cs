@@ -92,7 +92,11 @@ namespace InstrumentManager.Windows
                 MessageBoxResult result = IMUtilities.ShowMessage(Properties.Warnings.I030, Properties.Warnings.I,
                                  Properties.Messages.Overwrite, Properties.Messages.Upload, Properties.Messages.Cancel, MessageBoxImage.Warning, MessageBoxResult.No);
                 if (result == MessageBoxResult.Cancel)
+                {
+                    if (!model.IsConnectedInstrument)
+                        await ModbusHelper.ClosePort(selectedInstrument.Serialport);
                     return;
+                }
                 overwriteGroupConf = result == MessageBoxResult.Yes;
             }
             UpdateUI(true);
