@@ -136,9 +136,9 @@ namespace InstrumentManager.Windows
                         identity == viewModel.OpenedInstrumentConfiguration.Identity,
                         false);
 
-                    // A null upload result is reported as W012, which the switch treats the same
-                    // as success.
-                    statusCode = uploadResult == null ? StatusCode.W012 : StatusCode.SUCCEEDED;
+                    // A null upload result is reported as IDLE, which the switch treats as a
+                    // failure.
+                    statusCode = uploadResult == null ? StatusCode.IDLE : StatusCode.SUCCEEDED;
                 }
 
                 statusCodeHandler:
@@ -298,6 +298,7 @@ namespace InstrumentManager.Windows
                     ConnectButton_Click(sender, e);
 
                 await SearchInstrumentOnSerial();
+                canUserClose = true;
             }
             catch (Exception exception)
             {
@@ -375,6 +376,8 @@ namespace InstrumentManager.Windows
                 ApplicationModel.Instance.CommunicationInterface = Config.GetInstance().ActiveCommunicationInterface;
                 ExitCode = ExitCodeType.SUCCESS;
                 Log.InfoFormat(Log.NONE,Log.END_CONNECTION);
+                canUserClose = true;
+                viewModel.IsTransferring = false;
             }
             catch (Exception exception)
             {
@@ -744,6 +747,10 @@ namespace InstrumentManager.Windows
             {
                 ExceptionManager.Manage(exception);
             }
+            finally
+            {
+                canUserClose = true;
+            }
         }
 
         public async Task UploadConfiguration(Instrument selectedInstrument)
@@ -1093,6 +1100,7 @@ namespace InstrumentManager.Windows
                 Log.ErrorFormat(
                     Log.GENERIC_ERROR_FORMAT, ex.Message);
 
+                viewModel.IsTransferring = false;
                 await Wait.Until(() => canUserClose == false && viewModel.IsTransferring == false);
             }
             finally
@@ -1345,7 +1353,7 @@ namespace InstrumentManager.Windows
                             Log.InfoFormat(Log.DEBUG_FORMAT, message);
                             try
                             {
-                                SearchInstrumentOnSerial();
+                                await SearchInstrumentOnSerial();
                             }
                             catch (Exception)
                             {
