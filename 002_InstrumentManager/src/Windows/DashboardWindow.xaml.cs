@@ -46,11 +46,6 @@ namespace InstrumentManager.Windows
             #endregion
 
             InitializeComponent();
-
-            // With no instrument connected, the window reports a false dialog result instead of
-            // building a dashboard.
-            if (ApplicationModel.Instance.IsNotConnectedInstrument)
-                DialogResult = false;
         }
 
         /// <summary>
@@ -58,6 +53,14 @@ namespace InstrumentManager.Windows
         /// </summary>
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // With no instrument connected, the window reports a false dialog result instead of
+            // building a dashboard.
+            if (ApplicationModel.Instance.IsNotConnectedInstrument)
+            {
+                DialogResult = false;
+                return;
+            }
+
             // View Model Stuff
             vm = await DashboardViewModel.Create();
             // Bindings in the XAML resolve only from here, because the view model is created
@@ -91,6 +94,8 @@ namespace InstrumentManager.Windows
         /// </summary>
         private async void FreezeButton_Click(object sender, RoutedEventArgs e)
         {
+            if (vm == null)
+                return;
             await vm.ToggleTimerStatus();
         }
 
@@ -98,7 +103,7 @@ namespace InstrumentManager.Windows
         {
             // The Net, Gross and Zero handlers share this flag, so only one instrument command
             // runs at a time. Extra clicks are dropped, not queued.
-            if (wait)
+            if (wait || vm == null)
                 return;
 
             Parameter tare = parameterHelper.GetParameter("W_Tare");
@@ -138,7 +143,7 @@ namespace InstrumentManager.Windows
 
         private async void GrossButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (wait)
+            if (wait || vm == null)
                 return;
 
             wait = true;
@@ -159,7 +164,7 @@ namespace InstrumentManager.Windows
 
         private async void ZeroButton_OnClick(object sender, RoutedEventArgs e)
         {
-            if (wait)
+            if (wait || vm == null)
                 return;
 
             wait = true;
@@ -232,7 +237,8 @@ namespace InstrumentManager.Windows
         {
             // Closing does not wait for these awaits. The window keeps closing while the timers
             // stop.
-            await vm.updateSetpointsTimer.StopAsync();
+            if (vm != null)
+                await vm.updateSetpointsTimer.StopAsync();
             await ConnectionTimers.Instance.StopTimers();
         }
 
