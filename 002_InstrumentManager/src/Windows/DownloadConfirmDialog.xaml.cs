@@ -39,11 +39,11 @@ namespace InstrumentManager.Windows {
             var cmd = new RoutedCommand();
             // Return runs the same handler as the download button.
             cmd.InputGestures.Add(new KeyGesture(Key.Return));
-            CommandBindings.Add(new CommandBinding(cmd, DownloadButton_Click));
+            CommandBindings.Add(new CommandBinding(cmd, DownloadButton_Click, (s, e) => e.CanExecute = DownloadButton.IsEnabled));
 
             model.UpdateDownloadTotal = files.Sum(p => p.Size);
             if (files.Count == 0)
-                this.DialogResult = false;
+                Loaded += (s, e) => this.DialogResult = false;
 
             // When the application installer is in the list, only its version and notes are shown;
             // library packages and firmware are not listed.
@@ -106,13 +106,16 @@ namespace InstrumentManager.Windows {
             isActuallyDownloading = true;
             await master.InstallUpdates();
             isActuallyDownloading = false;
-            this.DialogResult = true;
+            if (!isClosed)
+                this.DialogResult = true;
         }
         private bool isActuallyDownloading = false;
+        private bool isClosed = false;
 
         private void Window_Closing(object sender, CancelEventArgs e) {
             // Runs on every close, whether cancelled or after installing.
             model.IsDownloadingUpdates = false;
+            isClosed = true;
         }
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e) {
