@@ -88,7 +88,7 @@ namespace InstrumentManager.Windows
 
             if (oldSearchResult != newSearchResult)
             {
-                IdentitiesComboBox.SelectedItem = viewModel.SerialIdentities.First();
+                await Dispatcher.InvokeAsync(() => IdentitiesComboBox.SelectedItem = viewModel.SerialIdentities.FirstOrDefault());
             }
         }
         #endregion
@@ -312,7 +312,10 @@ namespace InstrumentManager.Windows
                 // checks file dialog result
                 var result2 = saveFileDialog.ShowDialog();
                 if (!(result2 is not null && (bool)result2))
+                {
+                    await ModbusHelper.ClosePort(instrument.Serialport);
                     return;
+                }
 
                 var fullPath = saveFileDialog.FileName;
 
