@@ -48,6 +48,8 @@ namespace InstrumentManager.Windows
 
                 List<Tab> configTabs = null;
 
+                bool tabWriteFailed = false;
+
                 // Migration reads the current sectors before any tab is written, so their contents
                 // can be written back afterwards.
                 if (migrate)
@@ -77,8 +79,7 @@ namespace InstrumentManager.Windows
                     SubProgressValue = InstrumentManager.Helpers.Utilities.Calculate((double)x.position + 1, (double)x.total, 100);
                 });
 
-                // Each tab is written with freshly created values, not the values it currently
-                // shows.
+                // Each tab is written with the values it currently shows.
                 foreach (var tab in tabs)
                 {
                     if (tab.ItemsProperty is null)
@@ -90,10 +91,9 @@ namespace InstrumentManager.Windows
 
                     if (tab.Compactview)
                     {
-                        // For item type T this builds an empty List<T>, which is written with CRC
-                        // 0.
+                        // The tab's current data is written with CRC 0.
                         Type newType = typeof(List<>).MakeGenericType(type);
-                        var tabData = Activator.CreateInstance(newType);
+                        var tabData = tab.ItemsProperty.GetValue(tab);
                         long crc = 0;
                         writeResult = await sectorsManager.WriteParameter(instrument, tabData, tab.CrcAutoProperty, crc, callback);
                     }
@@ -110,9 +110,8 @@ namespace InstrumentManager.Windows
                                 if (alarm is null)
                                     continue;
 
-                                // A new instance of each alarm's runtime type is written, so the
-                                // type needs a parameterless constructor.
-                                var clone = Activator.CreateInstance(alarm.GetType());
+                                // Each configured alarm is written as it is.
+                                var clone = alarm;
 
                                 writeResult = await sectorsManager.WriteParameter(instrument, clone, string.Empty, 0, callback);
                             }
@@ -134,10 +133,14 @@ namespace InstrumentManager.Windows
                         if (writeResult.All(d => d == ModbusError.NoError))
                             continue;
                         else
+                        {
+                            tabWriteFailed = true;
                             break;
+                        }
                     }
                     else
                     {
+                        tabWriteFailed = true;
                         break;
                     }
                 }
@@ -145,7 +148,7 @@ namespace InstrumentManager.Windows
                 // Without migrate, the upload ends after the tab writes.
                 if (!migrate)
                 {
-                    return UploadResult.Success;
+                    return tabWriteFailed ? UploadResult.Error : UploadResult.Success;
                 }
 
                 // Overwrite writes back every writable sector read earlier and skips the tab CRC
