@@ -90,7 +90,7 @@ namespace InstrumentManager.Windows
             }
             catch (Exception ex)
             {
-                IMUtilities.ShowMessageError(string.Format(Warnings.E029, instrument.Serialport.PortName));
+                IMUtilities.ShowMessageError(string.Format(Warnings.E029, instrument?.Serialport?.PortName));
                 IMUtilities.GetLogger<ConnectionWindow>().Error($"{System.Reflection.MethodBase.GetCurrentMethod().Name} - Error {ex.Message}");
                 return;
             }
@@ -98,10 +98,14 @@ namespace InstrumentManager.Windows
             // connected
 
             if (!ConnectionHelper.CheckIdentity(instrument, ConnectionHelper.CheckMode.FirmwareUpdate))
+            {
+                await ModbusHelper.ClosePort(instrument.Serialport);
                 return;
+            }
 
             if (!instrument.RequiresUpdate)
             {
+                await ModbusHelper.ClosePort(instrument.Serialport);
                 IMUtilities.ShowMessage(Warnings.I078, Warnings.I, Messages.Update);
                 return;
             }
@@ -147,6 +151,10 @@ namespace InstrumentManager.Windows
             catch (Exception ex)
             {
                 IMUtilities.GetLogger<ConnectionWindow>().Error($"{MethodBase.GetCurrentMethod().Name} - Error {ex.Message}");
+            }
+            finally
+            {
+                canUserClose = true;
             }
         }
 
@@ -233,10 +241,10 @@ namespace InstrumentManager.Windows
 
             WorkingInstrument = null;
 
+            UpdateUI(false);
+
             if (result2 is null)
                 return;
-
-            UpdateUI(false);
 
             // The default name is the instrument name with _FIRST, then day, month, year, hour and
             // minute, each joined by underscores.
