@@ -81,7 +81,9 @@ namespace InstrumentManager.Windows
         private async void FWUpdateMenu_Click(object sender, RoutedEventArgs e)
         {
             {
+                model.IsMainWindowBusy = true;
                 var result = await Helpers.Calibration.LoadCalibrationAsync();
+                model.IsMainWindowBusy = false;
                 if (result)
                 {
                     var p = new FirmwareUpdateWindow();
@@ -269,6 +271,8 @@ namespace InstrumentManager.Windows
                 catch (Exception exception)
                 {
                     Log.ForContext<MainWindow>().Error(exception, "Log export failed");
+                    MessageBox.Show(exception.Message, Messages.ApplicationName, MessageBoxButton.OK,
+                        MessageBoxImage.Error);
                     Directory.Delete(Constants.Paths.TempBackup, true);
                 }
             }
@@ -406,8 +410,14 @@ namespace InstrumentManager.Windows
             model.IsMainWindowBusy = false;
         }
 
+        private bool isCloseConfirmed;
+
         private async void MainWindow_Closing(object sender, CancelEventArgs e)
         {
+            if (isCloseConfirmed)
+            {
+                return;
+            }
             // Closing is refused while an operation has the window busy, so a running device or
             // file task is never cut off by closing the window.
             if (model.IsMainWindowBusy)
@@ -431,7 +441,12 @@ namespace InstrumentManager.Windows
                     }
 
                     Backup.SaveBackupOnClose(false);
+                    e.Cancel = true;
+                    model.IsMainWindowBusy = true;
                     await Calibration.SetReturnState(false);
+                    model.IsMainWindowBusy = false;
+                    isCloseConfirmed = true;
+                    Close();
                 }
             }
             else
