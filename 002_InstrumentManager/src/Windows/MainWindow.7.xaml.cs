@@ -24,9 +24,11 @@ namespace InstrumentManager.Windows
 
         private async void Window_Drop(object sender, DragEventArgs e)
         {
+            if (!(e.Data.GetData(DataFormats.FileDrop) is string[] files) || files.Length == 0)
+                return;
             model.IsMainWindowBusy = true;
             // Only the first dropped file is loaded; any others are ignored.
-            string fileName = ((string[])e.Data.GetData(DataFormats.FileDrop))[0];
+            string fileName = files[0];
 
             // Resumes on the UI thread, since the following steps set model and UI state.
             Instrument instrument = await configurationsHelper.LoadInstrumentFromLocalConfiguration(fileName).ConfigureAwait(true);
