@@ -100,6 +100,7 @@ namespace InstrumentManager.Windows
                     await ConnectionHelper.Disconnect(true, true);
                     e.Cancel = false;
                     model.IsMainWindowBusy = false;
+                    Close();
                 }
                 else
                     e.Cancel = true;
