@@ -74,8 +74,11 @@ namespace InstrumentManager.Windows
 
 		private void Window_KeyDown(object sender, KeyEventArgs e)
 		{
-			// Any key confirms the current choice, not only Enter.
-			Ok_Button_Click(sender, e);
+			// Enter confirms the current choice.
+			if (e.Key == Key.Enter)
+			{
+				Ok_Button_Click(sender, e);
+			}
 		}
 	}
 }
