@@ -277,7 +277,7 @@ namespace InstrumentManager.Windows
             }
 
             if (approvals.Select(p => p.Code).Contains(Settings.Default.CLegal))
-                listLegals.SelectedItem = approvals.FirstOrDefault(p => p.Code == Settings.Default.CLegal);
+                listLegals.SelectedItem = approvals.OrderBy(p => p.Index).FirstOrDefault(p => p.Code == Settings.Default.CLegal);
             else
                 listLegals.SelectedIndex = 0;
         }
@@ -320,6 +320,8 @@ namespace InstrumentManager.Windows
 
                 if (listInstruments.Items.Count > 0)
                     itemsView.Filter = SearchFilter;
+                else
+                    itemsView.Refresh();
             }
         }
 
@@ -355,6 +357,7 @@ namespace InstrumentManager.Windows
             if (listPrograms.SelectedItem != null
                 && listLegals.SelectedItem != null
                 && listModels.SelectedItem != null
+                && listFirmwares.SelectedValue != null
                 )
             {
                 Instrument i = model.InstrumentList.FirstOrDefault(p => p.Name == listInstruments.SelectedValue.ToString()
@@ -369,6 +372,7 @@ namespace InstrumentManager.Windows
             if (listPrograms.SelectedItem != null
                 && listLegals.SelectedItem != null
                 && listModels.SelectedItem != null
+                && listFirmwares.SelectedValue != null
                 )
             {
                 Instrument i = model.InstrumentList.FirstOrDefault(p => p.Name == listInstruments.SelectedValue.ToString()
@@ -384,6 +388,7 @@ namespace InstrumentManager.Windows
             if (listPrograms.SelectedItem != null
                 && listLegals.SelectedItem != null
                 && listModels.SelectedItem != null
+                && listFirmwares.SelectedValue != null
                 )
             {
                 Instrument i = model.InstrumentList.FirstOrDefault(p => p.Name == listInstruments.SelectedValue.ToString()
