@@ -28,6 +28,9 @@ namespace InstrumentManager.Windows
 
         private bool removeNewImage;
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public NewProfileWindow()
         {
             InitializeComponent();
@@ -70,7 +73,7 @@ namespace InstrumentManager.Windows
 
                         // The stored name is the save time plus the picked file's extension;
                         // picking a .jpg and saving at 10:05:09 gives dd-MM-yyyy-10-05-09.jpg.
-                        imgFile = DateTime.Now.ToString("dd-MM-yyyy-hh-mm-ss") + ext;
+                        imgFile = DateTime.Now.ToString("dd-MM-yyyy-HH-mm-ss") + ext;
                     }
                     else
                         imgFile = model.ManagedProfile.ProfileImageFileName;
@@ -109,7 +112,9 @@ namespace InstrumentManager.Windows
                     {
                         Directory.CreateDirectory(Models.Constants.Paths.ProfileImages);
 
-                        IMUtilities.ResizeImage(Image.FromFile(newImg), 120, 60).Save(System.IO.Path.Combine(Models.Constants.Paths.ProfileImages, imgFile));
+                        using (var srcImg = Image.FromFile(newImg))
+                        using (var resizedImg = IMUtilities.ResizeImage(srcImg, 120, 60))
+                            resizedImg.Save(System.IO.Path.Combine(Models.Constants.Paths.ProfileImages, imgFile));
                     }
 
                     profilesVm.RetrieveDatabase();
@@ -146,7 +151,19 @@ namespace InstrumentManager.Windows
             // Picking a picture cancels an earlier removal.
             removeNewImage = false;
 
-            PreviewImage.Source = Imaging.CreateBitmapSourceFromHBitmap(IMUtilities.ResizeImage(Image.FromFile(newImg), 120, 60).GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            using (var srcImg = Image.FromFile(newImg))
+            using (var resizedImg = IMUtilities.ResizeImage(srcImg, 120, 60))
+            {
+                var hBitmap = resizedImg.GetHbitmap();
+                try
+                {
+                    PreviewImage.Source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
+            }
         }
 
         private void RemoveImgButton_Click(object sender, RoutedEventArgs e)
