@@ -55,7 +55,7 @@ namespace InstrumentManager.Windows
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            var baudIndex = (SPBaudComboBox.SelectedItem as ComboBoxItem).Tag;
+            var baudIndex = (SPBaudComboBox.SelectedItem as ComboBoxItem)?.Tag ?? Settings.Default.SPBaudRate;
             // An empty address field saves 1. The byte cast keeps only the low 8 bits, so 300 is
             // stored as 44.
             var address = SPAddressIUD.Value != null ? (byte)SPAddressIUD.Value : (byte)1;
