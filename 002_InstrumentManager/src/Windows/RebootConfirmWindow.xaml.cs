@@ -25,7 +25,7 @@ namespace InstrumentManager.Windows
 			// Закрытие Enter'ом
 			RoutedCommand routedCommand = new RoutedCommand();
 			routedCommand.InputGestures.Add(new KeyGesture(Key.Enter));
-			CommandBindings.Add(new CommandBinding(routedCommand, ProceedButton_Click));
+			CommandBindings.Add(new CommandBinding(routedCommand, ProceedButton_Click, (s, e) => e.CanExecute = ProceedButton.IsEnabled));
 		}
 
 
@@ -69,6 +69,7 @@ namespace InstrumentManager.Windows
 
 		private void timer_Tick(object sender, EventArgs e)
 		{
+			((DispatcherTimer)sender).Stop();
 			ProceedButton.IsEnabled = true;
 			ProceedButton.Text = ProceedButtonText;
 		}
