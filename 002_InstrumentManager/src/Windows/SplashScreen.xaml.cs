@@ -153,7 +153,9 @@ namespace InstrumentManager.Windows
 
                 var filesize = 0L;
                 var fwOldDirectory = new DirectoryInfo(Paths.FwsOld);
-                var files = fwOldDirectory.GetFiles("*", SearchOption.AllDirectories);
+                var files = fwOldDirectory.Exists
+                    ? fwOldDirectory.GetFiles("*", SearchOption.AllDirectories)
+                    : new FileInfo[0];
                 for (var i = 0; i < files.Length; i++)
                 {
                     var file = files[i];
@@ -230,6 +232,14 @@ namespace InstrumentManager.Windows
         {
             // Runs on the UI thread. The main window is shown before the splash closes, so with
             // the default shutdown mode the application never runs out of open windows.
+            if (ea.Error != null)
+            {
+                Log.ForContext<App>().Fatal(ea.Error, ea.Error.Message);
+                System.Windows.MessageBox.Show(Warnings.E062);
+                Application.Current.Shutdown();
+                return;
+            }
+
             var window = new MainWindow();
             window.Show();
             Close();
