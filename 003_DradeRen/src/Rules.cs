@@ -104,7 +104,8 @@ namespace DradeRen
         [MethodImpl(MethodImplOptions.NoInlining)]
         public double GetConditionalMaxValue(string par, Dictionary<string, double> iList)
         {
-            if (par.StartsWith("Limit.RangePossibile", true, CultureInfo.InvariantCulture))
+            if (par.StartsWith("Limit.RangePossibile", true, CultureInfo.InvariantCulture)
+                && !par.StartsWith("Limit.RangePossibileSoft", true, CultureInfo.InvariantCulture))
             {
                 double maxValue = -1d;
                 iList.TryGetValue("", out maxValue);
