@@ -179,7 +179,7 @@ namespace InstrumentManager.Services
                 }
                 // Builds the base address from the first two of the three registers read at 50.
                 // The third register is not used.
-                int acqAddress = res[0] * 65535 + res[1];
+                int acqAddress = res[0] * 65536 + res[1];
 
                 // Reads one 256-byte page per class, at the same page numbers Upload writes to.
                 if (await modbus.ReadStreamingAsync(Instrument.Serialport, (ushort)((acqAddress + (256 * i)) / 256), dataBuffer) != ModbusError.NoError)
@@ -238,7 +238,7 @@ namespace InstrumentManager.Services
             {
                 return await Exit(activeTimer);
             }
-            int acqAddress = regs[0] * 65535 + regs[1];
+            int acqAddress = regs[0] * 65536 + regs[1];
 
             // Room for 32 pages of 256 bytes; the twelve classes use the first 12 pages, 3072
             // bytes.
