@@ -51,7 +51,7 @@ namespace InstrumentManager.Configurations
         /// The collection of distinct instruments from the configurations
         /// </summary>
         public ObservableCollection<Instrument> MConfsInstruments => new ObservableCollection<Instrument>(
-            LoadedConfigurations.Select(p => p.ConfInstrument).DistinctBy(p => p.Name));
+            LoadedConfigurations.Select(p => p.ConfInstrument).Where(p => p != null).DistinctBy(p => p.Name));
 
         /// <summary>
         /// Adds a new configuration to the database or overwrites an existing design configuration 

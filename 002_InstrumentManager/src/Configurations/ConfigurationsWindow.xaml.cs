@@ -112,17 +112,17 @@ namespace InstrumentManager.Configurations
             {
                 // Instruments are matched by Name, not by instance, so an equal-named instrument
                 // from another list still matches.
-                if (conf.ConfInstrument.Name != (cFilterInstrumentCombo.SelectedItem as Instrument).Name) return false;
+                if (conf.ConfInstrument?.Name != (cFilterInstrumentCombo.SelectedItem as Instrument).Name) return false;
             }
 
-            if (!string.IsNullOrEmpty(cFilterModelTextBox.Text) && conf.ConfInstrument.SelectedHwCode.Model.IndexOf(cFilterModelTextBox.Text, StringComparison.OrdinalIgnoreCase) < 0) return false;
+            if (!string.IsNullOrEmpty(cFilterModelTextBox.Text) && conf.ConfInstrument?.SelectedHwCode.Model.IndexOf(cFilterModelTextBox.Text, StringComparison.OrdinalIgnoreCase) < 0) return false;
 
             if (!string.IsNullOrEmpty(cFilterVersionTextBox.Text) && ftVersion != null)
             {
                 // A configuration is kept only when the typed version lies inside its inclusive
                 // FirmwareFrom..FirmwareTo range.
-                if (!(conf.ConfInstrument.FirmwareFrom <= ftVersion)) return false;
-                if (!(conf.ConfInstrument.FirmwareTo >= ftVersion)) return false;
+                if (!(conf.ConfInstrument?.FirmwareFrom <= ftVersion)) return false;
+                if (!(conf.ConfInstrument?.FirmwareTo >= ftVersion)) return false;
             }
 
             if (!string.IsNullOrEmpty(cFilterNameTextBox.Text) && conf.ConfName.IndexOf(cFilterNameTextBox.Text, StringComparison.OrdinalIgnoreCase) < 0) return false;

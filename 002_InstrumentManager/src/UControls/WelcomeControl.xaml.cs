@@ -53,7 +53,7 @@ namespace InstrumentManager.UControls
                 .OrderByDescending(p => p.ConfLastEdit)
                 .Take(8)
                 .Select(p => new RecentListItem(p.ConfId, p.ConfName + " " + p.ConfNotesBraced, 
-                    string.Concat(p.ConfProfile.ProfileName, "\n", p.ConfInstrument.Name, "\n", p.ConfName, "\n", p.ConfNotesBraced)));
+                    string.Concat(p.ConfProfile.ProfileName, "\n", p.ConfInstrument?.Name, "\n", p.ConfName, "\n", p.ConfNotesBraced)));
             // No item starts selected, so Open does nothing until the user picks one.
             RecentList.SelectedIndex = -1;
         }
