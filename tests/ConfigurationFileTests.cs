@@ -4,6 +4,7 @@ using System.Text;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Models;
+using InstrumentManager.ProfileDb;
 using InstrumentManager.Services;
 using InstrumentManager.Services.Data;
 using Xunit;
@@ -28,8 +29,17 @@ public class ConfigurationFileTests
         Assert.False(new ParameterHelper().HasSomeValueChanged());
         zero.SetCurrentValue(-5, false);
         helper.SaveConfiguration(instrument, model.ActiveConfiguration, model.ActiveConfiguration.ConfProfile.ProfileId);
+        // A configuration whose instrument the list no longer holds leaves the others listed.
+        var unknown = helper.SaveConfiguration(instrument, new Configuration { ConfName = "c2" }, 1);
+        using (var context = new ProfileContext())
+        {
+            context.Configurations.Single(c => c.Id == unknown.ConfId).Instrument = "Unknown";
+            context.SaveChanges();
+        }
         model.configurationsDao.RetrieveConfigurations();
-        var recent = Assert.Single(model.configurationsDao.LoadedConfigurations);
+        Assert.Equal(2, model.configurationsDao.LoadedConfigurations.Count);
+        Assert.Single(model.configurationsDao.MConfsInstruments);
+        var recent = Assert.Single(model.configurationsDao.LoadedConfigurations, c => c.ConfInstrument != null);
 
         var opened = await helper.LoadInstrumentFromLocalConfiguration(recent.ConfFullPath);
         Parser.LoadParValuesFromFile(opened.ParametersList, opened.LocalConfigurationTags);

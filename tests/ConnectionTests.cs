@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using System.Text.Json.Nodes;
 using System.Windows.Controls;
+using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Interfaces;
 using InstrumentManager.Methods;
@@ -63,6 +64,17 @@ public class ConnectionTests
         Assert.False(ConnectionHelper.CheckIdentity(identity == null ? null : IMUtilities.GetInstrumentFromIdentity(identity), ConnectionHelper.CheckMode.Connection));
     }
 
+    // A port that does not open (gone or held elsewhere) counts as closed and is not saved as the last port.
+    [Fact]
+    public async Task PortThatDoesNotOpenIsNotTakenAsOpened()
+    {
+        AppData.Reset();
+        var port = SerialPortFactory.CreateSerialPort(Path.Combine(InstrumentManager.Models.Constants.Paths.BaseAppData, "ttyNone"));
+
+        Assert.False(await new ModbusHelper().Open(port, true));
+        Assert.NotEqual(port.PortName, Settings.Default.CPort);
+    }
+
     [Theory]
     [InlineData(3, true)]
     [InlineData(4, false)]
@@ -91,6 +103,9 @@ public class ConnectionTests
             new DataGridCellEditEndingEventArgs { Column = new DataGridTextColumn { SortMemberPath = "CurrentString" }, EditingElement = new TextBox { Text = text } });
         Edit("1000000");
         Assert.False(fsca.CorrectValue);
+        Assert.Equal(10000, fsca.CurrentValue);
+        // A cleared cell is refused too and keeps the stored value.
+        Edit("");
         Assert.Equal(10000, fsca.CurrentValue);
         Edit("20000");
         Assert.Equal(20000, fsca.CurrentValue);
