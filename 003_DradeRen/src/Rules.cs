@@ -8,7 +8,7 @@ namespace DradeRen
 {
     public partial class Rules
     {
-#if false // Rules.2.cs defines these members for the build (Module keys); this copy keeps plain-text and "" keys.
+#if false // Rules.ExecRule.cs defines these members for the build (Module keys); this copy keeps plain-text and "" keys.
         private const int PARAMETER_OK = 0;
         private const int PARAMETER_ERROR = 1;
         /// <summary>
@@ -93,7 +93,7 @@ namespace DradeRen
             }
         }
 
-#if false // Rules.2.cs defines these members for the build (Module keys); this copy keeps plain-text and "" keys.
+#if false // Rules.ExecRule.cs defines these members for the build (Module keys); this copy keeps plain-text and "" keys.
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitPrinter(int uartNumber, double parValue)
         {

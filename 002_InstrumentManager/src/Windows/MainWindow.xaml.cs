@@ -100,7 +100,7 @@ namespace InstrumentManager.Windows
         private async void NewMenuItem_Click(object sender, RoutedEventArgs e)
         {
             ShowNewInstrumentWindow();
-#if false // other version (IoModel); New is MainWindow.8's ShowNewInstrumentWindow
+#if false // other version (IoModel); New is MainWindow.Startup.cs's ShowNewInstrumentWindow
             // Every other path returns, so the dialog is shown again only when a required serial
             // number is missing.
             while (true)
@@ -156,7 +156,7 @@ namespace InstrumentManager.Windows
 #endif
         }
 
-#if false // other version (Communicator, ConfigurationFile); Connect and Open are MainWindow.6's and .7's
+#if false // other version (Communicator, ConfigurationFile); Connect and Open are MainWindow.Connection.cs's and MainWindow.Files.cs's
         private async void ConnectMenu_Click(object sender, RoutedEventArgs e)
         {
             // The same handler serves connect and disconnect. A disabled ToolboxConnect means a
@@ -458,7 +458,7 @@ namespace InstrumentManager.Windows
         private async Task ConnectionAsyncTimer_Tick()
         {
             await SetInstrumentCommunicationReset();
-#if false // other version (RTData); the tick probes the link (MainWindow.6)
+#if false // other version (RTData); the tick probes the link (MainWindow.Connection.cs)
             // When communication is not allowed, the status shows no data, and only while the
             // status is visible.
             if (model.CommunicationAllowed)
@@ -478,7 +478,7 @@ namespace InstrumentManager.Windows
         private async void MultichannelMenu_Click(object sender, RoutedEventArgs e)
         {
             ShowMultichannelWindow();
-#if false // other version (RTData); MainWindow.8 opens the multichannel window
+#if false // other version (RTData); MainWindow.Startup.cs opens the multichannel window
             await RTData.ReadDashboard(false, 0);
 
             // ItemsSource must be cleared before Items.Clear, because WPF throws
@@ -505,7 +505,7 @@ namespace InstrumentManager.Windows
         #endregion
 
         #region DashBoard
-#if false // other version (RTData); the dashboard is MainWindow.6's HandleViewDashboard
+#if false // other version (RTData); the dashboard is MainWindow.Connection.cs's HandleViewDashboard
         private async void DashboardMenu_Click(object sender, RoutedEventArgs e)
         {
             // The dashboard opens only when CheckIfLuxes passes. Otherwise I077 is shown and the

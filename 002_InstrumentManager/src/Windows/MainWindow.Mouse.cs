@@ -43,7 +43,7 @@ namespace InstrumentManager.Windows
             model.IsMainWindowBusy = false;
         }
 
-#if false // other version (LoadDataSync, StartTimers); Connect is MainWindow.6's HandleNewConnection
+#if false // other version (LoadDataSync, StartTimers); Connect is MainWindow.Connection.cs's HandleNewConnection
         /// <summary>
         /// New connection window open
         /// </summary>

@@ -107,7 +107,7 @@ namespace InstrumentManager.Windows
             }
         }
 
-#if false // repeats MainWindow.4's MainWindow_Closed (the backup import)
+#if false // repeats MainWindow.UploadResult.cs's MainWindow_Closed (the backup import)
         private void MainWindow_Closed(object sender, EventArgs e)
         {
             Log.ForContext<MainWindow>().Information(Messages.M116);
