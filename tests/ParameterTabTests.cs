@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests;
 
 /// <summary>
-/// A home page tab (job 9): its controls carry the names TabGraphics gives them, and the edit handlers,
+/// A home page tab: its controls carry the names TabGraphics gives them, and the edit handlers,
 /// show/hide rules and locks find their parameter and row by those names.
 /// </summary>
 public class ParameterTabTests
