@@ -119,17 +119,17 @@ namespace InstrumentManager.Helpers
             {
                 try
                 {
-                    var intrumentData = IMUtilities.Deserialize(File.ReadAllText(restoreFilePath), typeof(Instrument)) as
+                    var instrumentData = IMUtilities.Deserialize(File.ReadAllText(restoreFilePath), typeof(Instrument)) as
                         Instrument;
 
                     var restoreDirectory = Path.GetDirectoryName(restoreFilePath);
                     // Data that does not deserialize to an Instrument deletes nothing, not even
                     // the restore file.
-                    if (intrumentData != null)
+                    if (instrumentData != null)
                     {
                         // GetFileName drops any directory part of the stored name, so only a file
                         // next to the restore file is deleted.
-                        var fileToDelete = Path.Combine(restoreDirectory, Path.GetFileName(intrumentData.DownloadedSectors.RecoveryFwFileName));
+                        var fileToDelete = Path.Combine(restoreDirectory, Path.GetFileName(instrumentData.DownloadedSectors.RecoveryFwFileName));
                         if (File.Exists(fileToDelete))
                         {
                             File.Delete(fileToDelete);

@@ -92,7 +92,6 @@ namespace InstrumentManager.Windows
                     if (tab.Compactview)
                     {
                         // The tab's current data is written with CRC 0.
-                        Type newType = typeof(List<>).MakeGenericType(type);
                         var tabData = tab.ItemsProperty.GetValue(tab);
                         long crc = 0;
                         writeResult = await sectorsManager.WriteParameter(instrument, tabData, tab.CrcAutoProperty, crc, callback);
