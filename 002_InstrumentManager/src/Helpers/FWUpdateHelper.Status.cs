@@ -17,22 +17,18 @@ namespace InstrumentManager.Helpers
 		private void UpdateViaFlashMagic_OutputDataReceived(object sender, DataReceivedEventArgs e)
 		{
 			// Data is null once the output stream closes.
-			bool flag = !string.IsNullOrEmpty(e.Data);
-			if (flag)
+			if (!string.IsNullOrEmpty(e.Data))
 			{
-				bool flag2 = e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0;
-				if (flag2)
+				if (e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0)
 				{
-					bool flag3 = e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0;
-					if (flag3)
+					if (e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) >= 0)
 					{
 						int currentPosition = Convert.ToInt32(e.Data.Substring(e.Data.IndexOf("Address:", StringComparison.OrdinalIgnoreCase) + "Address:".Length, 10).Trim(), 16);
 						// Remaining kilobytes turned into progress: ProgressMax 256 and address
 						// 65536 give (262144 - 65536) / 1024 = 192.
 						progress.FwProgressValue = (int)(progress.ProgressMax * 1024L - currentPosition) / 1024;
 						// A stopwatch not yet started gives no interval to measure a rate against.
-						bool flag4 = watch.Elapsed != TimeSpan.Zero;
-						if (flag4)
+						if (watch.Elapsed != TimeSpan.Zero)
 						{
 							TimeSpan span = watch.Elapsed - partTimeSpan;
 							// Bytes per millisecond since the previous address line. It is
@@ -48,8 +44,7 @@ namespace InstrumentManager.Helpers
 				}
 				else
 				{
-					bool flag5 = e.Data.IndexOf("Error", StringComparison.OrdinalIgnoreCase) >= 0;
-					if (flag5)
+					if (e.Data.IndexOf("Error", StringComparison.OrdinalIgnoreCase) >= 0)
 					{
 						AddStatusText("Flash Magic :" + e.Data);
 					}
@@ -97,8 +92,7 @@ namespace InstrumentManager.Helpers
 		private void KillFlashTasks()
 		{
 			// Each stop has its own try, so one failure does not skip the others.
-			bool flag = this.atloaderProcess != null && !this.atloaderProcess.HasExited;
-			if (flag)
+			if (this.atloaderProcess != null && !this.atloaderProcess.HasExited)
 			{
 				try
 				{
@@ -109,8 +103,7 @@ namespace InstrumentManager.Helpers
 					Log.ForContext<FWUpdateHelper>().Error("Problem trying to kill AtLoader process, details... " + ex.Message);
 				}
 			}
-			bool flag2 = this.flashMagicProcess != null && !this.flashMagicProcess.HasExited;
-			if (flag2)
+			if (this.flashMagicProcess != null && !this.flashMagicProcess.HasExited)
 			{
 				try
 				{
@@ -122,8 +115,7 @@ namespace InstrumentManager.Helpers
 				}
 			}
 #if false
-			bool flag3 = this.xmodem != null;
-			if (flag3)
+			if (this.xmodem != null)
 			{
 				try
 				{

@@ -105,8 +105,7 @@ namespace InstrumentManager.Windows
 		{
 			// Shows the first stage whose flag is still set. The boot panel is shown only after
 			// all earlier stages are cleared.
-			bool flag = showInstructions;
-			if (flag)
+			if (showInstructions)
 			{
 				InstructionsPanel.Visibility = Visibility.Visible;
 				RS232Panel.Visibility = Visibility.Collapsed;
