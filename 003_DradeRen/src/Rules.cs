@@ -55,7 +55,7 @@ namespace DradeRen
             {
                 if (i != skipPro)
                 {
-                    string printerTypeKey = string.Format("Gen.uart_{0}_printer_type", (object)i);
+                    string printerTypeKey = string.Format("Gen.uart_{0}_printer_type", i);
                     double num = Extensions.CurrentOrDefault(currentList, printerTypeKey, 0d);
                     if (num == 7.0)
                     {
@@ -82,9 +82,9 @@ namespace DradeRen
                     int current = enumerator.Current;
                     if (current != skipPro)
                     {
-                        string clmTypeKey = string.Format("Hardware.CLM16_{0}_type", (object)current);
-                        double num2 = Extensions.CurrentOrDefault(currentList, clmTypeKey, 0d);
-                        if (num2 == 8.0 || num2 == 9.0)
+                        string clmTypeKey = string.Format("Hardware.CLM16_{0}_type", current);
+                        double clmType = Extensions.CurrentOrDefault(currentList, clmTypeKey, 0d);
+                        if (clmType == 8.0 || clmType == 9.0)
                         {
                             Extensions.SecureAdd(tmpList, clmTypeKey, 0d);
                         }
@@ -97,8 +97,8 @@ namespace DradeRen
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitPrinter(int uartNumber, double parValue)
         {
-            Extensions.SecureAdd(tmpList, string.Format("Gen.uart_{0}_printer_type", (object)uartNumber), 2d);
-            Extensions.SecureAdd(tmpList, string.Format("Gen.uart_{0}_printer_expansion", (object)uartNumber), 3d);
+            Extensions.SecureAdd(tmpList, string.Format("Gen.uart_{0}_printer_type", uartNumber), 2d);
+            Extensions.SecureAdd(tmpList, string.Format("Gen.uart_{0}_printer_expansion", uartNumber), 3d);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -328,14 +328,14 @@ namespace DradeRen
             double zeroType = tmpList.ContainsKey("") ? tmpList[""] : currentList[""];
             if (zeroType == 2d)
             {
-                for (int i = 0; currentList.ContainsKey(string.Format("", (object)i)); i++)
+                for (int i = 0; currentList.ContainsKey(string.Format("", i)); i++)
                 {
-                    if (currentList.ContainsKey(string.Format("", (object)i))
-                        && currentList[string.Format("", (object)i)] == 1d
-                        && currentList[string.Format("", (object)i)] == 1d
-                        && currentList.ContainsKey(string.Format("", (object)i)))
+                    if (currentList.ContainsKey(string.Format("", i))
+                        && currentList[string.Format("", i)] == 1d
+                        && currentList[string.Format("", i)] == 1d
+                        && currentList.ContainsKey(string.Format("", i)))
                     {
-                        return currentList[string.Format("", (object)i)] / 100d;
+                        return currentList[string.Format("", i)] / 100d;
                     }
                 }
             }
