@@ -33,6 +33,32 @@ public class DradeRenTests
         Assert.Equal(19, ret);
         Assert.Equal(23, oList[Module.u<string>(1359276241)]);
         Assert.Equal(5, oList[Module.w<string>(1655106672)]);
+        // Zero clears flag bit 8 (27 -> 19), and zero here clears flag bit 4 (23 -> 19); each returns the old flags.
+        ret = new Rules().ExecRule(Module.v<string>(-1275628852), 0, new Dictionary<string, double> { [Module.u<string>(1359276241)] = 27 }, out oList);
+        Assert.Equal(27, ret);
+        Assert.Equal(19, oList[Module.v<string>(151637512)]);
+        ret = new Rules().ExecRule(Module.u<string>(1589741883), 0, new Dictionary<string, double> { [Module.x<string>(1976038449)] = 23 }, out oList);
+        Assert.Equal(23, ret);
+        Assert.Equal(19, oList[Module.u<string>(1359276241)]);
+    }
+
+    [Fact]
+    public void DivisionEditRoundsEveryIndexedGroupFromItsFirstEntry()
+    {
+        var iList = new Dictionary<string, double>
+        {
+            [Module.x<string>(992476727)] = 6, // division index 6: round to 1
+            [Module.u<string>(619002284) + "0"] = 1,
+            [Module.x<string>(1881902184) + "0"] = 1.4,
+            [Module.u<string>(619002284) + "1"] = 1,
+            [Module.x<string>(1881902184) + "1"] = 2.6,
+            [Module.v<string>(-1888188979) + "0"] = 1,
+            [Module.t<string>(870710036) + "0"] = 12.4,
+        };
+        Assert.Equal(0, new Rules().ExecRule(Module.t<string>(1328208943), 6, iList, out var oList));
+        Assert.Equal(1, oList[Module.v<string>(427595659) + "0"]);
+        Assert.Equal(3, oList[Module.v<string>(427595659) + "1"]);
+        Assert.Equal(12, oList[Module.w<string>(881942597) + "0"]);
     }
 
     [Fact]

@@ -143,11 +143,11 @@ namespace DradeRen
                 for (; currentList.ContainsKey(string.Format(Module.x<string>(1003026495), i)); i++)
                     AddRounded(string.Format(Module.x<string>(1003026495), i));
 
-                for (; currentList.ContainsKey(Module.u<string>(619002284) + i.ToString()); i++)
+                for (i = 0; currentList.ContainsKey(Module.u<string>(619002284) + i.ToString()); i++)
                     Extensions.SecureAdd(tmpList, Module.v<string>(427595659) + i.ToString(),
                         Round(currentList[Module.x<string>(1881902184) + i.ToString()]));
 
-                for (; currentList.ContainsKey(Module.v<string>(-1888188979) + i.ToString()); i++)
+                for (i = 0; currentList.ContainsKey(Module.v<string>(-1888188979) + i.ToString()); i++)
                     Extensions.SecureAdd(tmpList, Module.w<string>(881942597) + i.ToString(),
                         Round(currentList[Module.t<string>(870710036) + i.ToString()]));
             }
