@@ -97,12 +97,12 @@ namespace InstrumentManager.Helpers
                     // follows it.
                     int entriesLength = BitConverter.ToInt32(block, menu + 4);
 
-                    if (entriesLength <= block.Length - menu + 8)
+                    if (entriesLength <= block.Length - menu - 8)
                         break;
 
-                    int rem = entriesLength - (block.Length - menu + 8);
-                    // Example: a menu tag at offset 200 of a 256-byte page gives 256 - 200 + 8 =
-                    // 64. A length of 300 leaves rem 236, so tbl = floor(236 / 256) + 1 = 1 and
+                    int rem = entriesLength - (block.Length - menu - 8);
+                    // Example: a menu tag at offset 200 of a 256-byte page gives 256 - 200 - 8 =
+                    // 48. A length of 300 leaves rem 252, so tbl = floor(252 / 256) + 1 = 1 and
                     // exactly one more page is written.
                     tbl = (int)Math.Floor(rem / (double)block.Length) + 1;
                 }
@@ -270,14 +270,14 @@ namespace InstrumentManager.Helpers
         /// </returns>
         public async Task<List<byte>> ReadRawSectorsAsync(Instrument instrument, int startingIndex, int count)
         {
-            // count is a number of sectors. A sector that reads short still adds its bytes, which
-            // shifts the offsets of all later sectors in the result.
+            // count is a number of sectors. A sector that fails to read makes the whole result null.
             List<byte> res = new List<byte>();
             for (int i = 0; i < count; i++)
             {
                 List<byte> sector = await ReadSectorAsync(instrument, startingIndex + i, false, false);
-                if (sector != null)
-                    res.AddRange(sector);
+                if (sector == null)
+                    return null;
+                res.AddRange(sector);
             }
 
             return res;
@@ -299,7 +299,7 @@ namespace InstrumentManager.Helpers
                 }
                 else
                 {
-                    break;
+                    return null;
                 }
 
                 if (stopAtOver)
