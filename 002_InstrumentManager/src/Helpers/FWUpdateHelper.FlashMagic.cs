@@ -101,14 +101,14 @@ namespace InstrumentManager.Helpers
                 // bytes gives 0.
                 progress.ProgressMax = fw_binary_data.Length / 1024;
                 progress.FwProgressValue = 0.0;
-                // The loop ends only once xmodem reports Idle after the worker is started; any
-                // other state cancels the transfer and sets it up again.
+                // The worker is started only once the new xmodem reports Idle, so a running
+                // transfer is never cancelled; any other state cancels the set-up and sets it up again.
                 while (true)
                 {
                     SetupXModem(port, fw_binary_data);
-                    SetupXModemWorker(port).RunWorkerAsync();
                     if (xmodem.State == XModemStates.Idle)
                     {
+                        SetupXModemWorker(port).RunWorkerAsync();
                         break;
                     }
                     xmodem.CancelOperation();
