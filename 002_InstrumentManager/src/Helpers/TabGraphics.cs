@@ -280,11 +280,11 @@ namespace InstrumentManager.Helpers
                     VerticalContentAlignment = VerticalAlignment.Center,
                     Name = "parameter" + parameter.Name + "Value",
                 };
-                // The CurrentValue binding replaces the LabelValue content set just above.
+                // The LabelValue binding keeps the content set just above up to date.
                 valueLabel.SetBinding(ContentControl.ContentProperty, new Binding()
                 {
                     Source = parameter,
-                    Path = new PropertyPath(nameof(Parameter.CurrentValue)),
+                    Path = new PropertyPath(nameof(Parameter.LabelValue)),
                     Mode = BindingMode.OneWay,
                     UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
                 });
