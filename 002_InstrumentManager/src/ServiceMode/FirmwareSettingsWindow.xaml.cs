@@ -38,9 +38,12 @@ namespace InstrumentManager.ServiceMode
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // Files in the active customer's Firmware folder, which the flash picks from, one row per
-            // name prefix before the first underscore.
+            // name prefix before the first underscore. A name without an underscore has no version
+            // and gets no row, and a missing folder leaves the window without rows.
+            if (!System.IO.Directory.Exists(System.IO.Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware"))) return;
             var firmwareFiles =
-                System.IO.Directory.GetFiles(System.IO.Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware")).ToList();
+                System.IO.Directory.GetFiles(System.IO.Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware"))
+                    .Where(f => System.IO.Path.GetFileNameWithoutExtension(f).Contains("_")).ToList();
             var firmwareOptions = firmwareFiles
                 .GroupBy(f =>
                 {
