@@ -147,24 +147,23 @@ namespace InstrumentManager.ServiceMode
 
         /// <summary>
         /// Raises the <see cref="E:System.Windows.Window.Closing" /> event. While updates are running the user is asked
-        /// whether to keep the window open; in that case the running updates are aborted.
+        /// whether to close anyway; closing aborts the running updates.
         /// </summary>
         /// <param name="e">Event data for the event.</param>
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnClosing(CancelEventArgs e)
         {
-            // Any answer other than No lets the window close. No keeps it open and aborts every
-            // panel that is still flashing.
+            // Only Yes lets the window close, and it aborts every panel that is still flashing. Any
+            // other answer, including the default No, keeps the window open and the flashes going.
             if (IsUpdating())
             {
                 if (InstrumentManager.Helpers.IMUtilities.ShowMessage(InstrumentManager.Properties.Messages.UpdateCancellationWarning,
-                        InstrumentManager.Properties.Messages.Warning, InstrumentManager.Properties.Messages.Cancel,
-                        InstrumentManager.Properties.Messages.Cancel, null, MessageBoxImage.None, MessageBoxResult.No) != MessageBoxResult.No)
+                        InstrumentManager.Properties.Messages.Warning, InstrumentManager.Properties.Messages.Exit,
+                        InstrumentManager.Properties.Messages.Cancel, null, MessageBoxImage.None, MessageBoxResult.No) != MessageBoxResult.Yes)
                 {
+                    e.Cancel = true;
                     return;
                 }
-
-                e.Cancel = true;
 
                 foreach (ComFlashComponent componentEntry in ComFlashComponentsGrid.Children)
                 {
