@@ -164,6 +164,13 @@ namespace InstrumentManager.Windows
 					IMUtilities.ShowMessage(string.Format(Warnings.I001, Messages.Instrum), "");
 					return;
 				}
+				// Manual mode has no restore data: a copy of the instrument found for the selection
+				// is recovered, as the selected model.
+				if (ReadSectors == null)
+				{
+					loadedInstrument = found.Clone();
+					loadedInstrument.SelectedHwCode = found.HwCodes.First(t => t.Code == selInst.Code);
+				}
 			}
 
 			string autoLoadedFPath = null;
@@ -199,18 +206,19 @@ namespace InstrumentManager.Windows
 			loadedInstrument.Serialport = SerialPortFactory.CreateSerialPort(SelectPortComboBox.SelectedValue as string);
 			loadedInstrument.IsRecovery = true;
 			loadedInstrument.RecoveryFilePath = restoreFilePath;
-			// The serial number must be at least 5 characters. For a 12-character serial,
-			// ProductionYear is the characters at index 3 and 4, and SerialNumber is the last 7
-			// characters.
+			// For a 12-character serial, ProductionYear is the characters at index 3 and 4, and
+			// SerialNumber is the last 7 characters. A serial shorter than 5 characters (manual mode
+			// has none) leaves both empty; without a firmware version or program (manual mode)
+			// VersionString is null and ActiveProgram 0.
 			loadedInstrument.Identity = new ModbusIdentity
 			{
 				PortName  = loadedInstrument.Serialport.PortName,
 				BaudRate  = loadedInstrument.Serialport.BaudRate,
-				VersionString = loadedInstrument.SelectedFwVersion.ToString(),
+				VersionString = loadedInstrument.SelectedFwVersion?.ToString(),
 				HwCode = loadedInstrument.SelectedHwCode.Code,
-				ProductionYear = loadedInstrument.SerialNumber.Substring(3, 2),
-				SerialNumber = loadedInstrument.SerialNumber.Substring(5, loadedInstrument.SerialNumber.Length - 5),
-				ActiveProgram = loadedInstrument.SelectedProgram.Value
+				ProductionYear = loadedInstrument.SerialNumber.Length < 5 ? string.Empty : loadedInstrument.SerialNumber.Substring(3, 2),
+				SerialNumber = loadedInstrument.SerialNumber.Length < 5 ? string.Empty : loadedInstrument.SerialNumber.Substring(5, loadedInstrument.SerialNumber.Length - 5),
+				ActiveProgram = loadedInstrument.SelectedProgram.GetValueOrDefault()
 			};
 			// The port is opened before the update dialog and closed after it returns.
 			// DialogResult is set only once the port is closed.
