@@ -31,15 +31,15 @@ namespace InstrumentManager.Models
             BaudRate { get; set; }
 
         /// <summary>
-        /// Setting HwCode moves the previous value into OriginalHwCode, so OriginalHwCode is 0
-        /// after the first assignment and lags one assignment behind afterwards.
+        /// Setting HwCode moves the previous value into OriginalHwCode, so OriginalHwCode takes
+        /// the first assignment's value and lags one assignment behind afterwards.
         /// </summary>
         public int HwCode
         {
             get => this.hwCode;
             set
             {
-                this.OriginalHwCode = this.hwCode;
+                this.OriginalHwCode = this.hwCode == 0 ? value : this.hwCode;
                 this.hwCode = value;
             }
         }
