@@ -284,8 +284,9 @@ namespace InstrumentManager.UControls
             // compute from pair of shorts
             int calcVal = (ab << 16) + cd;
 
-            // Runs before validation, so unchanged text leaves the error state as it was.
-            if (IMUtilities.DoubleEquals(parameter.CurrentValue, calcVal))
+            // Unchanged text returns here only while no error is set, so the stored address typed
+            // back after an error goes on below and clears it.
+            if (parameter.CorrectValue && IMUtilities.DoubleEquals(parameter.CurrentValue, calcVal))
                 return;
 
             // On invalid text the stored values are left untouched. Only the error flag and
