@@ -65,18 +65,17 @@ namespace InstrumentManager.Windows
             selectedInstrument.DownloadedSectors = full;
             selectedInstrument.SelectedOpzs = Parser.GetSelectedOptions(selectedInstrument, full?.AllTags);
 
+            selectedInstrument.CustomParametersValue = new Dictionary<string, IServiceData>();
             foreach (var t in tabs)
             {
                 t.CustomUploadInterface.ProgressChangedRequest += (o, ea) => viewModel.CurrentProgress = (ea as ProgressEventArgs).CurrentValue;
 
                 if (t.CustomUploadInterface.AutoDownload)
                 {
-                    selectedInstrument.CustomParametersValue = new Dictionary<string, IServiceData>();
                     await t.CustomUploadInterface.Download(false);
+                    selectedInstrument.CustomParametersValue.Add(t.CustomUploadInterface.GetType().ToString(),
+                        ((ICustomTabParameters)t.CustomUploadInterface).GetParametersValue());
                 }
-
-                selectedInstrument.CustomParametersValue.Add(t.CustomUploadInterface.GetType().ToString(),
-                    ((ICustomTabParameters)t.CustomUploadInterface).GetParametersValue());
             }
 
             UpdateUI(false);
