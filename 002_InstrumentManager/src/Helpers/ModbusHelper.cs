@@ -587,7 +587,7 @@ namespace InstrumentManager.Helpers
         public async Task<long> ReadSoftwareCode(SerialPort port, ushort swCodeRegister)
         {
             // The result of this write is not checked. Only the read below decides the outcome.
-            await WriteMultipleRegistersAsync(port, 99, 1, new ushort[] { 1 }, 0);
+            await WriteMultipleRegistersAsync(port, 99, 1, new ushort[] { 1 }, 1);
 
             ushort[] swCode = new ushort[1];
 
