@@ -112,6 +112,12 @@ namespace InstrumentManager.Windows
                 //Uso Codice Metrico
                 i.SelectedApproval.CompleteFlagMetrico |= (1 << 2);
             }
+            else
+            {
+                // The approval object is shared by every instrument that lists it, so a bit set
+                // for an earlier instrument is cleared.
+                i.SelectedApproval.CompleteFlagMetrico &= ~(1 << 2);
+            }
 
             // These choices are read back from Settings the next time the dialog opens, to
             // preselect the same rows.
