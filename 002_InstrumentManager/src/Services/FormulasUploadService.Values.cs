@@ -58,9 +58,10 @@ namespace InstrumentManager.Services
                 foreach(var parameter in item)
                 {
                     List<Tuple<int, int>> values;
-                    // readValues must hold a key for every group position and at least as many
-                    // entries as that group has parameters, in the same order.
-                    readValues.TryGetValue(sensorIndex,out values);
+                    // A group position missing from readValues keeps its values; a present one
+                    // must hold at least as many entries as that group has parameters, in order.
+                    if (!readValues.TryGetValue(sensorIndex,out values))
+                        break;
 
                     parameter.ProductIndex = values.ElementAt(formulasIndex).Item1;
                     // The loaded product index is also kept as the original value.

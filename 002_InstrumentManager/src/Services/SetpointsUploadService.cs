@@ -342,8 +342,9 @@ namespace InstrumentManager.Services
                         var item = enumerator.Current;
                         var tmp = new List<int>();
                         // Dictionary keys are class indexes 0 to 11, and list positions are
-                        // setpoints 0 to 4.
-                        readValues.TryGetValue(i, out tmp);
+                        // setpoints 0 to 4. A class missing from the data keeps its values.
+                        if (!readValues.TryGetValue(i, out tmp))
+                            break;
                         var value = (double)tmp.ElementAt(j);
                         // Raw integers are scaled by 10^Decimals. For example, a raw value of 1234
                         // with Decimals 2 gives 12.34.
