@@ -97,7 +97,7 @@ namespace InstrumentManager.Windows
                     }
 
                     var currentVersion = PhysicalInstrument.Parameters[5].Value.ToString();
-                    var designFirmware = PhysicalInstrument.Parameters[5].Value.ToString();
+                    var designFirmware = viewModel.OpenedInstrumentConfiguration.Parameters[5].Value.ToString();
                     var physicalInstrumentOptionString = PhysicalInstrument.Parameters[1].Value.ToString();
 
                     ApplicationModel.Instance.PhysicalInstrumentDS0 = PhysicalInstrument.Parameters[19]
