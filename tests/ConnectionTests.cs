@@ -61,6 +61,8 @@ public class ConnectionTests
 
         var identity = await Connection.ReadIdentity(inst.Port);
 
+        // An identity refused as unsupported still carries the serial with its own hardware code.
+        Assert.Equal((register == "1" ? "151" : "150") + "241234", identity.CompleteSerialNumber);
         Assert.False(ConnectionHelper.CheckIdentity(identity == null ? null : IMUtilities.GetInstrumentFromIdentity(identity), ConnectionHelper.CheckMode.Connection));
     }
 
@@ -121,6 +123,14 @@ public class ConnectionTests
 
         Assert.Equal(20000, (await sectorsManager.ReadFullMemoryAsync(instrument, false)).AllTags["FSCA"]);
         await ModbusHelper.ClosePort(instrument.Serialport);
+
+        // A sector whose first page is refused (25 more tags push the menu tag off it) fails the read, not a cut sector.
+        using var refusing = new InstrumentStandIn(Data(d => { for (int i = 0; i < 25; i++) d["sectors"]![0]!["tags"]![$"T{i:000}"] = i; }));
+        instrument.Serialport = IMUtilities.GetInstrumentFromIdentity(await Connection.ReadIdentity(refusing.Port)).Serialport;
+        Assert.True(await new ModbusHelper().Open(instrument.Serialport));
+        Assert.Null(await sectorsManager.ReadFullMemoryAsync(instrument, false));
+        Assert.Null(await sectorsManager.ReadRawSectorsAsync(instrument, 0, 1));
+        await ModbusHelper.ClosePort(instrument.Serialport);
     }
 
     [Theory]
@@ -138,6 +148,10 @@ public class ConnectionTests
         var instrument = IMUtilities.GetInstrumentFromIdentity(await Connection.ReadIdentity(inst.Port));
         var modbus = new ModbusHelper();
         Assert.True(await modbus.Open(instrument.Serialport));
+        // The identity read enabled the software code before reading it (ModbusHelper.ReadSoftwareCode).
+        var enabled = new ushort[1];
+        Assert.Equal(ModbusError.Ok, await modbus.ReadMultipleRegistersAsync(instrument.Serialport, 99, 1, enabled));
+        Assert.Equal(1, enabled[0]);
         Assert.Equal(ModbusError.Metric, (await modbus.SendCommandAsync(instrument.Serialport, CommandsHelper.SetZero, true, instrument.Regs.Echo)).Error);
 
         // MainWindow's HandleNewConnection for a legal instrument.
