@@ -1,4 +1,6 @@
 using System.Collections.Specialized;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Windows.Controls;
 using InstrumentManager.Ext;
@@ -7,7 +9,9 @@ using InstrumentManager.Interfaces;
 using InstrumentManager.Methods;
 using InstrumentManager.Models;
 using InstrumentManager.Properties;
+using InstrumentManager.Services;
 using InstrumentManager.Services.Data;
+using InstrumentManager.ViewModels;
 using InstrumentManager.Windows;
 using Xunit;
 using static InstrumentManager.Models.Constants.Collections;
@@ -47,6 +51,29 @@ public class ConnectionTests
         Assert.Equal(50.0, helper.GetParameter("SETP").CurrentValue);
         var setpoints = Assert.Single(instrument.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown).CustomUploadInterface;
         Assert.Equal(0x01010101, ((SetpointsData)((ICustomTabParameters)setpoints).GetParametersValue()).SetPoints[2][3]);
+    }
+
+    // ConnectionWindow's Connect button (PopulateInstrument, for an instrument that is not legacy) on one whose only
+    // shown custom tab (program 2: the language tab) is not read on connecting.
+    [Fact]
+    public async Task ConnectReadsAnInstrumentWhoseCustomTabIsNotDownloaded()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn(Data(json => json["registers"]!["4"] = 2));
+        var instrument = IMUtilities.GetInstrumentFromIdentity(await Connection.ReadIdentity(inst.Port));
+        instrument.IsLegacy = false;
+        var window = (ConnectionWindow)RuntimeHelpers.GetUninitializedObject(typeof(ConnectionWindow));
+        foreach (var (field, value) in new (string, object)[] { ("viewModel", new ConnectionWindowViewModel()), ("sectorsManager", new SectorsManager()) })
+            typeof(ConnectionWindow).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, value);
+        Assert.True(await new ModbusHelper().Open(instrument.Serialport, false));
+
+        Assert.True(await (Task<bool>)typeof(ConnectionWindow).GetMethod("PopulateInstrument")!.Invoke(window, new object[] { instrument })!);
+
+        Assert.Contains(instrument.Tabs, t => t.CustomUploadInterface is JollyLanguageService && t.ShouldBeShown);
+        Assert.Empty(instrument.CustomParametersValue);
+        Assert.Equal(10000, instrument.DownloadedSectors.AllTags["FSCA"]);
+        await ModbusHelper.ClosePort(instrument.Serialport);
     }
 
     [Theory]
