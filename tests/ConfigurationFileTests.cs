@@ -77,6 +77,8 @@ public class ConfigurationFileTests
         Offline.Start();
         var instrument = await Offline.NewInstrument(program: 1);
         var setpoints = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is SetpointsUploadService).CustomUploadInterface;
+        // Saved before the tab was ever shown, the configuration opens with the tab's own values.
+        Assert.Equal(0, ((SetpointsData)(await SavedAndOpened(instrument)).GetParametersValue()).SetPoints[2][3]);
         ((List<ObservableCollection<Parameter>>)setpoints.GetParameters())[2][3].SetCurrentValue(1234, false);
 
         var opened = await SavedAndOpened(instrument, olderFormat ? setpoints.GetParametersValue() : null);
@@ -91,6 +93,8 @@ public class ConfigurationFileTests
         Offline.Start();
         var instrument = await Offline.NewInstrument(program: 15);
         var formulas = (ICustomTabParameters)instrument.Tabs.Single(t => t.CustomUploadInterface is FormulasUploadService).CustomUploadInterface;
+        // Saved before the tab was ever shown, the configuration opens.
+        await SavedAndOpened(instrument);
         formulas.GetParameters();
         var data = (FormulasData)formulas.GetParametersValue();
         foreach (var key in data.Formulas.Keys.ToList())
