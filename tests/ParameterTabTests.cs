@@ -78,6 +78,13 @@ public class ParameterTabTests
         ipBox.Text = "10.1.2.3";
         Handle(tab, "IpTextBox_LostFocus", ipBox);
         Assert.Equal((10d + 256, 2d + 3 * 256), (ab.CurrentValue, cd.CurrentValue));
+        // An address cut short is flagged; the stored one typed back clears the flag.
+        ipBox.Text = "10.1.2";
+        Handle(tab, "IpTextBox_LostFocus", ipBox);
+        Assert.False(ip.CorrectValue);
+        ipBox.Text = "10.1.2.3";
+        Handle(tab, "IpTextBox_LostFocus", ipBox);
+        Assert.True(ip.CorrectValue);
     }
 
     [Fact]
