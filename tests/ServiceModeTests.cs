@@ -1,3 +1,4 @@
+using System.Reflection;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Methods;
@@ -42,6 +43,27 @@ public class ServiceModeTests
         }
         Assert.Equal(FlashProgress.FlashProcessSteps.Error, vm.FwUpdateStep);
         Assert.Equal(2, confirmed);
+    }
+
+    // The service window's firmware settings (FirmwareSettingsWindow's Loaded): a file of the customer's Firmware
+    // folder without a version gives no row, and a missing folder no rows. (A row needs its XAML's label, which
+    // the stand-in does not load.)
+    [Fact]
+    public void FirmwareSettingsLeaveOutWhatHoldsNoFirmwareVersion()
+    {
+        AppData.Reset();
+        var firmwares = Path.Combine(ServiceModeMethods.GetActiveCustomerFolderPath(), "Firmware");
+        File.WriteAllText(Path.Combine(firmwares, "readme.txt"), "");
+        List<FirmwareSettingsRow> Loaded()
+        {
+            var window = new FirmwareSettingsWindow();
+            typeof(FirmwareSettingsWindow).GetMethod("Window_Loaded", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[2]);
+            return (List<FirmwareSettingsRow>)typeof(FirmwareSettingsWindow).GetField("rows", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        }
+
+        Assert.Empty(Loaded());
+        Directory.Delete(firmwares, true);
+        Assert.Empty(Loaded());
     }
 
     [Fact]
