@@ -1,4 +1,7 @@
+using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Windows.Controls;
 using InstrumentManager.Ext;
 using InstrumentManager.Helpers;
 using InstrumentManager.Methods;
@@ -64,6 +67,31 @@ public class ServiceModeTests
         Assert.Empty(Loaded());
         Directory.Delete(firmwares, true);
         Assert.Empty(Loaded());
+    }
+
+    // Closing the service window while a panel flashes: the default answer (No) keeps the window and the flash.
+    [Fact]
+    public void ClosingWhileFlashingKeepsTheWindowAndTheFlashUnlessConfirmed()
+    {
+        AppData.Reset();
+        // A panel of the window, as ServiceWindow's RefreshPorts adds one for a port, flashing.
+        var component = RuntimeHelpers.GetUninitializedObject(typeof(ComFlashComponent));
+        var vm = new ComFlashComponentViewModel(SerialPortFactory.CreateSerialPort("ttyNone"), new List<Instrument>());
+        typeof(ComFlashComponent).GetField("vm", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(component, vm);
+        var help = new FWUpdateHelper(new List<Instrument>(), new AutoResetEvent(false));
+        typeof(ComFlashComponentViewModel).GetField("help", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(vm, help);
+        vm.FwUpdateStep = FlashProgress.FlashProcessSteps.Flashing;
+        var window = RuntimeHelpers.GetUninitializedObject(typeof(ServiceWindow));
+        dynamic grid = new WrapPanel();
+        grid.Children.Add(component);
+        typeof(ServiceWindow).GetField("ComFlashComponentsGrid", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, (object)grid);
+        var closing = new CancelEventArgs();
+
+        typeof(ServiceWindow).GetMethod("OnClosing", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[] { closing });
+
+        Assert.True(closing.Cancel);
+        var cts = (CancellationTokenSource)typeof(FWUpdateHelper).GetField("cts", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(help)!;
+        Assert.False(cts.IsCancellationRequested);
     }
 
     [Fact]
