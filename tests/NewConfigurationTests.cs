@@ -1,5 +1,10 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Windows.Controls;
 using InstrumentManager.Helpers;
+using InstrumentManager.Models;
 using InstrumentManager.Services;
+using InstrumentManager.Windows;
 using Xunit;
 
 namespace Tests;
@@ -44,5 +49,35 @@ public class NewConfigurationTests
 
         var tab = Assert.Single(instrument.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown);
         Assert.IsType<FormulasUploadService>(tab.CustomUploadInterface);
+    }
+
+    // NewInstrumentWindow's OK (CreateSelectedInstrument on the rows chosen): option L sets the metric-coding bit
+    // on the approval chosen, and a later instrument with that approval but without the option clears it.
+    [Fact]
+    public void MetricCodingBitFollowsTheOptionOfTheLastNewInstrument()
+    {
+        Offline.Start();
+        var instrument = ApplicationModel.Instance.InstrumentList.First(p => !p.IsHidden);
+        var window = RuntimeHelpers.GetUninitializedObject(typeof(NewInstrumentWindow));
+        dynamic List(string name, object value)
+        {
+            dynamic list = new ListBox { SelectedValue = value };
+            typeof(NewInstrumentWindow).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, (object)list);
+            return list;
+        }
+        List("listPrograms", instrument.Programs.First());
+        var approval = (Approval)List("listLegals", instrument.Approvals.First()).SelectedValue;
+        List("listModels", instrument.HwCodes.First().Model);
+        var options = List("listOptions", null);
+        void Create(params Option[] chosen)
+        {
+            options.SelectedItems = chosen.ToList();
+            typeof(NewInstrumentWindow).GetMethod("CreateSelectedInstrument", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, [instrument, instrument.FirmwareFrom]);
+        }
+
+        Create(new Option { Name = "L" });
+        Assert.Equal(1 << 2, approval.CompleteFlagMetrico & (1 << 2));
+        Create();
+        Assert.Equal(0, approval.CompleteFlagMetrico & (1 << 2));
     }
 }
