@@ -1,6 +1,8 @@
 using System.IO.Compression;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Controls;
+using InstrumentManager.Context;
 using InstrumentManager.Helpers;
 using InstrumentManager.Properties;
 using InstrumentManager.Models;
@@ -107,6 +109,10 @@ public class RestoreTests
 
         public override void OperationCompleted() => done.TrySetResult();
 
+        // What the handler throws fails its task instead of the test host.
+        public override void Post(SendOrPostCallback d, object state) =>
+            base.Post(s => { try { d(s); } catch (Exception e) { done.TrySetException(e); } }, state);
+
         public static Task Run(object target, string name)
         {
             var context = new Handler();
@@ -122,6 +128,33 @@ public class RestoreTests
             }
             return context.done.Task;
         }
+    }
+
+    // Recovery without a restore file (RecoveryWindow's OK on the instrument and port chosen): the update window
+    // gets the instrument found for the selection, to recover on that port.
+    [Fact]
+    public async Task ManualRecoveryTakesTheSelectedInstrumentAndPort()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn();
+        var window = RuntimeHelpers.GetUninitializedObject(typeof(RecoveryWindow));
+        HWCodes selected;
+        using (var db = new IContext())
+            selected = db.HWCodes.First(c => c.Code == 150);
+        void Set(string field, object value) => typeof(RecoveryWindow).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, value);
+        Set("model", ApplicationModel.Instance);
+        Set("modbusHelper", new ModbusHelper());
+        Set("SelectLegacyComboBox", new ComboBox { SelectedValue = "Main" });
+        Set("SelectInstrumentComboBox", new ComboBox { SelectedValue = selected });
+        Set("SelectPortComboBox", new ComboBox { SelectedValue = inst.Port });
+
+        await Handler.Run(window, "SelectOkButton_Click");
+
+        var recovered = (Instrument)typeof(RecoveryWindow).GetField("loadedInstrument", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        Assert.True(recovered.IsRecovery);
+        Assert.Equal(("SIM-150", 150, inst.Port), (recovered.Name, recovered.Identity.HwCode, recovered.Identity.PortName));
+        Assert.True(((dynamic)window).DialogResult);
     }
 
     [Theory]
