@@ -32,6 +32,9 @@ public class ConnectionTests
         return file;
     }
 
+    // 25 more tags push the menu tag off the first page of sector 0, and the stand-in refuses that page.
+    static string FirstPageRefused() => Data(d => { for (int i = 0; i < 25; i++) d["sectors"]![0]!["tags"]![$"T{i:000}"] = i; });
+
     [Theory]
     [InlineData(ConnectionWindow.ExitCodeType.Download)]
     [InlineData(ConnectionWindow.ExitCodeType.New)]
@@ -51,6 +54,25 @@ public class ConnectionTests
         Assert.Equal(50.0, helper.GetParameter("SETP").CurrentValue);
         var setpoints = Assert.Single(instrument.Tabs, t => t.CustomUploadInterface != null && t.ShouldBeShown).CustomUploadInterface;
         Assert.Equal(0x01010101, ((SetpointsData)((ICustomTabParameters)setpoints).GetParametersValue()).SetPoints[2][3]);
+    }
+
+    // Download on an instrument whose memory read fails ends with the port closed and the window open: nothing is
+    // handed on as downloaded.
+    [Fact]
+    public async Task DownloadWhoseMemoryReadFailsHandsNothingOn()
+    {
+        AppData.Reset();
+        new Parser().LoadInstrumentList();
+        using var inst = new InstrumentStandIn(FirstPageRefused());
+        var ended = false;
+        var window = await Connection.Press(inst.Port, ConnectionWindow.ExitCodeType.Download,
+            (o, e) => ended |= e.PropertyName == "IsTransferring" && !((ConnectionWindowViewModel)o!).IsTransferring);
+        for (var until = DateTime.Now.AddSeconds(60); !ended; await Task.Delay(100))
+            Assert.True(DateTime.Now < until);
+        await Task.Delay(500);
+
+        Assert.NotEqual(ConnectionWindow.ExitCodeType.Download, window.ExitCode);
+        Assert.Null(window.WorkingInstrument);
     }
 
     // ConnectionWindow's Connect button (PopulateInstrument, for an instrument that is not legacy) on one whose only
@@ -152,7 +174,7 @@ public class ConnectionTests
         await ModbusHelper.ClosePort(instrument.Serialport);
 
         // A sector whose first page is refused (25 more tags push the menu tag off it) fails the read, not a cut sector.
-        using var refusing = new InstrumentStandIn(Data(d => { for (int i = 0; i < 25; i++) d["sectors"]![0]!["tags"]![$"T{i:000}"] = i; }));
+        using var refusing = new InstrumentStandIn(FirstPageRefused());
         instrument.Serialport = IMUtilities.GetInstrumentFromIdentity(await Connection.ReadIdentity(refusing.Port)).Serialport;
         Assert.True(await new ModbusHelper().Open(instrument.Serialport));
         Assert.Null(await sectorsManager.ReadFullMemoryAsync(instrument, false));

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using InstrumentManager.Ext;
@@ -36,11 +37,7 @@ static class Connection
     /// </summary>
     public static async Task<Instrument> Download(string portName, ConnectionWindow.ExitCodeType button = ConnectionWindow.ExitCodeType.Download)
     {
-        var window = (ConnectionWindow)RuntimeHelpers.GetUninitializedObject(typeof(ConnectionWindow));
-        Set(window, "viewModel", new ConnectionWindowViewModel { SelectedIdentity = await ReadIdentity(portName) });
-        Set(window, "modbusHelper", new ModbusHelper());
-        Set(window, "sectorsManager", new SectorsManager());
-        typeof(ConnectionWindow).GetMethod(button + "Button_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[2]);
+        var window = await Press(portName, button);
         for (var until = DateTime.Now.AddSeconds(60); window.ExitCode != button; await Task.Delay(100))
             Assert.True(DateTime.Now < until);
 
@@ -49,6 +46,21 @@ static class Connection
         await new Parser().PopulateParameters(instrument);
         new ParameterHelper().UpdateValuesAfterReading(instrument);
         return instrument;
+    }
+
+    /// <summary>
+    /// The button pressed on the identity read on the port; watch sees the window's view model change.
+    /// </summary>
+    public static async Task<ConnectionWindow> Press(string portName, ConnectionWindow.ExitCodeType button, PropertyChangedEventHandler? watch = null)
+    {
+        var window = (ConnectionWindow)RuntimeHelpers.GetUninitializedObject(typeof(ConnectionWindow));
+        var viewModel = new ConnectionWindowViewModel { SelectedIdentity = await ReadIdentity(portName) };
+        viewModel.PropertyChanged += watch;
+        Set(window, "viewModel", viewModel);
+        Set(window, "modbusHelper", new ModbusHelper());
+        Set(window, "sectorsManager", new SectorsManager());
+        typeof(ConnectionWindow).GetMethod(button + "Button_Click", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(window, new object[2]);
+        return window;
     }
 
     static void Set(object window, string field, object value) =>

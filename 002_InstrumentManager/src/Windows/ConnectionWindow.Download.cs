@@ -66,9 +66,17 @@ namespace InstrumentManager.Windows
 
             var rawDevice = await sectorsManager.ReadFullMemoryAsync(instrument, false);
 
+            // A failed read downloads nothing: the port is closed and the window stays open.
+            if (rawDevice == null)
+            {
+                IMUtilities.ShowMessageError(Warnings.E029);
+                await ModbusHelper.ClosePort(instrument.Serialport);
+                UpdateUI(false);
+                return;
+            }
+
             instrument.DownloadedSectors = rawDevice;
 
-            // rawDevice may be null, and then null tags are passed on.
             instrument.SelectedOpzs = Parser.GetSelectedOptions(instrument, rawDevice?.AllTags);
 
             var tabsCustomD = instrument.Tabs.Where(t => t.CustomUploadInterface != null && t.ShouldBeShown);
